@@ -1,0 +1,16 @@
+namespace GarlaZa.Core.Cache
+{
+    /// <summary>
+    /// Cacheable interface
+    /// </summary>
+    public interface ICacheable
+    {
+        /// <summary>
+        /// Cachekey
+        /// </summary>
+        string[] CacheKey
+        {
+            get;
+        }
+    }
+}

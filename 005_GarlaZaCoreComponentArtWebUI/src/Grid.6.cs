@@ -1,0 +1,714 @@
+namespace GarlaZa.Core.ComponentArt.Web.UI {
+    using System;
+    using System.Collections;
+    using System.Text;
+    using System.Web;
+    using System.Web.UI;
+    using System.Web.UI.WebControls;
+
+    public sealed partial class Grid : WebControl, IPostBackEventHandler {
+        /// <summary>
+        /// Runs the queued commands from the browser in order. Each entry is one command of
+        /// space-separated words, with the command name first, and each entry is removed from the
+        /// front of the list before it runs. The flag records whether any command changed the data,
+        /// so that a later empty command can ask for the data again and rebind.
+        /// </summary>
+        private void ExecuteScript(ArrayList arCommands)
+        {
+            try
+            {
+                bool flag = false;
+                // The loop ends only when the list is empty. An unknown command name throws, which
+                // stops the rest of the queue.
+                while (arCommands.Count > 0)
+                {
+                    string str = (string)arCommands[0];
+                    arCommands.RemoveAt(0);
+                    string[] strArray = str.Split(new char[] { ' ' });
+                    switch (strArray[0])
+                    {
+                        case "ADDROW":
+                        {
+                            int num = int.Parse(strArray[1]);
+                            this.RecordCount++;
+                            // The new row is counted, and the view jumps to the last page where it
+                            // will appear.
+                            this.CurrentPageIndex = this.PageCount - 1;
+                            flag = true;
+                            break;
+                        }
+                        case "CHECK":
+                        {
+                            // Check changes need exactly five parts and a handler to be set. Part
+                            // 3 is the column index and part 4 is the encoded row values.
+                            if ((strArray.Length == 5) && (this.bh != null))
+                            {
+                                int num22 = int.Parse(strArray[1]);
+                                int num23 = int.Parse(strArray[3]);
+                                string str15 = HttpUtility.UrlDecode(strArray[4], System.Text.Encoding.UTF8);
+                                GridItem item7 = new GridItem(this, num22, this.GetXmlValues(this.Levels[num22].Columns, str15));
+                                // For level 0 with a data key, the grid looks for an existing item
+                                // with the same key and uses it. If no match is found, the item
+                                // built from the posted values is used.
+                                if ((num22 == 0) && (this.Levels[0].DataKeyField != ""))
+                                {
+                                    int num24 = this.Items.IndexOf(this.Levels[0].DataKeyField, item7[this.Levels[0].DataKeyField]);
+                                    if (num24 >= 0)
+                                    {
+                                        item7 = this.Items[num24];
+                                    }
+                                }
+                                GridItemCheckChangedEventArgs args34 = new GridItemCheckChangedEventArgs(item7, this.Levels[num22].Columns[num23], true);
+                                this.OnItemCheckChanged(args34);
+                            }
+                            break;
+                        }
+                        case "COLLAPSE":
+                        {
+                            if (strArray.Length == 3)
+                            {
+                                // The key "level path" must match the one that EXPAND adds, or the
+                                // row stays expanded.
+                                this.ExpandedList.Remove(strArray[1] + " " + strArray[2]);
+                            }
+                            break;
+                        }
+                        case "DELETE":
+                        {
+                            if (this.bg != null)
+                            {
+                                int num2 = int.Parse(strArray[1]);
+                                string str3 = HttpUtility.UrlDecode(strArray[2], System.Text.Encoding.UTF8);
+                                GridItem e = new GridItem(this, num2, this.GetXmlValues(this.Levels[num2].Columns, str3));
+                                if ((num2 == 0) && (this.Levels[0].DataKeyField != ""))
+                                {
+                                    int index = this.Items.IndexOf(this.Levels[0].DataKeyField, e[this.Levels[0].DataKeyField]);
+                                    if (index >= 0)
+                                    {
+                                        e = this.Items[index];
+                                    }
+                                }
+                                GridItemEventArgs args6 = new GridItemEventArgs(e);
+                                this.OnDeleteCommand(args6);
+                                flag = true;
+                            }
+                            break;
+                        }
+                        case "EDIT":
+                            break;
+                        case "EXPAND":
+                        {
+                            if (strArray.Length == 4)
+                            {
+                                GridItem itemFromPath = this.GetItemFromPath(strArray[3]);
+                                if ((itemFromPath != null) && !this.IsExpanded(itemFromPath))
+                                {
+                                    // Child rows are requested only when levels are not preloaded,
+                                    // a handler exists, and the item has no children yet. This
+                                    // stops a second expand from loading them again.
+                                    if (!this.PreloadLevels && (this.bt != null) && (itemFromPath.Items.Count == 0))
+                                    {
+                                        int index3 = int.Parse(strArray[1]);
+                                        // In a self-referencing grid, each deeper level is a copy
+                                        // of level 0. The copy is added on demand so that the
+                                        // child level index exists.
+                                        if (this.SelfReferencing && (this.Levels.Count <= (index3 + 1)))
+                                        {
+                                            this.Levels.Add(this.Levels[0].Clone());
+                                        }
+                                        GridNeedChildDataSourceEventArgs e3 = new GridNeedChildDataSourceEventArgs(itemFromPath);
+                                        this.OnNeedChildDataSource(e3);
+                                        if (e3.DataSource != null)
+                                        {
+                                            this.LoadGridItemsFromDataSource(itemFromPath.Items, e3.DataSource, index3 + 1);
+                                        }
+                                        // Server templates are built even when the handler gave no
+                                        // data source.
+                                        this.InstantiateServerTemplates(itemFromPath.Items, index3 + 1);
+                                    }
+                                    // The item is marked as expanded only after its children are
+                                    // loaded. An item that is already expanded is not added again.
+                                    this.ExpandedList.Add(strArray[1] + " " + strArray[2]);
+                                }
+                            }
+                            break;
+                        }
+                        case "FILTER":
+                        {
+                            this.Levels[0].FilterExpression = HttpUtility.UrlDecode(strArray[1], System.Text.Encoding.UTF8);
+                            // In client mode only the filter expression is stored. No event fires
+                            // and the page does not change.
+                            if (this.RunningMode != GridRunningMode.Client)
+                            {
+                                string filterExpression = this.Levels[0].FilterExpression;
+                                // The filter event fires only when the expression changed, but the
+                                // page always goes back to the first one.
+                                if (filterExpression != this.Filter)
+                                {
+                                    this.OnFilterCommand(new GridFilterCommandEventArgs(filterExpression));
+                                    flag = true;
+                                }
+                                this.CurrentPageIndex = 0;
+                            }
+                            break;
+                        }
+                        case "GROUP":
+                        {
+                            int num3 = int.Parse(strArray[1]);
+                            int num7 = int.Parse(strArray[2]);
+                            string groupColumn = this.Levels[0].Columns[num3].DataField;
+                            // Field names with spaces are bracketed here too, so the group
+                            // expression parses.
+                            if (groupColumn.IndexOf(" ") >= 0)
+                            {
+                                groupColumn = "[" + groupColumn + "]";
+                            }
+                            string groupDirection = (num7 == 1) ? "DESC" : "ASC";
+                            string groupBy = groupColumn + " " + groupDirection;
+                            // The group event fires only on a change, but the page always resets
+                            // to 0.
+                            if (this.GroupBy != groupBy)
+                            {
+                                this.OnGroupCommand(new GridGroupCommandEventArgs(groupBy));
+                                flag = true;
+                            }
+                            this.CurrentPageIndex = 0;
+                            break;
+                        }
+                        case "INSERT":
+                        {
+                            if (this.bd != null)
+                            {
+                                int num4 = int.Parse(strArray[1]);
+                                string s = HttpUtility.UrlDecode(strArray[2], System.Text.Encoding.UTF8);
+                                object[] xmlValues = this.GetXmlValues(this.Levels[num4].Columns, s);
+                                GridItem item2 = new GridItem(this, num4, xmlValues);
+                                GridItemEventArgs args17 = new GridItemEventArgs(item2);
+                                this.OnInsertCommand(args17);
+                                flag = true;
+                            }
+                            break;
+                        }
+                        case "MOVECOL":
+                        {
+                            int num10 = int.Parse(strArray[1]);
+                            int num11 = int.Parse(strArray[2]);
+                            int num12 = int.Parse(strArray[3]);
+                            string displayOrder = this.Levels[num10].ColumnDisplayOrder;
+                            ArrayList list = new ArrayList(displayOrder.Split(new char[] { ',' }));
+                            int num13 = list.IndexOf(num11.ToString());
+                            // Worked example: the order "0,1,2,3" with column 1 moved to slot 3.
+                            // Removing column 1 leaves [0,2,3]. Because the old index 1 is less
+                            // than 3, the target becomes 2. Inserting there gives "0,2,1,3".
+                            list.RemoveAt(num13);
+                            // Removing the column shifts every later slot down by one, so a target
+                            // past the old position is lowered to match.
+                            if (num13 < num12)
+                            {
+                                num12 -= 1;
+                            }
+                            // If the target is at or past the end of the list, the column is
+                            // appended.
+                            if (num12 < list.Count)
+                            {
+                                list.Insert(num12, num11.ToString());
+                            }
+                            else
+                            {
+                                list.Add(num11.ToString());
+                            }
+                            this.Levels[num10].ColumnDisplayOrder = string.Join(",", (string[])list.ToArray(typeof(string)));
+                            // The event reports positions in the display order, not column
+                            // indexes.
+                            this.OnColumnReorder(new GridColumnReorderEventArgs(num13, num12));
+                            break;
+                        }
+                        case "MSELECT":
+                        {
+                            if ((strArray.Length == 4) && (this.be != null))
+                            {
+                                int num8 = int.Parse(strArray[1]);
+                                string str5 = HttpUtility.UrlDecode(strArray[3], System.Text.Encoding.UTF8);
+                                GridItem item4 = new GridItem(this, num8, this.GetXmlValues(this.Levels[num8].Columns, str5));
+                                if ((num8 == 0) && (this.Levels[0].DataKeyField != ""))
+                                {
+                                    int num9 = this.Items.IndexOf(this.Levels[0].DataKeyField, item4[this.Levels[0].DataKeyField]);
+                                    if (num9 >= 0)
+                                    {
+                                        item4 = this.Items[num9];
+                                    }
+                                }
+                                GridItemEventArgs args27 = new GridItemEventArgs(item4);
+                                this.OnSelectCommand(args27);
+                            }
+                            break;
+                        }
+                        case "PAGE":
+                        {
+                            int num2 = int.Parse(strArray[1]);
+                            // In the default running mode the page is set directly. In other modes
+                            // a handler, if set, decides the page and the data is reloaded.
+                            if (this.RunningMode != default(GridRunningMode))
+                            {
+                                if (this.bl == null)
+                                {
+                                    this.CurrentPageIndex = num2;
+                                }
+                                else
+                                {
+                                    this.OnPageIndexChanged(new GridPageIndexChangedEventArgs(num2));
+                                    flag = true;
+                                }
+                            }
+                            else
+                            {
+                                this.CurrentPageIndex = num2;
+                            }
+                            // Any scroll offset is dropped, so the new page starts from its first
+                            // record.
+                            this.RecordOffset = -1;
+                            break;
+                        }
+                        case "RESIZE":
+                        {
+                            // Resize is ignored during a callback. A bad index or width is
+                            // swallowed, so the rest of the queue still runs.
+                            if (!this.IsCallback)
+                            {
+                                try
+                                {
+                                    int num5 = int.Parse(strArray[1]);
+                                    int width = int.Parse(strArray[2]);
+                                    this.Levels[0].Columns[num5].Width = width;
+                                }
+                                catch
+                                {
+                                }
+                            }
+                            break;
+                        }
+                        case "SCROLL":
+                        {
+                            int num = int.Parse(strArray[1]);
+                            // Without a scroll handler the offset is stored directly. Either way
+                            // the data is reloaded.
+                            if (this.bm != null)
+                            {
+                                GridScrollEventArgs args10 = new GridScrollEventArgs(num);
+                                this.OnScroll(args10);
+                            }
+                            else
+                            {
+                                this.RecordOffset = num;
+                            }
+                            flag = true;
+                            break;
+                        }
+                        case "SELECT":
+                        {
+                            if ((strArray.Length == 4) && (this.be != null))
+                            {
+                                int num14 = int.Parse(strArray[1]);
+                                string str6 = HttpUtility.UrlDecode(strArray[3], System.Text.Encoding.UTF8);
+                                GridItem item3 = new GridItem(this, num14, this.GetXmlValues(this.Levels[num14].Columns, str6));
+                                if ((num14 == 0) && (this.Levels[0].DataKeyField != ""))
+                                {
+                                    int num15 = this.Items.IndexOf(this.Levels[0].DataKeyField, item3[this.Levels[0].DataKeyField]);
+                                    if (num15 >= 0)
+                                    {
+                                        item3 = this.Items[num15];
+                                    }
+                                }
+                                GridItemEventArgs args25 = new GridItemEventArgs(item3);
+                                this.OnSelectCommand(args25);
+                            }
+                            break;
+                        }
+                        case "SORT":
+                        {
+                            int sortColumnIndex = int.Parse(strArray[1]);
+                            int sortDirection = int.Parse(strArray[2]);
+                            this.Levels[0].IndicatedSortColumn = this.Levels[0].Columns[sortColumnIndex].DataField;
+                            // A direction of 1 means descending. Any other value means ascending.
+                            this.Levels[0].IndicatedSortDirection = (sortDirection == 1) ? "DESC" : "ASC";
+                            if (this.RunningMode != GridRunningMode.Client)
+                            {
+                                string indicatedSortColumn = this.Levels[0].IndicatedSortColumn;
+                                // Field names that contain a space are wrapped in brackets so that
+                                // the sort expression still parses as one column name.
+                                if (indicatedSortColumn.IndexOf(" ") >= 0)
+                                {
+                                    indicatedSortColumn = "[" + indicatedSortColumn + "]";
+                                }
+                                string str7 = indicatedSortColumn + " " + this.Levels[0].IndicatedSortDirection;
+                                // The sort event fires only when a handler is set and the
+                                // expression differs from the current Sort.
+                                if ((this.bq != null) && (str7 != this.Sort))
+                                {
+                                    this.OnSortCommand(new GridSortCommandEventArgs(str7));
+                                    flag = true;
+                                }
+                                if (this.SelectedList.Count > 0)
+                                {
+                                    // Selected entries have the form "level keyField keyValue",
+                                    // with the value URL-encoded. Only the last entry counts, and
+                                    // only when it belongs to level 0.
+                                    string str8 = (string)this.SelectedList[this.SelectedList.Count - 1];
+                                    string[] selectedParts = str8.Split(new char[] { ' ' });
+                                    if ((selectedParts.Length == 3) && (selectedParts[0] == "0"))
+                                    {
+                                        string str12 = selectedParts[1];
+                                        string str13 = HttpUtility.UrlDecode(selectedParts[2], System.Text.Encoding.UTF8);
+                                        // The row can only be found in the data view, so data is
+                                        // requested first if it has not been loaded yet.
+                                        if (this._dataView == null)
+                                        {
+                                            this.OnNeedDataSource(EventArgs.Empty);
+                                        }
+                                        this.OnNeedRebind(EventArgs.Empty);
+                                        // The rebind above has already run, so the flag is cleared
+                                        // to stop the empty command from doing it a second time.
+                                        flag = false;
+                                        if (this._dataView != null)
+                                        {
+                                            int num21 = this.GetRowIndexFromKey(this._dataView, str12, str13, 0);
+                                            if (num21 >= 0)
+                                            {
+                                                // This moves the page to the one that holds the last
+                                                // selected row after the new sort. For example, row
+                                                // 25 with PageSize 10 gives page 2.
+                                                this.CurrentPageIndex = (int)Math.Floor((double)(((double)num21) / ((double)this.PageSize)));
+                                                this.OnNeedRebind(EventArgs.Empty);
+                                                // This skips the break and the page reset below, so
+                                                // the computed page is kept. The grid has already
+                                                // been rebound, which is why the flag was cleared
+                                                // above.
+                                                continue;
+                                            }
+                                        }
+                                    }
+                                }
+                                this.CurrentPageIndex = 0;
+                            }
+                            break;
+                        }
+                        case "UNCHECK":
+                        {
+                            if ((strArray.Length == 5) && (this.bh != null))
+                            {
+                                string str8 = strArray[4];
+                                int num16 = int.Parse(strArray[1]);
+                                int num17 = int.Parse(strArray[3]);
+                                string str9 = HttpUtility.UrlDecode(str8, System.Text.Encoding.UTF8);
+                                GridItem item5 = new GridItem(this, num16, this.GetXmlValues(this.Levels[num16].Columns, str9));
+                                if ((num16 == 0) && (this.Levels[0].DataKeyField != ""))
+                                {
+                                    int num18 = this.Items.IndexOf(this.Levels[0].DataKeyField, item5[this.Levels[0].DataKeyField]);
+                                    if (num18 >= 0)
+                                    {
+                                        item5 = this.Items[num18];
+                                    }
+                                }
+                                GridItemCheckChangedEventArgs args21 = new GridItemCheckChangedEventArgs(item5, this.Levels[num16].Columns[num17], false);
+                                this.OnItemCheckChanged(args21);
+                            }
+                            break;
+                        }
+                        case "UNGROUP":
+                        {
+                            this.GroupBy = string.Empty;
+                            this.CurrentPageIndex = 0;
+                            break;
+                        }
+                        case "UNSELECT":
+                            break;
+                        case "UPDATE":
+                        {
+                            if (this.bf != null)
+                            {
+                                int num19 = int.Parse(strArray[1]);
+                                string str10 = HttpUtility.UrlDecode(strArray[2], System.Text.Encoding.UTF8);
+                                GridItem item6 = new GridItem(this, num19, this.GetXmlValues(this.Levels[num19].Columns, str10));
+                                // The existing item is used here only on a full postback with view
+                                // state turned off. In every other case the handler receives the
+                                // item rebuilt from the posted values.
+                                if (((num19 == 0) && (this.Levels[0].DataKeyField != "")) && (!this.IsCallback && !this.EnableViewState))
+                                {
+                                    int num20 = this.Items.IndexOf(this.Levels[0].DataKeyField, item6[this.Levels[0].DataKeyField]);
+                                    if (num20 >= 0)
+                                    {
+                                        item6 = this.Items[num20];
+                                    }
+                                }
+                                GridItemEventArgs args32 = new GridItemEventArgs(item6);
+                                this.OnUpdateCommand(args32);
+                                flag = true;
+                            }
+                            break;
+                        }
+                        // An empty command marks the point to reload and rebind. It only does so
+                        // if an earlier command since the start set the flag.
+                        case "":
+                        {
+                            if (flag)
+                            {
+                                this.OnNeedDataSource(EventArgs.Empty);
+                                this.OnNeedRebind(EventArgs.Empty);
+                            }
+                            break;
+                        }
+                        default:
+                            throw new Exception("Error processing event script: Unknown event: " + strArray[0]);
+                    }
+                }
+            }
+            catch (Exception exception)
+            {
+                // During a callback the exception goes to the callback error handler, so the
+                // browser receives it. On a normal postback it is rethrown unchanged.
+                if (this.CausedCallback)
+                {
+                    this.HandleCallbackError(exception);
+                }
+                else
+                {
+                    throw;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Writes one array per column for the browser script. Each field's position matters, so
+        /// absent values still write their comma, leaving an empty slot in place.
+        /// </summary>
+        private string GenerateColumnData(GridLevel oLevel) {
+            StringBuilder builder = new StringBuilder();
+            int num = 0;
+            foreach (GridColumn column in oLevel.Columns) {
+                // A column's Inherit setting uses the grid-wide value. Otherwise the column's own
+                // True or False applies.
+                bool flag = (column.AllowEditing == InheritBool.Inherit) ? this.AllowEditing : (column.AllowEditing == InheritBool.True);
+                builder.Append("[");
+                builder.Append(this.ObjectToJavaScriptString(column.DataField));
+                builder.Append(",");
+                builder.Append(this.ObjectToJavaScriptString(column.HeadingText));
+                builder.Append(",");
+                builder.Append(this.ObjectToJavaScriptString(this.GetTypeNum(column.DataType)));
+                builder.Append(",");
+                builder.Append(this.ObjectToJavaScriptString(column.Width));
+                builder.Append(",");
+                builder.Append(this.ObjectToJavaScriptString(column.Visible));
+                builder.Append(",");
+                builder.Append(this.ObjectToJavaScriptString(column.Align.ToString().ToLower()));
+                builder.Append(",");
+                builder.Append(this.ObjectToJavaScriptString(column.ColumnType.ToString().ToLower()));
+                builder.Append(",");
+                if (column.EditControlType != GridColumnEditControlType.Default) {
+                    builder.Append(this.ObjectToJavaScriptString(column.EditControlType.ToString()));
+                }
+                builder.Append(",");
+                builder.Append(this.ObjectToJavaScriptString((int)column.DefaultSortDirection));
+                builder.Append(",");
+                builder.Append(this.ObjectToJavaScriptString(column.SortImageJustify));
+                builder.Append(",");
+                // A cell counts as editable when editing is allowed and it either has an edit
+                // server template or has no data cell template while being bound to a field or
+                // being a checkbox column.
+                builder.Append(this.ObjectToJavaScriptString((flag && ((column.EditCellServerTemplateId != "") || (((column.DataCellClientTemplateId == "") && (column.DataCellServerTemplateId == "")) && ((column.DataField != "") || (column.ColumnType == GridColumnType.CheckBox))))) ? true : false));
+                builder.Append(",");
+                // Grouping and sorting flags are written only for the top level. Deeper levels
+                // write two empty slots to keep the later fields in place.
+                if (this.Levels.IndexOf(oLevel) == 0) {
+                    builder.Append(this.ObjectToJavaScriptString((column.AllowGrouping == InheritBool.Inherit) ? oLevel.AllowGrouping : (column.AllowGrouping == InheritBool.True)));
+                    builder.Append(",");
+                    builder.Append(this.ObjectToJavaScriptString((column.AllowSorting == InheritBool.Inherit) ? oLevel.AllowSorting : (column.AllowSorting == InheritBool.True)));
+                    builder.Append(",");
+                }
+                else {
+                    builder.Append(",,");
+                }
+                builder.Append(this.ObjectToJavaScriptString((column.AllowReordering == InheritBool.Inherit) ? oLevel.AllowReordering : (column.AllowReordering == InheritBool.True)));
+                builder.Append(",");
+                builder.Append(this.ObjectToJavaScriptString((column.AllowHtmlContent == InheritBool.Inherit) ? this.AllowHtmlContent : (column.AllowHtmlContent == InheritBool.True)));
+                builder.Append(",");
+                builder.Append(this.ObjectToJavaScriptString(column.IsSearchable));
+                builder.Append(",");
+                builder.Append(this.ObjectToJavaScriptString(column.DataCellServerTemplateId != string.Empty));
+                builder.Append(",");
+                builder.Append(this.ObjectToJavaScriptString(column.EditCellServerTemplateId != string.Empty));
+                builder.Append(",");
+                builder.Append(this.ObjectToJavaScriptString(column.TextWrap));
+                builder.Append(",");
+                if (column.HeadingGripImageUrl != string.Empty) {
+                    builder.Append(this.ObjectToJavaScriptString(Utils.ConvertUrl(base.Context, this.ImagesBaseUrl, column.HeadingGripImageUrl)));
+                    builder.Append(",");
+                    builder.Append(this.ObjectToJavaScriptString(column.HeadingGripImageHeight));
+                    builder.Append(",");
+                    builder.Append(this.ObjectToJavaScriptString(column.HeadingGripImageWidth));
+                    builder.Append(",");
+                }
+                else {
+                    // The three grip image slots are written empty when there is no grip image.
+                    builder.Append(",,,");
+                }
+                if (column.HeadingImageUrl != string.Empty) {
+                    builder.Append(this.ObjectToJavaScriptString(Utils.ConvertUrl(base.Context, this.ImagesBaseUrl, column.HeadingImageUrl)));
+                    builder.Append(",");
+                    builder.Append(this.ObjectToJavaScriptString(column.HeadingImageHeight));
+                    builder.Append(",");
+                    builder.Append(this.ObjectToJavaScriptString(column.HeadingImageWidth));
+                    builder.Append(",");
+                }
+                else {
+                    builder.Append(",,,");
+                }
+                if (column.DataCellCssClass != string.Empty) {
+                    builder.Append(this.ObjectToJavaScriptString(column.DataCellCssClass));
+                }
+                builder.Append(",");
+                if (column.HeadingCellCssClass != string.Empty) {
+                    builder.Append(this.ObjectToJavaScriptString(column.HeadingCellCssClass));
+                }
+                builder.Append(",");
+                if (column.HeadingTextCssClass != string.Empty) {
+                    builder.Append(this.ObjectToJavaScriptString(column.HeadingTextCssClass));
+                }
+                builder.Append(",");
+                if (column.DataCellClientTemplateId != string.Empty) {
+                    builder.Append(this.ObjectToJavaScriptString(column.DataCellClientTemplateId));
+                }
+                builder.Append(",");
+                if (column.HeadingCellClientTemplateId != string.Empty) {
+                    builder.Append(this.ObjectToJavaScriptString(column.HeadingCellClientTemplateId));
+                }
+                builder.Append(",");
+                // Sorted and edit CSS classes fall back to the level's class when the column does
+                // not set its own.
+                if (column.SortedDataCellCssClass != string.Empty) {
+                    builder.Append(this.ObjectToJavaScriptString(column.SortedDataCellCssClass));
+                }
+                else if (oLevel.SortedDataCellCssClass != string.Empty) {
+                    builder.Append(this.ObjectToJavaScriptString(oLevel.SortedDataCellCssClass));
+                }
+                builder.Append(",");
+                if (column.SortedHeadingCellCssClass != string.Empty) {
+                    builder.Append(this.ObjectToJavaScriptString(column.SortedHeadingCellCssClass));
+                }
+                else if (oLevel.SortedHeadingCellCssClass != string.Empty) {
+                    builder.Append(this.ObjectToJavaScriptString(oLevel.SortedHeadingCellCssClass));
+                }
+                builder.Append(",");
+                if (column.EditCellCssClass != string.Empty) {
+                    builder.Append(this.ObjectToJavaScriptString(column.EditCellCssClass));
+                }
+                else if (oLevel.EditCellCssClass != string.Empty) {
+                    builder.Append(this.ObjectToJavaScriptString(oLevel.EditCellCssClass));
+                }
+                builder.Append(",");
+                if (column.EditFieldCssClass != string.Empty) {
+                    builder.Append(this.ObjectToJavaScriptString(column.EditFieldCssClass));
+                }
+                else if (oLevel.EditFieldCssClass != string.Empty) {
+                    builder.Append(this.ObjectToJavaScriptString(oLevel.EditFieldCssClass));
+                }
+                builder.Append(",");
+                if (column.ForeignTable != string.Empty) {
+                    builder.Append(this.GenerateEditOptions(column));
+                }
+                builder.Append(",");
+                if (column.CustomEditGetExpression != string.Empty) {
+                    builder.Append(this.ObjectToJavaScriptString(column.CustomEditGetExpression));
+                }
+                builder.Append(",");
+                if (column.CustomEditSetExpression != string.Empty) {
+                    builder.Append(this.ObjectToJavaScriptString(column.CustomEditSetExpression));
+                }
+                // The fixed-width marker is a trailing extra field that appears only when the
+                // column is fixed width.
+                if (column.FixedWidth) {
+                    builder.Append(",1");
+                }
+                builder.Append("]");
+                // No comma follows the last column.
+                if (num < (oLevel.Columns.Count - 1)) {
+                    builder.Append(",");
+                }
+                num++;
+            }
+            return builder.ToString();
+        }
+
+        /// <summary>
+        /// Writes one array per conditional format: the client filter followed by four row CSS
+        /// classes, separated by commas.
+        /// </summary>
+        private string GenerateConditionalFormats(GridConditionalFormatCollection arFormats) {
+            StringBuilder builder = new StringBuilder();
+            int num = 0;
+            foreach (GridConditionalFormat format in arFormats) {
+                builder.Append("[");
+                builder.Append(this.ObjectToJavaScriptString(format.ClientFilter));
+                builder.Append(",");
+                builder.Append(this.ObjectToJavaScriptString(format.RowCssClass));
+                builder.Append(",");
+                builder.Append(this.ObjectToJavaScriptString(format.HoverRowCssClass));
+                builder.Append(",");
+                builder.Append(this.ObjectToJavaScriptString(format.SelectedRowCssClass));
+                builder.Append(",");
+                builder.Append(this.ObjectToJavaScriptString(format.SelectedHoverRowCssClass));
+                builder.Append("]");
+                if (num < (arFormats.Count - 1)) {
+                    builder.Append(",");
+                }
+                num++;
+            }
+            return builder.ToString();
+        }
+
+        /// <summary>
+        /// Returns the display order with hidden columns left out. For example, "2,0,1" with column
+        /// 0 hidden gives "2,1". An empty order gives an empty string.
+        /// </summary>
+        private string GenerateDisplayOrder(GridLevel oLevel) {
+            StringBuilder builder = new StringBuilder();
+            string displayOrder = oLevel.ColumnDisplayOrder;
+            if (displayOrder != "") {
+                string[] strArray = displayOrder.Split(new char[] { ',' });
+                bool flag = true;
+                foreach (string str2 in strArray) {
+                    int num = int.Parse(str2);
+                    if (oLevel.Columns[num].Visible) {
+                        if (!flag) {
+                            builder.Append(",");
+                        }
+                        builder.Append(str2);
+                        flag = false;
+                    }
+                }
+            }
+            return builder.ToString();
+        }
+
+        /// <summary>
+        /// Builds the option list for a foreign-table column. ForeignData holds lines that
+        /// alternate between two values, and each pair is written with its second line first.
+        /// </summary>
+        private string GenerateEditOptions(GridColumn oColumn) {
+            StringBuilder builder = new StringBuilder();
+            builder.Append("[");
+            if (oColumn.ForeignData != "") {
+                string[] strArray = oColumn.ForeignData.Split(new char[] { '\n' });
+                for (int i = 0; i < strArray.Length; i += 2) {
+                    // The format places argument 1 before argument 0, so each pair is written in
+                    // reverse order.
+                    builder.AppendFormat("[{1},{0}]", this.ObjectToJavaScriptString(strArray[i]), this.ObjectToJavaScriptString(strArray[i + 1]));
+                    if (i < (strArray.Length - 2)) {
+                        builder.Append(",");
+                    }
+                }
+            }
+            builder.Append("]");
+            return builder.ToString();
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace GarlaZa.Core.Licensing
+{
+	/// <summary>
+	/// Get environment information delegate
+	/// </summary>
+	public delegate int LicenseEnvironmentInformationGetter();
+}

@@ -1,0 +1,47 @@
+namespace GarlaZa.Core.Modules.Security
+{
+	[System.Serializable()]
+	public class GroupEnumerator : System.Collections.IEnumerator
+	{
+		#region Member-Variablen
+
+		private GroupCollection m_collection;
+		/// <summary>
+		/// Starts before the first element, so MoveNext must run before Current is read.
+		/// </summary>
+		private int m_index = -1;
+
+		#endregion
+
+		#region Konstruktoren
+
+		public GroupEnumerator(GroupCollection collection)
+		{
+			m_collection = collection;
+		}
+
+		#endregion
+
+		public void Reset()
+		{
+			m_index = -1;
+		}
+
+		public bool MoveNext()
+		{
+			m_index++;
+			return m_index < m_collection.Count;
+		}
+
+		public IGroup Current
+		{
+			// Throws before the first MoveNext or once MoveNext has returned false.
+			get { return (IGroup)m_collection[m_index]; }
+		}
+
+		object System.Collections.IEnumerator.Current
+		{
+			get { return Current; }
+		}
+	}
+}

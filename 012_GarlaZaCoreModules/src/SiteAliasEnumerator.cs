@@ -1,0 +1,49 @@
+using System.Collections;
+
+namespace GarlaZa.Core.Modules
+{
+	public class SiteAliasEnumerator : IEnumerator
+	{
+		#region Member-Variablen
+
+		private SiteAliasCollection m_collection;
+		/// <summary>
+		/// Starts before the first element, so MoveNext must run before Current is read.
+		/// </summary>
+		private int m_index = -1;
+
+		#endregion
+
+		#region Konstruktoren
+
+		public SiteAliasEnumerator(SiteAliasCollection collection)
+		{
+			m_collection = collection;
+		}
+
+		#endregion
+
+		public void Reset()
+		{
+			m_index = -1;
+		}
+
+		public bool MoveNext()
+		{
+			m_index++;
+			// Count is read on each call, so items added or removed mid-loop change where it
+			// stops.
+			return m_index < m_collection.Count;
+		}
+
+		public ISiteAlias Current
+		{
+			get { return (ISiteAlias)m_collection[m_index]; }
+		}
+
+		object IEnumerator.Current
+		{
+			get { return Current; }
+		}
+	}
+}

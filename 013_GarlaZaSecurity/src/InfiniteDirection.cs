@@ -1,0 +1,11 @@
+using System;
+
+namespace GarlaZa.Security
+{
+	[Serializable]
+	public enum InfiniteDirection
+	{
+		Parent,
+		Child
+	}
+}
