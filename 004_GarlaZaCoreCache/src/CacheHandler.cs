@@ -506,7 +506,7 @@ namespace GarlaZa.Core.Cache
         /// </summary>
         /// <param name="keyParts"></param>
         /// <returns></returns>
-        public static string GenerateCacheKey(string[] keyParts)
+        public static string GenerateCacheKey(params string[] keyParts)
         {
             if (keyParts == null)
             {

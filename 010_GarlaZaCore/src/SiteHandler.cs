@@ -79,6 +79,7 @@ namespace GarlaZa.Core
 			}
 		
 			// Check cache
+			alias = alias.ToLower();
 			string[] key = new string[] { "GarlaZa", SITE_ALIAS_CACHE_KEY, alias };
 			object result = Cache.CacheHandler.GetCachedObject(m_resolveSiteCacheObjectDelegate, new object[] { alias }, key);
 			// A cached miss comes back as CacheNull, which is not a Site, so it returns null
