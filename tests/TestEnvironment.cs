@@ -72,12 +72,10 @@ namespace GarlaZa.Tests
                 using (Stream config = File.OpenRead(Path.Combine(RepositoryRoot, "site", "Torletia", "EntityProviders.config")))
                     EntityProviderHandler.LoadEntityProviders(config);
                 Type settings = typeof(GarlaZa.Core.Settings);
+                // The security handler is looked for among the loaded assemblies, as the site loads bin/*.dll.
+                Assembly.Load("GarlaZa.Security.Internal");
                 foreach (string step in new[] { "LoadSecurityHandlers", "LoadModules" })
-                {
-                    MethodInfo method = settings.GetMethod(step, BindingFlags.Static | BindingFlags.NonPublic);
-                    if (step == "LoadSecurityHandlers" && !HasSecurityHandler()) continue;
-                    method.Invoke(null, null);
-                }
+                    settings.GetMethod(step, BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
                 typeof(GarlaZa.Core.Globalization.GlobalizationHandler).GetMethod("LoadGlobalization", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
                 settings.GetField("m_ssStartUpException", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
                 s_started = true;
@@ -91,14 +89,20 @@ namespace GarlaZa.Tests
                 groups.Add(new RestrictionGroup(new Restriction[] { new SitesRestriction(delegate { return GarlaZa.Core.SiteHandler.GetSiteList().Count; }, maxSites) }, RestrictionCondition.ALL));
             if (maxUsers > 0)
                 groups.Add(new RestrictionGroup(new Restriction[] { new UsersRestriction(delegate { return GarlaZa.Core.Settings.DefaultSecurity.UserCount; }, maxUsers) }, RestrictionCondition.ALL));
-            License license = (License)Activator.CreateInstance(typeof(License), BindingFlags.Instance | BindingFlags.NonPublic, null,
-                new object[] { "Test licence holder", DateTime.Today, groups, new List<ProductLicense>() }, null);
-            typeof(LicenseProvider).GetField("m_license", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, license);
+            SetLicence(groups.ToArray());
         }
 
-        private static bool HasSecurityHandler()
+        public static void SetLicence(params RestrictionGroup[] groups)
         {
-            return AppDomain.CurrentDomain.GetAssemblies() is Assembly[] all && Array.Exists(all, a => a.GetName().Name == "GarlaZa.Security.Internal");
+            SetLicence("Test licence holder", new List<ProductLicense>(), groups);
+        }
+
+        /// <summary>A licence issued today to the holder, with its products and restriction groups.</summary>
+        public static void SetLicence(string issuedTo, IList<ProductLicense> products, params RestrictionGroup[] groups)
+        {
+            License license = (License)Activator.CreateInstance(typeof(License), BindingFlags.Instance | BindingFlags.NonPublic, null,
+                new object[] { issuedTo, DateTime.Today, groups, products }, null);
+            typeof(LicenseProvider).GetField("m_license", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, license);
         }
     }
 }

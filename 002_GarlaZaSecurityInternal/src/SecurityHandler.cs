@@ -393,6 +393,9 @@ namespace GarlaZa.Security.Internal
 			CheckForInfiniteIterationsInTree(group);
 			SecurityFactory.UpdateGroup((Group)group,this);
 			CacheHandler.RemoveCachedObject(group);
+			// The update may change administrative and site rights, so the lists of their holders are read again.
+			CacheHandler.RemoveCachedObject("GarlaZa.Security",SECTION_CACHE_KEY);
+			CacheHandler.RemoveCachedObject("GarlaZa.Security",SITE_CACHE_KEY);
 		}
 
 		public override void UpdateUser(IUser user)
@@ -411,6 +414,9 @@ namespace GarlaZa.Security.Internal
 			if(!(user is User)) throw new ArgumentException(string.Format("The user must inherit '{0}' for this operation to be successful.",typeof(User)),"user");
 			SecurityFactory.UpdateUser((User)user,this);
 			CacheHandler.RemoveCachedObject(user);
+			// The update may change administrative and site rights, so the lists of their holders are read again.
+			CacheHandler.RemoveCachedObject("GarlaZa.Security",SECTION_CACHE_KEY);
+			CacheHandler.RemoveCachedObject("GarlaZa.Security",SITE_CACHE_KEY);
 		}
 
 		public override GroupCollection GetModuleGroups(string module)

@@ -1,13 +1,9 @@
 using System;
 using GarlaZa.Core;
 using GarlaZa.Core.Modules;
-using GarlaZa.Core.Modules.Data;
-using GarlaZa.Core.Modules.Cache.Caching;
 using System.Globalization;
 using System.Data.Common;
 using GarlaZa.Core.Modules.Security;
-using GarlaZa.Core.Modules.Security.Authorization;
-using GarlaZa.Core.Modules.Security.Authentication;
 using GarlaZa.Security;
 
 namespace GarlaZa.Security.Internal

@@ -34,7 +34,7 @@ namespace GarlaZa.Modules.Replication
 		private Queue m_requestQueue = Queue.Synchronized(new Queue());//Queue of FileReplicationRequests
 		private AutoResetEvent m_queueEvent = new AutoResetEvent(false); //Used when there's something to do
 		private Hashtable m_watchers; //A hashtable with keys of FileSystemWatchers, value is corresponding Section
-		private Hashtable m_loopBackIgnores = new Hashtable(); //Keys are Cache Keys that replication should not apply
+		private Hashtable m_loopBackIgnores = new Hashtable(); //Keys are Cache Keys (and own file moves) that replication should not apply
 		/// <summary>
 		/// The keys are request objects, and each value is the number of times that request has
 		/// failed so far.
@@ -83,6 +83,20 @@ namespace GarlaZa.Modules.Replication
 			catch(Exception ex)
 			{
 				WriteLogEntry("Exception in WatchCacheChange(): "+ex.Message+" "+ex.StackTrace, EventLogEntryType.Error);
+			}
+
+			// File replication runs when the config names the replication service.
+			if(!scr.IsServerAddressNull())
+			{
+				foreach(SettingsData.SectionRow section in settings.Section.Rows)
+					SectionSettings.Sections[section.Name] = section.Path;
+				m_subscriber = SubscriptionCommunicator.Instance.StartFileReplication(new FileReplicationSettings(scr.Name, scr.Instance, scr.ServerAddress, scr.ServerPort));
+				SubscriptionCommunicator.Instance.FileReplicationNotification += new FileReplicationEventHandler(Instance_FileReplicationNotification);
+				SubscriptionCommunicator.Instance.FileRenameNotification += new FileRenameEventHandler(Instance_FileRenameNotification);
+				WatchSectionPaths();
+				Thread queueThread = new Thread(new ThreadStart(ProcessQueue));
+				queueThread.IsBackground = true;
+				queueThread.Start();
 			}
 
 		}//InitReplicationSubscriber()
@@ -172,6 +186,18 @@ namespace GarlaZa.Modules.Replication
 
 
 		/// <summary>
+		/// Marks the event that one of this module's own moves to or from a staging name raises at the
+		/// real path. Under Mono a move raises Deleted and Created instead of Renamed, so the
+		/// staging-name test in HandleFileRename never sees it; HandleFileChange uses up the mark
+		/// instead of sending the change back.
+		/// </summary>
+		private void IgnoreOwnMove(WatcherChangeTypes change, string path)
+		{
+			IgnoreLoopBack(change + "|" + path);
+		}//IgnoreOwnMove()
+
+
+		/// <summary>
 		/// Removes the key locally so we don't end up with the publisher tryig to replicate infinitely
 		/// </summary>
 		/// <param name="args"></param>
@@ -220,10 +246,10 @@ namespace GarlaZa.Modules.Replication
 						{
 							// An existing file is moved aside to the staging name first, and the
 							// new content then overwrites that staged copy.
+							IgnoreOwnMove(WatcherChangeTypes.Deleted, fullPath);
 							File.Move(fullPath, fullPathTemp);
 						}
-						// This assumes a backslash separator in the combined path.
-						string dirPath = fullPathTemp.Substring(0, fullPathTemp.LastIndexOf("\\"));
+						string dirPath = Path.GetDirectoryName(fullPathTemp);
 						if(!Directory.Exists(dirPath)) //Ensure the directory exists (enumerations don't replicate folders)
 						{
 							Directory.CreateDirectory(dirPath);
@@ -256,6 +282,7 @@ namespace GarlaZa.Modules.Replication
                         // the final move only happens after a complete transfer.
                         if (File.Exists(fullPathTemp)) //This would fail if IOExceptions occured
                         {
+                            IgnoreOwnMove(WatcherChangeTypes.Created, fullPath);
                             File.Move(fullPathTemp, fullPath);
                         }
 					}
@@ -264,6 +291,7 @@ namespace GarlaZa.Modules.Replication
 						// The directory is created under the staging name and then moved, so the
 						// watchers see it appear under its real name in one step.
 						Directory.CreateDirectory(fullPathTemp);
+						IgnoreOwnMove(WatcherChangeTypes.Created, fullPath);
 						Directory.Move(fullPathTemp, fullPath);
 					}
 				}
@@ -271,6 +299,7 @@ namespace GarlaZa.Modules.Replication
 				{
 					if(Directory.Exists(fullPath))
 					{
+						IgnoreOwnMove(WatcherChangeTypes.Deleted, fullPath);
 						do
 						{
 							try
@@ -298,6 +327,7 @@ namespace GarlaZa.Modules.Replication
 					}
 					else if(File.Exists(fullPath))
 					{
+						IgnoreOwnMove(WatcherChangeTypes.Deleted, fullPath);
 						do
 						{
 							try
@@ -351,11 +381,15 @@ namespace GarlaZa.Modules.Replication
 					// repeated or stale rename request does nothing.
 					if(File.Exists(fullPathOld) && !File.Exists(fullPathNew))
 					{
+						IgnoreOwnMove(WatcherChangeTypes.Deleted, fullPathOld);
+						IgnoreOwnMove(WatcherChangeTypes.Created, fullPathNew);
 						File.Move(fullPathOld, fullPathTemp);
 						File.Move(fullPathTemp, fullPathNew);
 					}
 				} //A directory - move it
 				else if(Directory.Exists(fullPathOld) && !Directory.Exists(fullPathNew)) {
+					IgnoreOwnMove(WatcherChangeTypes.Deleted, fullPathOld);
+					IgnoreOwnMove(WatcherChangeTypes.Created, fullPathNew);
 					Directory.Move(fullPathOld, fullPathTemp);
 					Directory.Move(fullPathTemp, fullPathNew);
 				}
@@ -399,6 +433,10 @@ namespace GarlaZa.Modules.Replication
 			if(e.FullPath.IndexOf(TEMP_FILEEXT) > -1)
 			{
 				return; //Refuse to put this into the bloody queue
+			}
+			if(RemoveLoopBackIgnore(e.ChangeType + "|" + e.FullPath))
+			{
+				return; //This module's own move (see IgnoreOwnMove)
 			}
 			
 			//Filter out events on accessed attributes and file attribute checks - all notFound
@@ -444,6 +482,8 @@ namespace GarlaZa.Modules.Replication
 			// A request already waiting is not queued twice, as judged by FileReplicationRequest's
 			// own equality.
 			if(!m_requestQueue.Contains(request)) m_requestQueue.Enqueue(request);
+			// A folder that appears with content (moved in, or renamed under Mono) brings its files.
+			if(act == FileRequestAction.Create && fType == GarlaZa.Services.Replication.Shared.FileType.Directory) EnqueueRecursiveFileRequests(section, new DirectoryInfo(e.FullPath));
 			if(m_requestQueue.Count > 0)
 			{
 				m_queueEvent.Set();

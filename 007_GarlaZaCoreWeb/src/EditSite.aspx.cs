@@ -6,6 +6,7 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 
 using GarlaZa.Core;
+using GarlaZa.Core.Modules;
 using GarlaZa.Core.Modules.Security;
 using GarlaZa.Security;
 using GarlaZa.Core.Globalization;

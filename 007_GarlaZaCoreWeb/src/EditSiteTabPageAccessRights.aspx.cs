@@ -664,7 +664,7 @@ namespace GarlaZa.Core.Web
             TableCell newTableCell = new TableCell();
 
             Image pixelImage = new Image();
-            pixelImage.ImageUrl = "images/pixel.gif";
+            pixelImage.ImageUrl = "../images/pixel.gif";
             pixelImage.Height = Unit.Pixel(1);
             pixelImage.Width = width;
 

@@ -55,7 +55,7 @@ namespace GarlaZa.Core.Web
         {
             // Check authentication:
             IUser user = null;
-            bool authenticates = Settings.DefaultSecurity.AuthenticateUser(textBoxUserName.Text, textBoxPassword.Text, ref user);
+            bool authenticates = Settings.DefaultSecurity.AuthenticateUser(textBoxUserName.Text, textBoxPassword.Text, out user);
             if (authenticates)
             {
                 authenticates = user.TotalAdministrativeAccessRights.GarlaZa;

@@ -96,7 +96,8 @@ namespace GarlaZa.Core.Web.Authorization
 			user.GivenName = "";
 			user.SurName = "";
 			user.EMail = email;
-			user.BirthDate = DateTime.MinValue;
+			user.Alias = username;
+			user.BirthDate = new DateTime(1900, 1, 1);
 			user.Culture = CultureInfo.CurrentUICulture;
 
 			status = MembershipCreateStatus.Success;

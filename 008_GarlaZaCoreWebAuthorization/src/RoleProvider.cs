@@ -216,7 +216,7 @@ namespace GarlaZa.Core.Web.Authorization
 				IGroup group = GetGarlaZaGroupByRoleName(roleName);
 				if (group != null)
 				{
-					groupHash.Add(group, null);
+					groupHash.Add(group.ID, null);
 				}
 			}
 			foreach (string userName in usernames)
@@ -227,7 +227,7 @@ namespace GarlaZa.Core.Web.Authorization
 					GroupCollection groups = user.Groups;
 					for (int i = groups.Count - 1; i >= 0; i--)
 					{
-						if (groupHash.ContainsKey(groups[i]))
+						if (groupHash.ContainsKey(groups[i].ID))
 						{
 							groups.RemoveAt(i);
 						}

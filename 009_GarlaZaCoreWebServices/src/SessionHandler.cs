@@ -68,6 +68,7 @@ namespace GarlaZa.Core.Web.Services {
 		/// <include file='Include/GarlaZa/Web/Services/SessionHandler.xml' path='Suite/GarlaZa/Web/Services/SessionHandler[@name="RemoveSession"]/*' />
 		public static void RemoveSession(Guid sessionKey) {
 			IUser user = GetSessionUser(sessionKey);
+			Data.IntegrationFactory.RemoveSession(sessionKey);
 			Cache.CacheHandler.RemoveCachedObject(new string[]{IntegrationService.Instance.UniqueName, CACHE_KEY_SESSION_USER, sessionKey.ToString()});
 			if (user != null) {
 				Cache.CacheHandler.RemoveCachedObject(new string[]{IntegrationService.Instance.UniqueName, CACHE_KEY_USER_SESSION, user.ID.ToString()});

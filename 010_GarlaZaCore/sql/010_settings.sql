@@ -1,4 +1,8 @@
 -- Settings of GarlaZa.Core.Settings (GetSetting, SetSetting, RemoveSetting).
+DROP PROCEDURE IF EXISTS spGarlaZaGetSetting;
+DROP PROCEDURE IF EXISTS spGarlaZaSetSetting;
+DROP PROCEDURE IF EXISTS spGarlaZaRemoveSetting;
+DROP TABLE IF EXISTS tblGarlaZaSetting;
 CREATE TABLE tblGarlaZaSetting (
     SettingKey VARCHAR(255) NOT NULL PRIMARY KEY,
     SettingValue TEXT NOT NULL

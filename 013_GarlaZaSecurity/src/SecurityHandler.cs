@@ -600,7 +600,7 @@ namespace GarlaZa.Security
 
         protected virtual int CalculateSiteAccessLevel(ISiteAccessRights accessRights)
         {
-            return this.CalculateSiteAccessLevel(accessRights);
+            return SecurityFactory.CalculateSiteAccessLevel(accessRights);
         }
 		
         protected virtual int CalculateModuleAccessLevel(IModuleAccessRights accessRights)

@@ -11,6 +11,8 @@ using GarlaZa.Core.Modules.Security;
 
 using CultureInfo=System.Globalization.CultureInfo;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("GarlaZa.Security.Internal")]
+
 namespace GarlaZa.Security
 {
 	[Serializable()]

@@ -5,6 +5,8 @@ using System.Threading;
 using System.Text;
 using System.Diagnostics;
 using System.Collections;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Channels.Tcp;
 
 using GarlaZa.Services.Replication.Shared;
 using GarlaZa.Services.Replication.Shared.Modules;
@@ -245,6 +247,24 @@ namespace GarlaZa.Services.Replication.Subscriber
 			{
 				return m_retrying;
 			}
+		}
+
+		/// <summary>
+		/// Reaches the replication service over .NET Remoting and subscribes to it; the service
+		/// calls the subscriber back on a channel of its own.
+		/// </summary>
+		public ISubscriber StartFileReplication(FileReplicationSettings settings)
+		{
+			m_fileReplicationSettings = settings;
+			ChannelServices.RegisterChannel(new TcpChannel(0), false);
+			m_requestHandler = (IRequestHandler)Activator.GetObject(typeof(IRequestHandler), "tcp://" + settings.ServerAddress + ":" + settings.ServerPort + "/RequestHandler");
+			ReplicationSubscriber subscriber = new ReplicationSubscriber(settings.SubscriberName, settings.InstanceName);
+			subscriber.FileReplicationNotification           += new FileReplicationEventHandler(HandleFileReplicationNotification);
+			subscriber.FileRenameNotification                += new FileRenameEventHandler(HandleFileRenameNotification);
+			subscriber.CacheReplicationNotification          += new CacheReplicationEventHandler(HandleCacheReplicationNotification);
+			subscriber.ProtocolObjectReplicationNotification += new ProtocolObjectReplicationEventHandler(HandleProtocolObjectNotification);
+			m_subscriber = subscriber;
+			return Subscribe();
 		}
 
 		public ISubscriber Subscribe()

@@ -12,6 +12,18 @@ namespace GarlaZa.Tests.Core
         }
 
         [Fact]
+        public void RunInTransactionCommits()
+        {
+            string key = "tx-" + Guid.NewGuid();
+            DatabaseHandler.RunInTransaction(delegate {
+                DatabaseHandler.ExecuteNonQuery(true, "spGarlaZaSetSetting", key, "x");
+            });
+            Assert.False(DatabaseHandler.InTransaction);
+            Assert.Equal("x", DatabaseHandler.GetScalar("spGarlaZaGetSetting", key));
+            DatabaseHandler.ExecuteNonQuery("spGarlaZaRemoveSetting", key);
+        }
+
+        [Fact]
         public void RunInTransactionRollsBackOnException()
         {
             DatabaseHandler.ExecuteNonQuery("spGarlaZaRemoveSetting", "tx-test");

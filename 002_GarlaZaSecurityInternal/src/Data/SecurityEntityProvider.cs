@@ -8,8 +8,6 @@ namespace GarlaZa.Security.Internal.Data
 {
     using Core.Data;
     using Core.Modules.Security;
-    using Core.Modules.Security.Authorization;
-    using Core.Modules.Security.Authentication;
 
     /// <summary>
     /// Maps data reader rows to internal User and Group instances, and maps ids through the
@@ -62,12 +60,12 @@ namespace GarlaZa.Security.Internal.Data
         {
             if (type == typeof(User) || type == typeof(IUser))
             {
-                return SecurityHandler.GetSecurityHandlerInstance().GetUser(id);
+                return Internal.SecurityHandler.GetSecurityHandlerInstance().GetUser(id);
             }
             else
             if (type == typeof(Group) || type == typeof(IGroup))
             {
-                return SecurityHandler.GetSecurityHandlerInstance().GetGroup(id);
+                return Internal.SecurityHandler.GetSecurityHandlerInstance().GetGroup(id);
             }
             else
             {

@@ -392,7 +392,7 @@ namespace GarlaZa.Security.Internal.Data {
 
 		#region Public Methods - Changes
 
-		internal static Group AddGroup(Group group, global::GarlaZa.Security.SecurityHandler securityHandler) {
+		internal static Group AddGroup(Group group, SecurityHandler securityHandler) {
 			// Unlike the remove and update methods, this method never calls BeginTransaction. It
 			// relies on the GetScalar call with a true first argument to open the transaction that
 			// Commit or Rollback later ends.
@@ -457,7 +457,7 @@ namespace GarlaZa.Security.Internal.Data {
 			}
 		}
 
-		internal static User AddUser(User user, global::GarlaZa.Security.SecurityHandler securityHandler) {
+		internal static User AddUser(User user, SecurityHandler securityHandler) {
 			Boolean inTransaction = DatabaseHandler.InTransaction;
 			Int32 userId;
 
@@ -504,7 +504,7 @@ namespace GarlaZa.Security.Internal.Data {
 			}
 		}
 
-		internal static void RemoveGroup(Group group, global::GarlaZa.Security.SecurityHandler securityHandler) {
+		internal static void RemoveGroup(Group group, SecurityHandler securityHandler) {
 			Boolean inTransaction = DatabaseHandler.InTransaction;
 
 			try {
@@ -551,7 +551,7 @@ namespace GarlaZa.Security.Internal.Data {
 			}
 		}
 
-		internal static void RemoveUser(User user, Boolean permanent, global::GarlaZa.Security.SecurityHandler securityHandler) {
+		internal static void RemoveUser(User user, Boolean permanent, SecurityHandler securityHandler) {
 			Boolean inTransaction = DatabaseHandler.InTransaction;
 
 			try {
@@ -590,7 +590,7 @@ namespace GarlaZa.Security.Internal.Data {
 			}
 		}
 
-		internal static void UpdateGroup(Group group, global::GarlaZa.Security.SecurityHandler securityHandler) {
+		internal static void UpdateGroup(Group group, SecurityHandler securityHandler) {
 			Boolean inTransaction = DatabaseHandler.InTransaction;
 
 			try {
@@ -675,7 +675,7 @@ namespace GarlaZa.Security.Internal.Data {
 			}
 		}
 
-		internal static void UpdateUser(User user, global::GarlaZa.Security.SecurityHandler securityHandler) {
+		internal static void UpdateUser(User user, SecurityHandler securityHandler) {
 			Boolean inTransaction = DatabaseHandler.InTransaction;
 			// The pre-update user is read outside the try block. If this read fails, no rollback
 			// is attempted.

@@ -8,6 +8,7 @@ namespace GarlaZa.Core.Web.Security
 	using System.Web.UI.WebControls;
 	using GarlaZa.Core.Globalization;
 	using GarlaZa.Security;
+	using Settings = GarlaZa.Core.Settings;
 
 	public class SearchGroupsAndUsers : System.Web.UI.Page
 	{
@@ -184,6 +185,7 @@ namespace GarlaZa.Core.Web.Security
 						remove.Width = Unit.Pixel(16);
 						remove.Height = Unit.Pixel(16);
 						remove.CommandName = "RemoveGroup";
+						remove.ID = "RemoveGroup" + group.ID;
 						remove.CommandArgument = "" + group.ID + "";
 						remove.Command += new CommandEventHandler(this.remove_Command);
 
@@ -283,6 +285,7 @@ namespace GarlaZa.Core.Web.Security
 						remove.Width = Unit.Pixel(16);
 						remove.Height = Unit.Pixel(16);
 						remove.CommandName = "RemoveUser";
+						remove.ID = "RemoveUser" + user.ID;
 						remove.CommandArgument = "" + user.ID + "";
 						remove.Command += new CommandEventHandler(this.remove_Command);
 

@@ -78,6 +78,7 @@ namespace GarlaZa.Core.Web.Services.Security {
 			}
 			IUser newUser = Settings.DefaultSecurity.NewUser;
 			newUser.UserName = user.UserName;
+			newUser.Alias = user.UserName;
 			newUser.PassWord = user.Password;
 			newUser.EMail = user.EMail;
 			newUser.GivenName = user.GivenName;

@@ -370,9 +370,9 @@ namespace GarlaZa.Core.Modules.Security
 	}
 
     /// <summary>
-    /// Plain is the zero value, so an unset format reads as Plain.
+    /// Cleartext is the zero value, so an unset format reads as Cleartext.
     /// </summary>
-    public enum PasswordProviderFormat { Plain = 0, Hashed, Encrypted }
+    public enum PasswordProviderFormat { Cleartext = 0, Hashed, Encrypted }
 
     /// <summary>
     /// Handlers receive the ISecurityHandler itself as sender, not object, and can call back into

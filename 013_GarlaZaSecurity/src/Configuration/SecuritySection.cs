@@ -13,7 +13,7 @@ namespace GarlaZa.Security.Configuration
 			}
 		}
 
-		[ConfigurationProperty("defaultPasswordProviderType",IsRequired = false, DefaultValue = "GarlaZa.Security.ClearTextPasswordProvider, GarlaZa.Security")]
+		[ConfigurationProperty("defaultPasswordProviderType",IsRequired = false, DefaultValue = "GarlaZa.Security.CleartextPasswordProvider, GarlaZa.Security")]
 		public string DefaultPasswordProviderType
 		{
 			get

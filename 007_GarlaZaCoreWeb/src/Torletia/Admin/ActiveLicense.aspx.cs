@@ -7,6 +7,7 @@ namespace GarlaZa.Core.Web.Torletia.Admin
 	using GarlaZa.Core.Licensing;
 	using GarlaZa.Core.Modules;
 	using GarlaZa.Security;
+	using Settings = GarlaZa.Core.Settings;
 	using GarlaZa.Core.Modules.Security;
 
 	public class ActiveLicense : System.Web.UI.Page

@@ -1,0 +1,1 @@
+<%@ Application Language="C#" Inherits="GarlaZa.Core.Web.Global" %>

@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" Class="GarlaZa.Core.Web.Services.Security.SecurityService, GarlaZa.Core.Web.Services" %>

@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" Class="GarlaZa.Core.Web.Services.SiteService, GarlaZa.Core.Web.Services" %>

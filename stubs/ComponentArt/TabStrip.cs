@@ -1,0 +1,90 @@
+// Stand-in for the vendor's GarlaZa.Core.ComponentArt.Web.UI.TabStrip, TabStripTab, MultiPage and
+// PageView (007 EditSite.aspx, EditGlobalization.aspx). Markup:
+//   <ca:TabStrip ID="tabStripTabs" runat="server" MultiPageId="multiPageTabs">
+//     <ca:TabStripTab ID="tab1" runat="server" PageViewId="pageView1" /> ...</ca:TabStrip>
+//   <ca:MultiPage ID="multiPageTabs" runat="server">
+//     <ca:PageView ID="pageView1" runat="server">...</ca:PageView> ...</ca:MultiPage>
+// A tab shows its page view and hides the others in the browser; every page view is in the form.
+using System.Collections.Generic;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+
+namespace GarlaZa.Core.ComponentArt.Web.UI
+{
+	/// <summary>The tabs written inside it, in a row.</summary>
+	[ParseChildren(false), PersistChildren(true)]
+	public class TabStrip : WebControl
+	{
+		public TabStrip() : base(HtmlTextWriterTag.Div) { }
+
+		public string MultiPageId { get; set; }
+
+		public List<TabStripTab> Tabs
+		{
+			get
+			{
+				List<TabStripTab> tabs = new List<TabStripTab>();
+				foreach (Control control in Controls)
+					if (control is TabStripTab)
+						tabs.Add((TabStripTab)control);
+				return tabs;
+			}
+		}
+	}
+
+	/// <summary>A link that shows the page view named by PageViewId; plain text when disabled.</summary>
+	public class TabStripTab : WebControl
+	{
+		public TabStripTab() : base(HtmlTextWriterTag.Span) { }
+
+		public string Text { get; set; }
+
+		public string PageViewId { get; set; }
+
+		protected override void RenderContents(HtmlTextWriter writer)
+		{
+			TabStrip strip = (TabStrip)Parent;
+			Control multiPage = strip.NamingContainer.FindControl(strip.MultiPageId);
+			Control pageView = NamingContainer.FindControl(PageViewId);
+			if (!Enabled || multiPage == null || pageView == null)
+			{
+				writer.WriteEncodedText(Text);
+				return;
+			}
+			writer.AddAttribute(HtmlTextWriterAttribute.Href, "#");
+			writer.AddAttribute(HtmlTextWriterAttribute.Onclick, "var m=document.getElementById('" + multiPage.ClientID
+				+ "');for(var v=m.firstChild;v;v=v.nextSibling)if(v.style)v.style.display=(v.id=='" + pageView.ClientID + "'?'':'none');return false;");
+			writer.RenderBeginTag(HtmlTextWriterTag.A);
+			writer.WriteEncodedText(Text);
+			writer.RenderEndTag();
+		}
+	}
+
+	/// <summary>The page views written inside it; the one at SelectedIndex shows first.</summary>
+	[ParseChildren(false), PersistChildren(true)]
+	public class MultiPage : WebControl
+	{
+		public MultiPage() : base(HtmlTextWriterTag.Div) { }
+
+		public int SelectedIndex { get; set; }
+
+		protected override void RenderContents(HtmlTextWriter writer)
+		{
+			int index = 0;
+			foreach (Control control in Controls)
+			{
+				if (control is PageView)
+				{
+					if (index++ != SelectedIndex)
+						((PageView)control).Style["display"] = "none";
+					control.RenderControl(writer);
+				}
+			}
+		}
+	}
+
+	/// <summary>One page: its markup in a div.</summary>
+	public class PageView : Panel
+	{
+	}
+}

@@ -1,0 +1,199 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Web;
+using GarlaZa.Core;
+using GarlaZa.Core.Cache;
+using GarlaZa.Core.Data;
+using GarlaZa.Tests.Web;
+using Xunit;
+
+namespace GarlaZa.Tests.Replication
+{
+    /// <summary>
+    /// Probe.ashx of a site copy: ?get=KEY and ?set=KEY&amp;value=V go to Settings inside that
+    /// instance; ?removals=KEY counts the RemovedCache events of that setting's cache key there.
+    /// </summary>
+    public class ProbeHandler : IHttpHandler
+    {
+        private static readonly Dictionary<string, int> s_removals = new Dictionary<string, int>();
+
+        static ProbeHandler()
+        {
+            CacheHandler.RemovedCache += delegate(string key, object value, System.Web.Caching.CacheItemRemovedReason reason)
+            {
+                lock (s_removals) s_removals[key] = (s_removals.ContainsKey(key) ? s_removals[key] : 0) + 1;
+            };
+        }
+
+        public bool IsReusable
+        {
+            get { return true; }
+        }
+
+        public void ProcessRequest(HttpContext context)
+        {
+            string get = context.Request["get"], set = context.Request["set"], removals = context.Request["removals"];
+            if (set != null)
+                Settings.SetSetting(set, context.Request["value"]);
+            if (get != null)
+                context.Response.Write(Settings.GetSetting(get));
+            if (removals != null)
+                lock (s_removals) context.Response.Write(s_removals.ContainsKey(ReplicationSites.Key(removals)) ? s_removals[ReplicationSites.Key(removals)] : 0);
+        }
+    }
+
+    /// <summary>
+    /// Two copies of site/ (A and B) sharing the database, whose Replication.config give each its own
+    /// name, crossed UDP ports on 127.0.0.1, a section folder "files" and the replication service on
+    /// ServicePort, which is not running when they start (StartService starts the stand-in).
+    /// </summary>
+    public class ReplicationSites : IDisposable
+    {
+        public readonly SiteHost A, B;
+        public readonly string NameB = "B-" + Guid.NewGuid().ToString("N");
+        public readonly int PortB;
+        private readonly int m_servicePort = FreePort(SocketType.Stream, ProtocolType.Tcp);
+        private Process m_service;
+
+        public ReplicationSites()
+        {
+            TestEnvironment.Init();
+            int portA = FreePort(SocketType.Dgram, ProtocolType.Udp);
+            PortB = FreePort(SocketType.Dgram, ProtocolType.Udp);
+            A = Copy("A-" + Guid.NewGuid().ToString("N"), portA, PortB);
+            B = Copy(NameB, PortB, portA);
+            A.Start();
+            B.Start();
+        }
+
+        public static string Key(string setting)
+        {
+            return CacheHandler.GenerateCacheKey("GarlaZa", "setting", setting);
+        }
+
+        public static string Get(SiteHost site, string query)
+        {
+            return site.Browser().Get("Probe.ashx?" + query).Html;
+        }
+
+        public void StartService()
+        {
+            ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + typeof(ReplicationService.RequestHandler).Assembly.Location + "\" " + m_servicePort);
+            info.UseShellExecute = false;
+            info.RedirectStandardOutput = true;
+            m_service = Process.Start(info);
+        }
+
+        public string ServiceOut() { if (m_service == null) return "not started"; m_service.Kill(); return m_service.StandardOutput.ReadToEnd(); }
+        public void Dispose()
+        {
+            A.Dispose();
+            B.Dispose();
+            if (m_service != null)
+                try { m_service.Kill(); } catch {}
+        }
+
+        private SiteHost Copy(string name, int port, int alternatePort)
+        {
+            SiteHost site = new SiteHost();
+            Directory.CreateDirectory(Path.Combine(site.Root, "files"));
+            site.WriteFile("Probe.ashx", "<%@ WebHandler Language=\"C#\" Class=\"" + typeof(ProbeHandler).FullName + "\" %>\n");
+            site.WriteFile("Torletia/Modules/Replication/Replication.config", "<SettingsData><Subscriber><Name>" + name
+                + "</Name><Instance>i1</Instance><Port>" + port + "</Port><AlternatePort>" + alternatePort
+                + "</AlternatePort><BroadcastAddress>127.0.0.1</BroadcastAddress><ServerAddress>127.0.0.1</ServerAddress><ServerPort>"
+                + m_servicePort + "</ServerPort></Subscriber><Section><Name>files</Name><Path>" + Path.Combine(site.Root, "files")
+                + "</Path></Section></SettingsData>");
+            return site;
+        }
+
+        private static int FreePort(SocketType type, ProtocolType protocol)
+        {
+            using (Socket socket = new Socket(AddressFamily.InterNetwork, type, protocol))
+            {
+                socket.Bind(new IPEndPoint(IPAddress.Loopback, 0));
+                return ((IPEndPoint)socket.LocalEndPoint).Port;
+            }
+        }
+    }
+
+    public class ReplicationTests : IClassFixture<ReplicationSites>
+    {
+        private readonly ReplicationSites m_sites;
+
+        public ReplicationTests(ReplicationSites sites)
+        {
+            m_sites = sites;
+        }
+
+        private void Eventually(Func<bool> condition, string what)
+        {
+            for (DateTime until = DateTime.Now.AddSeconds(60); !condition(); Thread.Sleep(200))
+                if (DateTime.Now > until) { File.WriteAllText("/tmp/replog.txt", Dump(m_sites.A) + "\n=====B\n" + Dump(m_sites.B) + "\n=====service\n" + m_sites.ServiceOut()); Assert.True(false, what); }
+        }
+        static string Dump(SiteHost s) { var sb = new StringBuilder(); string d = Path.Combine(s.Root, "..", ".run", "eventlog"); if (Directory.Exists(d)) foreach (var f in Directory.GetFiles(d, "*.log", SearchOption.AllDirectories)) { sb.AppendLine(f + " " + File.GetLastWriteTime(f).ToString("HH:mm:ss.fff") + ": " + File.ReadAllText(f).Replace("\0", "")); } return sb.ToString() + "\nLOG:" + s.Log; }
+
+        [Fact]
+        public void SettingChangedOnAIsDroppedFromBsCacheAndNotSentBack()
+        {
+            string key = "replication-" + Guid.NewGuid();
+            Assert.Equal("one", ReplicationSites.Get(m_sites.A, "set=" + key + "&value=one&get=" + key));
+            Assert.Equal("one", ReplicationSites.Get(m_sites.B, "get=" + key));
+            Assert.Equal("two", ReplicationSites.Get(m_sites.A, "set=" + key + "&value=two&get=" + key));
+            Eventually(() => ReplicationSites.Get(m_sites.B, "get=" + key) == "two", "B still has the old value");
+            Thread.Sleep(1000);
+            Assert.Equal("2", ReplicationSites.Get(m_sites.A, "removals=" + key));
+        }
+
+        [Fact]
+        public void DatagramThatIsNoCacheRequestOrCarriesTheReceiversNameIsIgnored()
+        {
+            string key = "replication-" + Guid.NewGuid();
+            DatabaseHandler.ExecuteNonQuery("spGarlaZaSetSetting", key, "one");
+            Assert.Equal("one", ReplicationSites.Get(m_sites.B, "get=" + key));
+            DatabaseHandler.ExecuteNonQuery("spGarlaZaSetSetting", key, "two");
+            using (UdpClient udp = new UdpClient())
+            {
+                foreach (string datagram in new[] { "hello" + Environment.NewLine + ReplicationSites.Key(key), "CRQ10 " + m_sites.NameB + Environment.NewLine + ReplicationSites.Key(key) })
+                    udp.Send(Encoding.UTF8.GetBytes(datagram), Encoding.UTF8.GetByteCount(datagram), "127.0.0.1", m_sites.PortB);
+                Thread.Sleep(1000);
+                Assert.Equal("one", ReplicationSites.Get(m_sites.B, "get=" + key));
+                string valid = "CRQ10 other" + Environment.NewLine + ReplicationSites.Key(key);
+                udp.Send(Encoding.UTF8.GetBytes(valid), Encoding.UTF8.GetByteCount(valid), "127.0.0.1", m_sites.PortB);
+            }
+            Eventually(() => ReplicationSites.Get(m_sites.B, "get=" + key) == "two", "B did not take the valid datagram");
+        }
+
+        [Fact]
+        public void FileQueuedWhileTheServiceIsDownThenEachChangeOnAFollowOnB()
+        {
+            string a = Path.Combine(m_sites.A.Root, "files"), b = Path.Combine(m_sites.B.Root, "files");
+            File.WriteAllText(Path.Combine(a, "queued.txt"), "queued");
+            Thread.Sleep(3000);
+            Assert.False(File.Exists(Path.Combine(b, "queued.txt")));
+            m_sites.StartService();
+            Eventually(() => File.Exists(Path.Combine(b, "queued.txt")) && File.ReadAllText(Path.Combine(b, "queued.txt")) == "queued", "the queued file did not arrive");
+
+            File.WriteAllText(Path.Combine(a, "new.txt"), "one");
+            Eventually(() => File.Exists(Path.Combine(b, "new.txt")) && File.ReadAllText(Path.Combine(b, "new.txt")) == "one", "the new file did not arrive");
+            File.WriteAllText(Path.Combine(a, "new.txt"), "two");
+            Eventually(() => File.ReadAllText(Path.Combine(b, "new.txt")) == "two", "the change did not arrive");
+            File.Move(Path.Combine(a, "new.txt"), Path.Combine(a, "renamed.txt"));
+            Eventually(() => File.Exists(Path.Combine(b, "renamed.txt")) && !File.Exists(Path.Combine(b, "new.txt")), "the rename did not arrive");
+            File.Delete(Path.Combine(a, "renamed.txt"));
+            Eventually(() => !File.Exists(Path.Combine(b, "renamed.txt")), "the deletion did not arrive");
+            Directory.CreateDirectory(Path.Combine(a, "dir"));
+            File.WriteAllText(Path.Combine(a, "dir", "inner.txt"), "inner");
+            Eventually(() => File.Exists(Path.Combine(b, "dir", "inner.txt")), "the new folder did not arrive");
+            Directory.Move(Path.Combine(a, "dir"), Path.Combine(a, "moved"));
+            Eventually(() => File.Exists(Path.Combine(b, "moved", "inner.txt")) && !Directory.Exists(Path.Combine(b, "dir")), "the folder's rename did not arrive");
+            Assert.Equal(new[] { "moved", "queued.txt" }, Directory.GetFileSystemEntries(a).Select(Path.GetFileName).OrderBy(n => n));
+        }
+    }
+}
