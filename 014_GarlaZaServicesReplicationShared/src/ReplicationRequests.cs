@@ -46,8 +46,9 @@ namespace GarlaZa.Services.Replication.Shared
 
 	/// <summary>
 	/// A file or directory of a section created, changed or deleted on one subscriber. A file's
-	/// content is read from the sending subscriber's section when the request leaves it, and travels
-	/// with the request. Two requests are equal when section, path, action and type are.
+	/// content is read from the section each time the request leaves a subscriber that holds the
+	/// section, and travels with the request. Two requests are equal when section, path, action and
+	/// type are.
 	/// </summary>
 	[Serializable]
 	public class FileReplicationRequest : IReplicationRequest
@@ -78,9 +79,10 @@ namespace GarlaZa.Services.Replication.Shared
 		private void ReadContent(StreamingContext context)
 		{
 			string root = SectionSettings.GetSectionPath(m_section);
-			if (m_content == null && m_action == FileRequestAction.Create && m_fileType == FileType.File && root != null && File.Exists(Path.Combine(root, m_filePath)))
+			if (root != null && m_action == FileRequestAction.Create && m_fileType == FileType.File)
 			{
-				m_content = File.ReadAllBytes(Path.Combine(root, m_filePath));
+				string path = Path.Combine(root, m_filePath);
+				m_content = File.Exists(path) ? File.ReadAllBytes(path) : null;
 			}
 		}
 

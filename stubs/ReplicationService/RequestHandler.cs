@@ -101,6 +101,8 @@ namespace ReplicationService
 
 		public void EndSubscription()
 		{
+			// The call carries no caller: a subscriber that has gone is found away when a request
+			// cannot be handed to it.
 		}
 
 		public IReplicationRequest[] GetMissedReplicationRequests()
@@ -139,22 +141,22 @@ namespace ReplicationService
 			{
 				string sender = request is FileReplicationRequest ? ((FileReplicationRequest)request).SubscriberName + "/" + ((FileReplicationRequest)request).SubscriberInstance
 					: request is FileRenameRequest ? ((FileRenameRequest)request).SubscriberName + "/" + ((FileRenameRequest)request).SubscriberInstance : null;
-				List<KeyValuePair<string, ISubscriber>> subscribers;
+				List<KeyValuePair<string, ISubscriber>> subscribers = new List<KeyValuePair<string, ISubscriber>>();
 				lock (this)
 				{
-					subscribers = new List<KeyValuePair<string, ISubscriber>>(m_subscribers);
-					foreach (string key in m_kept.Keys)
+					foreach (KeyValuePair<string, ISubscriber> subscriber in m_subscribers)
 					{
-						if (key != sender && request is IReplicationRequest)
-							m_kept[key].Add((IReplicationRequest)request);
+						if (subscriber.Key != sender && !m_kept.ContainsKey(subscriber.Key))
+							subscribers.Add(subscriber);
+					}
+					foreach (KeyValuePair<string, List<IReplicationRequest>> kept in m_kept)
+					{
+						if (kept.Key != sender && request is IReplicationRequest)
+							kept.Value.Add((IReplicationRequest)request);
 					}
 				}
 				foreach (KeyValuePair<string, ISubscriber> subscriber in subscribers)
 				{
-					if (subscriber.Key == sender || m_kept.ContainsKey(subscriber.Key))
-					{
-						continue;
-					}
 					try
 					{
 						if (request is FileReplicationRequest)

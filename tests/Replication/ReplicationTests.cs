@@ -51,13 +51,14 @@ namespace GarlaZa.Tests.Replication
 
     /// <summary>
     /// Two copies of site/ (A and B) sharing the database, whose Replication.config give each its own
-    /// name, crossed UDP ports on 127.0.0.1, a section folder "files" and the replication service on
-    /// ServicePort, which is not running when they start (StartService starts the stand-in).
+    /// name, crossed UDP ports on 127.0.0.1, a section folder "files" and the replication service,
+    /// which is not running when they start (StartService starts the stand-in, which keeps requests
+    /// for both until they subscribe).
     /// </summary>
     public class ReplicationSites : IDisposable
     {
         public readonly SiteHost A, B;
-        public readonly string NameB = "B-" + Guid.NewGuid().ToString("N");
+        public readonly string NameA = "A-" + Guid.NewGuid().ToString("N"), NameB = "B-" + Guid.NewGuid().ToString("N");
         public readonly int PortB;
         private readonly int m_servicePort = FreePort(SocketType.Stream, ProtocolType.Tcp);
         private Process m_service;
@@ -67,7 +68,7 @@ namespace GarlaZa.Tests.Replication
             TestEnvironment.Init();
             int portA = FreePort(SocketType.Dgram, ProtocolType.Udp);
             PortB = FreePort(SocketType.Dgram, ProtocolType.Udp);
-            A = Copy("A-" + Guid.NewGuid().ToString("N"), portA, PortB);
+            A = Copy(NameA, portA, PortB);
             B = Copy(NameB, PortB, portA);
             A.Start();
             B.Start();
@@ -85,19 +86,19 @@ namespace GarlaZa.Tests.Replication
 
         public void StartService()
         {
-            ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + typeof(ReplicationService.RequestHandler).Assembly.Location + "\" " + m_servicePort);
+            ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + typeof(ReplicationService.RequestHandler).Assembly.Location + "\" " + m_servicePort + " " + NameA + "/i1 " + NameB + "/i1");
             info.UseShellExecute = false;
             info.RedirectStandardOutput = true;
             m_service = Process.Start(info);
+            m_service.BeginOutputReadLine();
         }
 
-        public string ServiceOut() { if (m_service == null) return "not started"; m_service.Kill(); return m_service.StandardOutput.ReadToEnd(); }
         public void Dispose()
         {
             A.Dispose();
             B.Dispose();
             if (m_service != null)
-                try { m_service.Kill(); } catch {}
+                m_service.Kill();
         }
 
         private SiteHost Copy(string name, int port, int alternatePort)
@@ -132,12 +133,11 @@ namespace GarlaZa.Tests.Replication
             m_sites = sites;
         }
 
-        private void Eventually(Func<bool> condition, string what)
+        private static void Eventually(Func<bool> condition, string what)
         {
             for (DateTime until = DateTime.Now.AddSeconds(60); !condition(); Thread.Sleep(200))
-                if (DateTime.Now > until) { File.WriteAllText("/tmp/replog.txt", Dump(m_sites.A) + "\n=====B\n" + Dump(m_sites.B) + "\n=====service\n" + m_sites.ServiceOut()); Assert.True(false, what); }
+                Assert.True(DateTime.Now < until, what);
         }
-        static string Dump(SiteHost s) { var sb = new StringBuilder(); string d = Path.Combine(s.Root, "..", ".run", "eventlog"); if (Directory.Exists(d)) foreach (var f in Directory.GetFiles(d, "*.log", SearchOption.AllDirectories)) { sb.AppendLine(f + " " + File.GetLastWriteTime(f).ToString("HH:mm:ss.fff") + ": " + File.ReadAllText(f).Replace("\0", "")); } return sb.ToString() + "\nLOG:" + s.Log; }
 
         [Fact]
         public void SettingChangedOnAIsDroppedFromBsCacheAndNotSentBack()
@@ -170,6 +170,32 @@ namespace GarlaZa.Tests.Replication
             Eventually(() => ReplicationSites.Get(m_sites.B, "get=" + key) == "two", "B did not take the valid datagram");
         }
 
+        /// <summary>
+        /// Writes as editors do, the content first and then a rename into place: under Mono, opening
+        /// a file for write (ProcessQueue's readiness test) does not wait for another process's writer.
+        /// </summary>
+        private static void Write(string path, string text)
+        {
+            string staged = Path.GetTempFileName();
+            File.WriteAllText(staged, text);
+            if (File.Exists(path))
+                File.Replace(staged, path, null);
+            else
+                File.Move(staged, path);
+        }
+
+        private static string Read(string path)
+        {
+            try
+            {
+                return File.ReadAllText(path);
+            }
+            catch (IOException)
+            {
+                return null;
+            }
+        }
+
         [Fact]
         public void FileQueuedWhileTheServiceIsDownThenEachChangeOnAFollowOnB()
         {
@@ -178,21 +204,21 @@ namespace GarlaZa.Tests.Replication
             Thread.Sleep(3000);
             Assert.False(File.Exists(Path.Combine(b, "queued.txt")));
             m_sites.StartService();
-            Eventually(() => File.Exists(Path.Combine(b, "queued.txt")) && File.ReadAllText(Path.Combine(b, "queued.txt")) == "queued", "the queued file did not arrive");
+            Eventually(() => Read(Path.Combine(b, "queued.txt")) == "queued", "the queued file did not arrive");
 
-            File.WriteAllText(Path.Combine(a, "new.txt"), "one");
-            Eventually(() => File.Exists(Path.Combine(b, "new.txt")) && File.ReadAllText(Path.Combine(b, "new.txt")) == "one", "the new file did not arrive");
-            File.WriteAllText(Path.Combine(a, "new.txt"), "two");
-            Eventually(() => File.ReadAllText(Path.Combine(b, "new.txt")) == "two", "the change did not arrive");
+            Write(Path.Combine(a, "new.txt"), "one");
+            Eventually(() => Read(Path.Combine(b, "new.txt")) == "one", "the new file did not arrive");
+            Write(Path.Combine(a, "new.txt"), "two");
+            Eventually(() => Read(Path.Combine(b, "new.txt")) == "two", "the change did not arrive");
             File.Move(Path.Combine(a, "new.txt"), Path.Combine(a, "renamed.txt"));
-            Eventually(() => File.Exists(Path.Combine(b, "renamed.txt")) && !File.Exists(Path.Combine(b, "new.txt")), "the rename did not arrive");
+            Eventually(() => Read(Path.Combine(b, "renamed.txt")) == "two" && !File.Exists(Path.Combine(b, "new.txt")), "the rename did not arrive");
             File.Delete(Path.Combine(a, "renamed.txt"));
             Eventually(() => !File.Exists(Path.Combine(b, "renamed.txt")), "the deletion did not arrive");
             Directory.CreateDirectory(Path.Combine(a, "dir"));
-            File.WriteAllText(Path.Combine(a, "dir", "inner.txt"), "inner");
-            Eventually(() => File.Exists(Path.Combine(b, "dir", "inner.txt")), "the new folder did not arrive");
+            Write(Path.Combine(a, "dir", "inner.txt"), "inner");
+            Eventually(() => Read(Path.Combine(b, "dir", "inner.txt")) == "inner", "the new folder did not arrive");
             Directory.Move(Path.Combine(a, "dir"), Path.Combine(a, "moved"));
-            Eventually(() => File.Exists(Path.Combine(b, "moved", "inner.txt")) && !Directory.Exists(Path.Combine(b, "dir")), "the folder's rename did not arrive");
+            Eventually(() => Read(Path.Combine(b, "moved", "inner.txt")) == "inner" && !Directory.Exists(Path.Combine(b, "dir")), "the folder's rename did not arrive");
             Assert.Equal(new[] { "moved", "queued.txt" }, Directory.GetFileSystemEntries(a).Select(Path.GetFileName).OrderBy(n => n));
         }
     }
