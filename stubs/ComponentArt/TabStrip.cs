@@ -37,14 +37,19 @@ namespace GarlaZa.Core.ComponentArt.Web.UI
 	{
 		public TabStripTab() : base(HtmlTextWriterTag.Span) { }
 
-		public string Text { get; set; }
+		/// <summary>In view state: EditSite sets it on the first request only.</summary>
+		public string Text
+		{
+			get { return (string)ViewState["Text"]; }
+			set { ViewState["Text"] = value; }
+		}
 
 		public string PageViewId { get; set; }
 
 		protected override void RenderContents(HtmlTextWriter writer)
 		{
 			TabStrip strip = (TabStrip)Parent;
-			Control multiPage = strip.NamingContainer.FindControl(strip.MultiPageId);
+			MultiPage multiPage = strip.NamingContainer.FindControl(strip.MultiPageId) as MultiPage;
 			Control pageView = NamingContainer.FindControl(PageViewId);
 			if (!Enabled || multiPage == null || pageView == null)
 			{
@@ -53,20 +58,54 @@ namespace GarlaZa.Core.ComponentArt.Web.UI
 			}
 			writer.AddAttribute(HtmlTextWriterAttribute.Href, "#");
 			writer.AddAttribute(HtmlTextWriterAttribute.Onclick, "var m=document.getElementById('" + multiPage.ClientID
-				+ "');for(var v=m.firstChild;v;v=v.nextSibling)if(v.style)v.style.display=(v.id=='" + pageView.ClientID + "'?'':'none');return false;");
+				+ "');for(var v=m.firstChild;v;v=v.nextSibling)if(v.style)v.style.display=(v.id=='" + pageView.ClientID + "'?'':'none');"
+				+ "document.getElementsByName('" + multiPage.UniqueID + "')[0].value=" + multiPage.PageViews.IndexOf(pageView) + ";return false;");
 			writer.RenderBeginTag(HtmlTextWriterTag.A);
 			writer.WriteEncodedText(Text);
 			writer.RenderEndTag();
 		}
 	}
 
-	/// <summary>The page views written inside it; the one at SelectedIndex shows first.</summary>
+	/// <summary>
+	/// The page views written inside it; the one at SelectedIndex shows first. A hidden field named
+	/// after it keeps the one shown over a postback.
+	/// </summary>
 	[ParseChildren(false), PersistChildren(true)]
 	public class MultiPage : WebControl
 	{
 		public MultiPage() : base(HtmlTextWriterTag.Div) { }
 
 		public int SelectedIndex { get; set; }
+
+		internal List<Control> PageViews
+		{
+			get
+			{
+				List<Control> pageViews = new List<Control>();
+				foreach (Control control in Controls)
+					if (control is PageView)
+						pageViews.Add(control);
+				return pageViews;
+			}
+		}
+
+		protected override void OnLoad(System.EventArgs e)
+		{
+			int posted;
+			if (int.TryParse(Page.Request.Form[UniqueID], out posted))
+				SelectedIndex = posted;
+			base.OnLoad(e);
+		}
+
+		protected override void Render(HtmlTextWriter writer)
+		{
+			base.Render(writer);
+			writer.AddAttribute(HtmlTextWriterAttribute.Type, "hidden");
+			writer.AddAttribute(HtmlTextWriterAttribute.Name, UniqueID);
+			writer.AddAttribute(HtmlTextWriterAttribute.Value, SelectedIndex.ToString());
+			writer.RenderBeginTag(HtmlTextWriterTag.Input);
+			writer.RenderEndTag();
+		}
 
 		protected override void RenderContents(HtmlTextWriter writer)
 		{

@@ -3,7 +3,7 @@
 <html>
 <head>
 	<title>Administration</title>
-	<style>html, body, form { height: 100%; margin: 0; } iframe { border: 0; width: 100%; height: 100%; }</style>
+	<style>html, body, form { height: 100%; margin: 0; } iframe { display: block; border: 0; width: 100%; height: 100%; }</style>
 </head>
 <body>
 	<form id="Default" runat="server" style="display: flex; flex-direction: column">
