@@ -21,14 +21,17 @@ namespace GarlaZa.Core.ComponentArt.Web.UI
 
 		public List<TabStripTab> Tabs
 		{
-			get
-			{
-				List<TabStripTab> tabs = new List<TabStripTab>();
-				foreach (Control control in Controls)
-					if (control is TabStripTab)
-						tabs.Add((TabStripTab)control);
-				return tabs;
-			}
+			get { return ChildrenOf<TabStripTab>(this); }
+		}
+
+		/// <summary>The child controls of the given type, in their order.</summary>
+		internal static List<T> ChildrenOf<T>(Control parent) where T : Control
+		{
+			List<T> children = new List<T>();
+			foreach (Control control in parent.Controls)
+				if (control is T)
+					children.Add((T)control);
+			return children;
 		}
 	}
 
@@ -50,7 +53,7 @@ namespace GarlaZa.Core.ComponentArt.Web.UI
 		{
 			TabStrip strip = (TabStrip)Parent;
 			MultiPage multiPage = strip.NamingContainer.FindControl(strip.MultiPageId) as MultiPage;
-			Control pageView = NamingContainer.FindControl(PageViewId);
+			PageView pageView = NamingContainer.FindControl(PageViewId) as PageView;
 			if (!Enabled || multiPage == null || pageView == null)
 			{
 				writer.WriteEncodedText(Text);
@@ -77,16 +80,9 @@ namespace GarlaZa.Core.ComponentArt.Web.UI
 
 		public int SelectedIndex { get; set; }
 
-		internal List<Control> PageViews
+		internal List<PageView> PageViews
 		{
-			get
-			{
-				List<Control> pageViews = new List<Control>();
-				foreach (Control control in Controls)
-					if (control is PageView)
-						pageViews.Add(control);
-				return pageViews;
-			}
+			get { return TabStrip.ChildrenOf<PageView>(this); }
 		}
 
 		protected override void OnLoad(System.EventArgs e)
@@ -109,15 +105,12 @@ namespace GarlaZa.Core.ComponentArt.Web.UI
 
 		protected override void RenderContents(HtmlTextWriter writer)
 		{
-			int index = 0;
-			foreach (Control control in Controls)
+			List<PageView> pageViews = PageViews;
+			for (int index = 0; index < pageViews.Count; index++)
 			{
-				if (control is PageView)
-				{
-					if (index++ != SelectedIndex)
-						((PageView)control).Style["display"] = "none";
-					control.RenderControl(writer);
-				}
+				if (index != SelectedIndex)
+					pageViews[index].Style["display"] = "none";
+				pageViews[index].RenderControl(writer);
 			}
 		}
 	}
