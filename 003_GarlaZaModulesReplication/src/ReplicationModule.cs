@@ -482,8 +482,9 @@ namespace GarlaZa.Modules.Replication
 			// A request already waiting is not queued twice, as judged by FileReplicationRequest's
 			// own equality.
 			if(!m_requestQueue.Contains(request)) m_requestQueue.Enqueue(request);
-			// A folder that appears with content (moved in, or renamed under Mono) brings its files.
-			if(act == FileRequestAction.Create && fType == GarlaZa.Services.Replication.Shared.FileType.Directory) EnqueueRecursiveFileRequests(section, new DirectoryInfo(e.FullPath));
+			// A folder that appears with content (moved in, or renamed under Mono) brings its files;
+			// an item gone already (its attributes read as -1, a folder) has none to scan.
+			if(act == FileRequestAction.Create && fType == GarlaZa.Services.Replication.Shared.FileType.Directory && Directory.Exists(e.FullPath)) EnqueueRecursiveFileRequests(section, new DirectoryInfo(e.FullPath));
 			if(m_requestQueue.Count > 0)
 			{
 				m_queueEvent.Set();

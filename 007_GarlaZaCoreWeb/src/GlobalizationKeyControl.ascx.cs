@@ -181,7 +181,7 @@ namespace GarlaZa.Core.Web
       cell2.Controls.Add(literal);
 
       LinkButton removeButton = new LinkButton();
-      removeButton.Text = @"<img src=""" + ResolveUrl("../Images/General/remove.png") + @""" border="""" style=""cursor:hand"">";
+      removeButton.Text = @"<img src=""" + ResolveUrl("../images/general/remove.png") + @""" border="""" style=""cursor:hand"">";
       removeButton.CausesValidation = false;
       removeButton.CommandName = key;
       removeButton.CommandArgument = culture.Name;

@@ -53,6 +53,8 @@ namespace GarlaZa.Tests.WebGlobalization
             WebPage editor = OpenEditor(list, a);
             Assert.Equal("Hello", editor.Value("textbox_" + a + "_en"));
             Assert.Equal("Hej", editor.Value("textbox_" + a + "_sv"));
+            Match image = Regex.Match(editor.Html, "<img src=\"([^\"]*remove\\.png)\"");
+            Assert.True(image.Success && m_admin.Get(new Uri(editor.Url, image.Groups[1].Value).ToString()).Status == 200, image.Value);
             // A removal rebuilds the rows from what is stored, so the texts are typed after it.
             editor = editor.PostBack("removebutton_" + a + "_sv");
             Assert.DoesNotContain("textbox_" + a + "_sv", editor.Html);
