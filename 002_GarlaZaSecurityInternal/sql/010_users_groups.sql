@@ -128,12 +128,13 @@ BEGIN
 END //
 
 -- The pattern arrives as "text%": users whose user name, given name or surname starts with text.
+-- Soft-removed users are no active accounts and are left out.
 CREATE PROCEDURE spGarlaZaFindUser(IN p_pattern VARCHAR(255))
 BEGIN
     SELECT UserID, UserName, Password, PasswordProviderID, GivenName, SurName, EMail, BirthDate, CultureName,
         Removed, RemoveDate, CreateDate, Alias
     FROM tblGarlaZaUser
-    WHERE UserName LIKE p_pattern OR GivenName LIKE p_pattern OR SurName LIKE p_pattern ORDER BY UserName;
+    WHERE Removed = 0 AND (UserName LIKE p_pattern OR GivenName LIKE p_pattern OR SurName LIKE p_pattern) ORDER BY UserName;
 END //
 
 CREATE PROCEDURE spGarlaZaGetGroup(IN p_groupID INT)

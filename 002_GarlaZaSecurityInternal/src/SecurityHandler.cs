@@ -196,8 +196,8 @@ namespace GarlaZa.Security.Internal
 
 		public override int UserCount
 		{
-			// The count is cached under a single key. AddUser clears that key; the remove methods
-			// shown here do not clear it directly.
+			// The count is cached under a single key, which AddUser, RemoveUser and UpdateUser
+			// clear.
 			get{return (int)CacheHandler.GetCachedObject(m_getUserCountDelegate,new object[]{}, "GarlaZa.Security",USER_COUNT_CACHE_KEY);}
 		}
 		#endregion
@@ -223,9 +223,10 @@ namespace GarlaZa.Security.Internal
 			// stored.
 			CheckForInfiniteIterationsInTree(group);
 			IGroup retVal = SecurityFactory.AddGroup((Group)group,this);
-			// Only the full group list is cleared. Per-name and per-id entries for the new group
-			// are filled on first lookup.
+			// Besides the full group list, the members, parents and children of the new group
+			// are read again.
 			CacheHandler.RemoveCachedObject("GarlaZa.Security",GROUPS_CACHE_KEY);
+			RemoveUsersAndGroupsFromCache();
 			return retVal;
 		}
 
@@ -357,9 +358,10 @@ namespace GarlaZa.Security.Internal
 			if(!(group is Group)) throw new ArgumentException(string.Format("The group must inherit '{0}' for this operation to be successful.",typeof(Group)),"group");
 
 			SecurityFactory.RemoveGroup((Group)group,this);
-			// Clears the cache entries tied to this group object. The full group list under
-			// GROUPS_CACHE_KEY is not cleared by name here.
-			CacheHandler.RemoveCachedObject(group);
+			// Clears the cache entries of every group, this one among them, and of the users that
+			// held it in their lists. The full group list under GROUPS_CACHE_KEY is not cleared by
+			// name here.
+			RemoveUsersAndGroupsFromCache();
 		}
 
 		public override void RemoveUser(IUser user)
@@ -377,6 +379,7 @@ namespace GarlaZa.Security.Internal
 
 			SecurityFactory.RemoveUser((User)user, permanent,this);
 			CacheHandler.RemoveCachedObject(user);
+			CacheHandler.RemoveCachedObject("GarlaZa.Security",USER_COUNT_CACHE_KEY);
 		}
 
 		public override void UpdateGroup(IGroup group)
@@ -388,11 +391,19 @@ namespace GarlaZa.Security.Internal
 			// Keeping the group's own name is allowed; only a different group with the same name
 			// blocks the update.
 			IGroup g=GetGroupByName(group.Name); if(g!=null && g.ID!=group.ID) throw new ArgumentException(string.Format("There is already a group with the name '{0}'.",group.Name),"group");
-			// Checked before saving because an update can change the parents and close a loop in
-			// the group tree.
-			CheckForInfiniteIterationsInTree(group);
-			SecurityFactory.UpdateGroup((Group)group,this);
-			CacheHandler.RemoveCachedObject(group);
+			try
+			{
+				// Checked before saving because an update can change the parents and close a loop in
+				// the group tree.
+				CheckForInfiniteIterationsInTree(group);
+				SecurityFactory.UpdateGroup((Group)group,this);
+			}
+			finally
+			{
+				// Callers edit the cached group in place, so its entries go even when the save is
+				// refused; members and child groups inherit its rights under their own keys.
+				RemoveUsersAndGroupsFromCache();
+			}
 			// The update may change administrative and site rights, so the lists of their holders are read again.
 			CacheHandler.RemoveCachedObject("GarlaZa.Security",SECTION_CACHE_KEY);
 			CacheHandler.RemoveCachedObject("GarlaZa.Security",SITE_CACHE_KEY);
@@ -414,6 +425,9 @@ namespace GarlaZa.Security.Internal
 			if(!(user is User)) throw new ArgumentException(string.Format("The user must inherit '{0}' for this operation to be successful.",typeof(User)),"user");
 			SecurityFactory.UpdateUser((User)user,this);
 			CacheHandler.RemoveCachedObject(user);
+			// A restore changes the count, and the groups the user joined or left list their members.
+			CacheHandler.RemoveCachedObject("GarlaZa.Security",USER_COUNT_CACHE_KEY);
+			CacheHandler.RemoveCachedObject("GarlaZa.Security",GROUP_CACHE_KEY);
 			// The update may change administrative and site rights, so the lists of their holders are read again.
 			CacheHandler.RemoveCachedObject("GarlaZa.Security",SECTION_CACHE_KEY);
 			CacheHandler.RemoveCachedObject("GarlaZa.Security",SITE_CACHE_KEY);
@@ -473,9 +487,10 @@ namespace GarlaZa.Security.Internal
 			// ArgumentNullException.
 			if(!(group is Group)) throw new ArgumentException(string.Format("The group must inherit '{0}' for this operation to be successful.",typeof(Group)),"group");
 			SecurityFactory.RemoveGroupAdministrativeAccessRights(section,(Group)group);
-			// Only the admin-group list of that section is cleared; cached admin users of the
-			// section are left as they are.
+			// The admin-group list of that section is cleared, and the group, its members and its
+			// child groups, which cache the rights they hold or inherit.
 			CacheHandler.RemoveCachedObject("GarlaZa.Security",SECTION_CACHE_KEY,section.ToString(),ADMIN_GROUPS_CACHE_KEY);
+			RemoveUsersAndGroupsFromCache();
 		}
 
 		public override void RemoveUserAdministrativeAccessRights(int section, IUser user)
@@ -483,6 +498,18 @@ namespace GarlaZa.Security.Internal
 			if(!(user is User)) throw new ArgumentException(string.Format("The user must inherit '{0}' for this operation to be successful.",typeof(User)),"user");
 			SecurityFactory.RemoveUserAdministrativeAccessRights(section,(User)user);
 			CacheHandler.RemoveCachedObject("GarlaZa.Security",SECTION_CACHE_KEY,section.ToString(),ADMIN_USERS_CACHE_KEY);
+			CacheHandler.RemoveCachedObject(user);
+		}
+
+		/// <summary>
+		/// Users and groups cache the rights they inherit from their groups under their own keys, and
+		/// hold the lists of their groups, parents, children and members, so a change to a group's
+		/// rights or links drops every cached user and group.
+		/// </summary>
+		private void RemoveUsersAndGroupsFromCache()
+		{
+			CacheHandler.RemoveCachedObject("GarlaZa.Security",USER_CACHE_KEY);
+			CacheHandler.RemoveCachedObject("GarlaZa.Security",GROUP_CACHE_KEY);
 		}
 
 		/// <summary>

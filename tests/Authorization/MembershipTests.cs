@@ -95,6 +95,7 @@ namespace GarlaZa.Tests.Authorization
             SiteDomain.Site.Run(() => {
                 string name = NewUser(), other = NewUser(), role = "role" + Guid.NewGuid().ToString("N").Substring(0, 10);
                 Roles.CreateRole(role);
+                Assert.Empty(Roles.GetUsersInRole(role));
                 Roles.AddUsersToRoles(new[] { name }, new[] { role });
                 Assert.True(Roles.IsUserInRole(name, role));
                 Assert.False(Roles.IsUserInRole(other, role));
@@ -105,6 +106,10 @@ namespace GarlaZa.Tests.Authorization
                 Roles.RemoveUsersFromRoles(new[] { name }, new[] { role });
                 Assert.False(Roles.IsUserInRole(name, role));
                 Assert.Empty(Roles.GetUsersInRole(role));
+                Assert.Equal(new[] { "Everyone" }, Roles.GetRolesForUser(name));
+                Roles.AddUsersToRoles(new[] { name }, new[] { role });
+                Assert.Equal(new[] { role, "Everyone" }, Roles.GetRolesForUser(name));
+                Roles.DeleteRole(role, false);
                 Assert.Equal(new[] { "Everyone" }, Roles.GetRolesForUser(name));
             });
         }

@@ -73,6 +73,8 @@ namespace GarlaZa.Tests.Security
             IGroup group = AddGroup(Unique("admins"), user);
             user.AdministrativeAccessRights.Sites.Read = true;
             Handler.UpdateUser(user);
+            // The member is read (and cached) before its group gets rights.
+            Assert.False(Handler.GetUser(user.ID).TotalAdministrativeAccessRights.GarlaZa);
             group.AdministrativeAccessRights.GarlaZa = true;
             group.AdministrativeAccessRights[11] = new SecurityAccessRights { Change = true };
             Handler.UpdateGroup(group);
@@ -86,6 +88,8 @@ namespace GarlaZa.Tests.Security
 
             Handler.RemoveUserAdministrativeAccessRights(10, read);
             Handler.RemoveGroupAdministrativeAccessRights(11, group);
+            total = Handler.GetUser(user.ID).TotalAdministrativeAccessRights;
+            Assert.Equal(new[] { false, false, true }, new[] { total.Sites.Read, total.Security.Change, total.GarlaZa });
             Assert.DoesNotContain(user.ID, Handler.GetAdministrativeAccessRightUsers(10).Cast<IUser>().Select(u => u.ID));
             Assert.DoesNotContain(group.ID, Handler.GetAdministrativeAccessRightGroups(11).Cast<IGroup>().Select(g => g.ID));
             Assert.Contains(group.ID, Handler.GetAdministrativeAccessRightGroups(1).Cast<IGroup>().Select(g => g.ID));

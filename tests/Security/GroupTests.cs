@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Data.Common;
 using System.Linq;
+using GarlaZa.Core.Data;
 using GarlaZa.Core.Modules.Security;
 using GarlaZa.Security;
 using Xunit;
@@ -74,8 +76,15 @@ namespace GarlaZa.Tests.Security
             InfiniteIterationsException e = Assert.Throws<InfiniteIterationsException>(() => Handler.UpdateGroup(top));
             Assert.Equal(new object[] { InfiniteDirection.Parent, parent.ID }, new object[] { e.Direction, e.CausingGroup.ID });
             Assert.Empty(Handler.GetChildGroups(grandchild));
+            // Neither the stored nor the cached group keeps the refused link, and other saves go on.
+            using (DbDataReader stored = DatabaseHandler.GetReader("spGarlaZaGetParentGroups", parent.ID))
+                Assert.False(stored.Read());
+            Assert.Equal(0, Handler.GetGroup(parent.ID).ParentGroups.Count);
+            Handler.UpdateGroup(Handler.GetGroup(child.ID));
 
+            Assert.Equal(grandchild.ID, Handler.GetGroup(child.ID).Groups.Cast<IGroup>().Single().ID);
             Handler.RemoveGroup(grandchild);
+            Assert.Equal(0, Handler.GetGroup(child.ID).Groups.Count);
             Handler.RemoveGroup(child);
             Handler.RemoveGroup(parent);
         }

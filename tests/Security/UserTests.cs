@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using GarlaZa.Core.Data;
 using GarlaZa.Core.Licensing;
 using GarlaZa.Core.Modules.Security;
 using Xunit;
@@ -31,8 +30,7 @@ namespace GarlaZa.Tests.Security
         public void CreatedUserIsFoundByIdNameEMailAliasAndPattern()
         {
             string name = Unique("find");
-            // The handler's cached count is not cleared by removals (only by AddUser): the table says it.
-            int count = Convert.ToInt32(DatabaseHandler.GetScalar("spGarlaZaGetUserCount"));
+            int count = Handler.UserCount;
             List<string> created = new List<string>();
             UserCreateEventHandler onCreated = (sender, args) => created.Add(args.User.UserName);
             Handler.CreatedUser += onCreated;
@@ -63,18 +61,22 @@ namespace GarlaZa.Tests.Security
         }
 
         [Fact]
-        public void LicenceRefusesUsersPastItsMaximum()
+        public void LicenceRefusesUsersPastItsMaximumUntilOneIsRemoved()
         {
             string name = Unique("licence");
+            IUser first = AddUser(Unique("licence"));
             try
             {
                 TestEnvironment.SetLicence(0, Handler.UserCount);
                 Assert.Throws<LicenseException>(() => AddUser(name));
                 Assert.Null(Handler.GetUserByUserName(name));
+                Handler.RemoveUser(first);
+                Handler.RemoveUser(AddUser(name), true);
             }
             finally
             {
                 TestEnvironment.SetLicence(0, 0);
+                Handler.RemoveUser(first, true);
             }
         }
 
@@ -125,6 +127,7 @@ namespace GarlaZa.Tests.Security
             try
             {
                 Handler.RemoveUser(user);
+                Assert.Empty(Handler.FindUsers(user.UserName));
                 IUser removed = Handler.GetUser(user.ID);
                 Assert.True(removed.Removed);
                 Assert.Equal(DateTime.Today, removed.RemoveDate.Date);

@@ -73,23 +73,32 @@ namespace GarlaZa.Tests.WebRights
         [Fact]
         public void GroupGetsSecuritySectionRightsKeptAfterReloadThenRowIsRemoved()
         {
-            IGroup group = AddGroup(Unique("sec"));
+            IUser member = NewUser(Unique("member"), "pw");
+            member.AdministrativeAccessRights.GarlaZa = true;
+            member = Handler.AddUser(member);
+            IGroup group = AddGroup(Unique("sec"), member);
             string row = "group_" + group.ID;
             try
             {
+                // A member signed in before the group's rights change gets them, and loses them with the row.
+                Browser browser = LogIn(member.UserName, "pw");
+                Assert.EndsWith("/AccessDenied.aspx", browser.Get(Security).Url.AbsolutePath);
                 WebPage page = SearchAndAdd(m_admin.Get(Security), group.Name, "groups");
                 Assert.Equal(new[] { "Read", "Create", "Change", "Remove" }, new List<string>(Boxes(page, row).Keys).ToArray());
                 Tick(page, row, "Read", "Change").Submit("buttonSave");
+                Assert.EndsWith("/AdministrativeAccessRights.aspx", browser.Get(Security).Url.AbsolutePath);
 
                 page = m_admin.Get(Security);
                 Assert.Equal(new[] { "Read", "Change" }, Ticked(page, row));
 
                 page.Submit("removeButton_Group_" + group.ID).Submit("buttonSave");
                 Assert.Empty(Boxes(m_admin.Get(Security), row));
+                Assert.EndsWith("/AccessDenied.aspx", browser.Get(Security).Url.AbsolutePath);
             }
             finally
             {
                 Handler.RemoveGroup(group);
+                Handler.RemoveUser(member, true);
             }
         }
 

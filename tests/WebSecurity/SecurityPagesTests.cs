@@ -81,6 +81,13 @@ namespace GarlaZa.Tests.WebSecurity
             Assert.Equal(parent + "x", Get(parentUrl).Value("textBoxGroupName"));
             WebPage cycle = Choose(Get(childUrl), "listBoxAvailableGroups", parent + "x").Submit("buttonAddGroupToList").Submit("buttonSave");
             Assert.Contains("id=\"panelEditGroupError\"", cycle.Html);
+            Assert.DoesNotContain("<option", Select(Get(childUrl), "listBoxSelectedGroups").Groups[2].Value);
+            Assert.Contains(">" + child + "<", Select(Get(parentUrl), "listBoxSelectedGroups").Groups[2].Value);
+            Assert.Equal("/Torletia/Admin/Blank.aspx", Get(childUrl).Submit("buttonRemove").Url.AbsolutePath);
+            WebPage parentPage = Get(parentUrl);
+            Assert.DoesNotContain("<option", Select(parentPage, "listBoxSelectedGroups").Groups[2].Value);
+            WebPage saved = parentPage.Submit("buttonSave");
+            Assert.True(saved.Status == 200 && !saved.Contains("panelEditGroupError"), saved.Html);
             Assert.Equal("/Torletia/Admin/Blank.aspx", Get(parentUrl).Submit("buttonRemove").Url.AbsolutePath);
             Assert.DoesNotContain("groupId=" + parentId + "\"", Search(parent, "groups").Html);
         }
@@ -97,6 +104,7 @@ namespace GarlaZa.Tests.WebSecurity
             WebPage removed = found.PostBack(RemoveTarget(found, "userId=" + userId));
             using (DbDataReader reader = DatabaseHandler.GetReader("spGarlaZaGetUser", userId))
                 Assert.True(reader.Read() && reader.GetBoolean(9), "the user is removed softly");
+            Assert.DoesNotContain("userId=" + userId + "\"", removed.Html);
             // a second remove from the list the first one rebuilt
             Assert.DoesNotContain("groupId=" + groupId + "\"", removed.PostBack(RemoveTarget(removed, "groupId=" + groupId)).Html);
         }

@@ -35,8 +35,11 @@ namespace GarlaZa.Security.Internal.Data {
 		}
 
 		internal static Int32 GetUserCount() {
+			// Read outside a running transaction: inside AddUser's, the count (then cached) would
+			// hold the row not yet committed, which the licence check adds once more.
 			return Convert.ToInt32(
 				DatabaseHandler.GetScalar(
+					false,
 					"spGarlaZaGetUserCount"
 				)
 			);
