@@ -250,6 +250,8 @@ namespace GarlaZa.Security.Internal
 			IUser retVal = SecurityFactory.AddUser((User)user,this);
 			CacheHandler.RemoveCachedObject("GarlaZa.Security",USER_COUNT_CACHE_KEY);
 			CacheHandler.RemoveCachedObject("GarlaZa.Security",USERS_CACHE_KEY);
+			// The groups the new user joined list their members.
+			CacheHandler.RemoveCachedObject("GarlaZa.Security",GROUP_CACHE_KEY);
 			return retVal;
 		}
 
@@ -380,6 +382,8 @@ namespace GarlaZa.Security.Internal
 			SecurityFactory.RemoveUser((User)user, permanent,this);
 			CacheHandler.RemoveCachedObject(user);
 			CacheHandler.RemoveCachedObject("GarlaZa.Security",USER_COUNT_CACHE_KEY);
+			// The groups the user belonged to list their members.
+			CacheHandler.RemoveCachedObject("GarlaZa.Security",GROUP_CACHE_KEY);
 		}
 
 		public override void UpdateGroup(IGroup group)

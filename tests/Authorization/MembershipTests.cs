@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using System.Web.Security;
+using GarlaZa.Core;
+using GarlaZa.Core.Modules.Security;
 using Xunit;
 
 namespace GarlaZa.Tests.Authorization
@@ -111,6 +113,23 @@ namespace GarlaZa.Tests.Authorization
                 Assert.Equal(new[] { role, "Everyone" }, Roles.GetRolesForUser(name));
                 Roles.DeleteRole(role, false);
                 Assert.Equal(new[] { "Everyone" }, Roles.GetRolesForUser(name));
+            });
+        }
+
+        [Fact]
+        public void RoleListsUserAddedWithItsGroupUntilRemovedForGood()
+        {
+            SiteDomain.Site.Run(() => {
+                string role = "role" + Guid.NewGuid().ToString("N").Substring(0, 10);
+                Roles.CreateRole(role);
+                Assert.Empty(Roles.GetUsersInRole(role));
+                IUser user = Security.SecurityTest.NewUser(Security.SecurityTest.Unique("member"), "pw");
+                user.Groups.Add(Settings.DefaultSecurity.GetGroupByName(role));
+                Settings.DefaultSecurity.AddUser(user);
+                Assert.Equal(new[] { user.UserName }, Roles.GetUsersInRole(role));
+                Assert.ThrowsAny<System.Configuration.Provider.ProviderException>(() => Roles.DeleteRole(role, true));
+                Membership.DeleteUser(user.UserName, true);
+                Assert.Empty(Roles.GetUsersInRole(role));
             });
         }
     }
