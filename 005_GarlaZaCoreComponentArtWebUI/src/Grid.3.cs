@@ -349,7 +349,7 @@ namespace GarlaZa.Core.ComponentArt.Web.UI
 				    var i = 0;
 				    foreach (GridItem oRootItem in Items)
 					{
-						if (oRootItem[iDataKeyFieldIndex] == oValue)
+						if (Equals(oRootItem[iDataKeyFieldIndex], oValue))
 						{
 							iItemIndex = i;
 							break;

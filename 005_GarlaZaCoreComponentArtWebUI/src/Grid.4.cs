@@ -246,11 +246,11 @@ namespace GarlaZa.Core.ComponentArt.Web.UI
 					if(ClientTemplates.Count > 0)
 					{
 						script.Append(mySaneId + ".ClientTemplates = [");
-						int j = ClientTemplates.Count;
+						int j = 0;
 						foreach(ClientTemplate template in ClientTemplates)
 						{
 							string serializedTemplate = template.Text.Replace("\n","").Replace("\r","").Replace("'", "\\'");
-							script.Append("['" + template.ID + "','" + serializedTemplate + "'],");
+							script.Append("['" + template.ID + "','" + serializedTemplate + "']");
 							if(j < ClientTemplates.Count - 1)
 							{
 								script.Append(",");

@@ -497,7 +497,7 @@ namespace GarlaZa.Core.ComponentArt.Web.UI
             {
               String sId = (String)CheckedList[i];
 
-              if (sId.StartsWith(sItemId))
+              if (sId.StartsWith(sItemId + " "))
               {
                 CheckedList.RemoveAt(i);
 
@@ -521,7 +521,7 @@ namespace GarlaZa.Core.ComponentArt.Web.UI
             {
               String sId = (String)SelectedList[i];
 
-              if (sId.StartsWith(sItemId))
+              if (sId.StartsWith(sItemId + " "))
               {
                 SelectedList.RemoveAt(i);
 

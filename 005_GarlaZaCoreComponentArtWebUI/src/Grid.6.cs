@@ -698,11 +698,11 @@ namespace GarlaZa.Core.ComponentArt.Web.UI {
             builder.Append("[");
             if (oColumn.ForeignData != "") {
                 string[] strArray = oColumn.ForeignData.Split(new char[] { '\n' });
-                for (int i = 0; i < strArray.Length; i += 2) {
+                for (int i = 0; i + 1 < strArray.Length; i += 2) {
                     // The format places argument 1 before argument 0, so each pair is written in
                     // reverse order.
                     builder.AppendFormat("[{1},{0}]", this.ObjectToJavaScriptString(strArray[i]), this.ObjectToJavaScriptString(strArray[i + 1]));
-                    if (i < (strArray.Length - 2)) {
+                    if (i + 3 < strArray.Length) {
                         builder.Append(",");
                     }
                 }

@@ -226,9 +226,9 @@ namespace GarlaZa.Core.ComponentArt.Web.UI
 						{
 							string sval = o.ToString();
 							string[] ForeignArray = oColumn.ForeignData.Split('\n');
-							// The loop steps by 2 over pairs, so an odd trailing line reads past
-							// the array if it matches.
-							for (int iSearch = 0; iSearch < ForeignArray.Length; iSearch += 2)
+							// The loop steps by 2 over pairs; an odd trailing line has no display
+							// text and is not matched.
+							for (int iSearch = 0; iSearch + 1 < ForeignArray.Length; iSearch += 2)
 							{
 								if (ForeignArray[iSearch] == sval)
 								{
@@ -1019,7 +1019,7 @@ namespace GarlaZa.Core.ComponentArt.Web.UI
 				{
 					return true;
 				}
-				string userAgent = Context.Request.UserAgent;
+				string userAgent = Context.Request.UserAgent ?? "";
 				long MajorVersion = 0;
 				try 
 				{
