@@ -248,8 +248,14 @@ namespace EPiServer.Install.BrireTro
                 // FileMode.Create truncates the existing Web.config before the edited document is
                 // written.
                 FileStream result = new FileStream(webConfigPath, FileMode.Create);
-                doc.Save(result);
-                result.Close();
+                try
+                {
+                    doc.Save(result);
+                }
+                finally
+                {
+                    result.Close();
+                }
             }
 
             // Create database tables and run stored procedures
@@ -264,8 +270,14 @@ namespace EPiServer.Install.BrireTro
                 DatabaseHelper db = new DatabaseHelper();
                 // Every script runs inside the caller's transaction, so committing or rolling back
                 // the database work is left to the caller.
-                db.ExecuteNonQueryBatch(sr, transaction);
-                sr.Close();
+                try
+                {
+                    db.ExecuteNonQueryBatch(sr, transaction);
+                }
+                finally
+                {
+                    sr.Close();
+                }
 
                 // The integration scripts run only when RunDbScript is set, even though their
                 // files were copied regardless.
@@ -277,16 +289,28 @@ namespace EPiServer.Install.BrireTro
                     // EPIMAIL_SC_ATTRIBUTE_NAME before execution.
                     replacements.Add("$SUBSCRIBER_ATTRIBUTE_NAME$", EPIMAIL_SC_ATTRIBUTE_NAME);
                     StreamReader scs = new StreamReader(scsSqlScript);
-                    db.ExecuteNonQueryBatch(scs, transaction, replacements);
-                    scs.Close();
+                    try
+                    {
+                        db.ExecuteNonQueryBatch(scs, transaction, replacements);
+                    }
+                    finally
+                    {
+                        scs.Close();
+                    }
                 }
 
                 if (installSCS)
                 {
                     string starCommunitySearchSqlScript = Path.Combine(ResourceHandler.GetSetupResourcePath(RESOURCE_NAME_SCS), @"DB\EPiServer Mail 4.3.0.0 SCS.sql");
                     StreamReader scss = new StreamReader(starCommunitySearchSqlScript);
-                    db.ExecuteNonQueryBatch(scss, transaction);
-                    scss.Close();
+                    try
+                    {
+                        db.ExecuteNonQueryBatch(scss, transaction);
+                    }
+                    finally
+                    {
+                        scss.Close();
+                    }
                 }
             }
 

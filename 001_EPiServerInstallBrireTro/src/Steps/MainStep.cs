@@ -301,7 +301,7 @@ namespace EPiServer.Install.BrireTro.Steps
 						// read the file version of the assembly
 						FileVersionInfo fileVersionInfo = FileVersionInfo.GetVersionInfo(assemblyPath2);
                         Debug.LogInfoFormat("Bradezo.Licensing.dll file version is {0}", fileVersionInfo.FileVersion);
-                        if (new Version(fileVersionInfo.FileVersion) < new Version("5.1.422.257"))
+                        if (new Version(fileVersionInfo.FileMajorPart, fileVersionInfo.FileMinorPart, fileVersionInfo.FileBuildPart, fileVersionInfo.FilePrivatePart) < new Version("5.1.422.257"))
                         {
 							Debug.LogInfo("Bradezo.Licensing.dll is incompatible with the installer");
 							MessageBox.Show("EPiServer Mail requires EPiServer Create+ License Hotfix to be installed.", "EPiServer Create+ License Hotfix Required", MessageBoxButtons.OK, MessageBoxIcon.Error);
