@@ -248,6 +248,8 @@ namespace GarlaZa.Security.Internal
 			if(GetUserByUserName(user.UserName)!=null && !GetUserByUserName(user.UserName).Removed) throw new ArgumentException("A user with that name already exists","user");
 			if(!(user is User)) throw new ArgumentException(string.Format("The user must inherit '{0}' for this operation to be successful.",typeof(User)),"user");
 			IUser retVal = SecurityFactory.AddUser((User)user,this);
+			// The name lookup above may have cached the soft-removed account with this name.
+			CacheHandler.RemoveCachedObject("GarlaZa.Security",USER_BY_USERNAME_CACHE_KEY,user.UserName);
 			CacheHandler.RemoveCachedObject("GarlaZa.Security",USER_COUNT_CACHE_KEY);
 			CacheHandler.RemoveCachedObject("GarlaZa.Security",USERS_CACHE_KEY);
 			// The groups the new user joined list their members.

@@ -59,7 +59,7 @@ namespace GarlaZa.Core.Web.Authorization
 				return false;
 			}
 
-			if (user.PassWord != oldPassword)
+			if (oldPassword == null || !user.PasswordProvider.ValidatePassword(user.PasswordEncrypted, oldPassword))
 			{
 				return false;
 			}
@@ -131,7 +131,7 @@ namespace GarlaZa.Core.Web.Authorization
 
 		public override bool EnablePasswordRetrieval
 		{
-			get { return true; }
+			get { return false; }
 		}
 
 		public override MembershipUserCollection FindUsersByEmail(string emailToMatch, int pageIndex, int pageSize, out int totalRecords)
@@ -283,7 +283,8 @@ namespace GarlaZa.Core.Web.Authorization
 
 		public override MembershipPasswordFormat PasswordFormat
 		{
-			get { return MembershipPasswordFormat.Clear; }
+			// The format the store gives new passwords; PasswordProviderFormat lists Cleartext, Hashed and Encrypted in this enum's order.
+			get { return (MembershipPasswordFormat)Settings.DefaultSecurity.NewUser.PasswordProvider.PasswordFormat; }
 		}
 
 		public override string PasswordStrengthRegularExpression

@@ -112,6 +112,10 @@ namespace GarlaZa.Core.Web.Authorization
 		public override bool DeleteRole(string roleName, bool throwOnPopulatedRole)
 		{
 			IGroup group = GetGarlaZaGroupByRoleName(roleName);
+			if (group == null)
+			{
+				return false;
+			}
 			if (throwOnPopulatedRole)
 			{
 				if (group.Users.Count > 0)

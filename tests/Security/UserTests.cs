@@ -115,6 +115,18 @@ namespace GarlaZa.Tests.Security
         }
 
         [Fact]
+        public void NewUserTakesTheNameOfASoftlyRemovedOne()
+        {
+            string name = Unique("reuse");
+            IUser removed = AddUser(name);
+            Handler.RemoveUser(removed);
+            IUser user = AddUser(name);
+            Assert.Equal(user.ID, Handler.GetUserByUserName(name).ID);
+            Handler.RemoveUser(user, true);
+            Handler.RemoveUser(Handler.GetUser(removed.ID), true);
+        }
+
+        [Fact]
         public void RemovedUserIsRestoredOrGoneForGood()
         {
             IUser user = AddUser(Unique("remove"));

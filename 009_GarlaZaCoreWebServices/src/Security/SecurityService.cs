@@ -102,6 +102,9 @@ namespace GarlaZa.Core.Web.Services.Security {
 			}
 			IUser user = Settings.DefaultSecurity.GetUser(userId);
 			IGroup group = Settings.DefaultSecurity.GetGroup(groupId);
+			if (user == null || group == null) {
+				throw new GarlaZa.Security.NonExistantSecurityObjectException();
+			}
 			user.Groups.Add(group);
 			Settings.DefaultSecurity.UpdateUser(user);
 		}
