@@ -109,11 +109,10 @@ namespace GarlaZa.Core
 				}
 				else
 				{
-					// Both null ends the whole comparison as equal, and the later fields are not
-					// checked.
+					// Both null is equal on this field, so the later fields decide.
 					if (valueX == null && valueY == null)
 					{
-						return r;
+						continue;
 					}
 					else if (valueX == null)
 					{

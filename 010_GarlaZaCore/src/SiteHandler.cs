@@ -170,8 +170,8 @@ namespace GarlaZa.Core
 				return;
 			}
 
-			// This clears only the site entry; the site list and the alias entries are left in the
-			// cache.
+			// The site list and the alias entries are cached as dependents of the site entry, so
+			// removing the site entry below clears them too.
 			GarlaZa.Core.Data.SiteFactory.RemoveSite(site);
 
 			// Invalidate site from cache

@@ -97,5 +97,14 @@ namespace GarlaZa.Tests.Core
                 SiteHandler.RemoveSite(site);
             }
         }
+
+        [Fact]
+        public void SortOnSeveralFieldsGoesOnToTheNextFieldWhenBothAreNull()
+        {
+            Site swedish = new Site(null, new CultureInfo("sv-SE"), null), british = new Site(null, new CultureInfo("en-GB"), null);
+            Site[] sites = { swedish, british };
+            Array.Sort(sites, new ObjectComparer("Name", "Culture.Name"));
+            Assert.Equal(new[] { british, swedish }, sites);
+        }
     }
 }

@@ -223,11 +223,12 @@ namespace GarlaZa.Core.Data {
                 // the site is re-read, so the read and the delete share it.
                 DatabaseHandler.BeginTransaction();
             }
-            // Get site.
-            Site _site = GetSite(site.ID);
 
             try
             {
+                // Get site.
+                Site _site = GetSite(site.ID);
+
                 // Raise event.
                 SiteHandler.OnSiteRemoved(_site);
 

@@ -25,12 +25,18 @@ namespace GarlaZa.Core.Data
 				objectID, ownerID);
 
 			int rights = 0;
-			// No row means no rights, so 0 is returned.
-			if (reader.Read())
+			try
 			{
-				rights = reader.GetInt32(0);
+				// No row means no rights, so 0 is returned.
+				if (reader.Read())
+				{
+					rights = reader.GetInt32(0);
+				}
 			}
-			reader.Close();
+			finally
+			{
+				reader.Close();
+			}
 
 			return rights;
 		}

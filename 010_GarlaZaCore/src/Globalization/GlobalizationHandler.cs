@@ -20,9 +20,10 @@ namespace GarlaZa.Core.Globalization
 		{
 			lock (m_keys)
 			{
+				System.Data.Common.DbDataReader reader = null;
 				try
 				{
-					System.Data.Common.DbDataReader reader = Data.DatabaseHandler.GetReader("spGarlaZaGlobalizationGetTranslation", key, System.DBNull.Value);
+					reader = Data.DatabaseHandler.GetReader("spGarlaZaGlobalizationGetTranslation", key, System.DBNull.Value);
 					// A key with no rows is removed, so later lookups return an empty string.
 					if (reader.HasRows)
 					{
@@ -43,11 +44,17 @@ namespace GarlaZa.Core.Globalization
 						CultureInfo ci = new CultureInfo(keyCulture);
 						ht[ci.Name] = translation;
 					}
-					reader.Close();
 				}
 				catch (Exception ex)
 				{
 					throw new ApplicationException(String.Format("Unable to reload translation '{0}'", key), ex);
+				}
+				finally
+				{
+					if (reader != null)
+					{
+						reader.Close();
+					}
 				}
 			}
 		}
@@ -58,9 +65,10 @@ namespace GarlaZa.Core.Globalization
 			Cache.CacheHandler.RemovedCache += new Cache.CacheHandler.RemoveCacheEventHandler(Context_RemovedCache);
 			lock (m_keys)
 			{
+				System.Data.Common.DbDataReader reader = null;
 				try
 				{
-					System.Data.Common.DbDataReader reader = Data.DatabaseHandler.GetReader("spGarlaZaGlobalizationGetAllTranslations");
+					reader = Data.DatabaseHandler.GetReader("spGarlaZaGlobalizationGetAllTranslations");
 					while (reader.Read())
 					{
 						string key = reader.GetString(0);
@@ -78,11 +86,17 @@ namespace GarlaZa.Core.Globalization
 						CultureInfo ci = new CultureInfo(keyCulture);
 						ht[ci.Name] = translation;
 					}
-					reader.Close();
 				}
 				catch (Exception ex)
 				{
 					throw new ApplicationException("Unable to load Globalization", ex);
+				}
+				finally
+				{
+					if (reader != null)
+					{
+						reader.Close();
+					}
 				}
 			}
 		}
@@ -93,11 +107,17 @@ namespace GarlaZa.Core.Globalization
 			// input act as wildcards too.
 			System.Data.Common.DbDataReader reader = GarlaZa.Core.Data.DatabaseHandler.GetReader("spGarlaZaGlobalizationFindTranslation", "%" + searchText + "%");
 			ArrayList al = new ArrayList();
-			while (reader.Read())
+			try
 			{
-				al.Add(reader.GetString(0));
+				while (reader.Read())
+				{
+					al.Add(reader.GetString(0));
+				}
 			}
-			reader.Close();
+			finally
+			{
+				reader.Close();
+			}
 			string[] keys = new string[al.Count];
 			al.CopyTo(keys);
 			return keys;
