@@ -13,7 +13,7 @@ namespace GarlaZa.Security
 	{
 		private string m_algorithm;
 		private int m_saltLength = 8;
-		private Encoding m_encoding = Encoding.Default;
+		private Encoding m_encoding = Encoding.UTF8;
 
 		protected HMACPasswordProvider(int id, string algorithm) : base(id)
 		{

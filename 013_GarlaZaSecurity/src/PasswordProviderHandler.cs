@@ -61,11 +61,14 @@ namespace GarlaZa.Security
 
 			string fullName = GetTypeName(t);
 
-			foreach (PasswordProvider item in m_passwordProvidersById.Values)
+			lock (m_lockObj)
 			{
-				if (item.TypeName.Equals(fullName))
+				foreach (PasswordProvider item in m_passwordProvidersById.Values)
 				{
-					return item;
+					if (item.TypeName.Equals(fullName))
+					{
+						return item;
+					}
 				}
 			}
 

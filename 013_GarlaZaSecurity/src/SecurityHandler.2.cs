@@ -177,30 +177,37 @@ namespace GarlaZa.Security
 
 			SqlConnection conn = new SqlConnection(m_initParams.SqlConnectionString);
 			conn.Open();
-			SqlCommand sqlcmd = new SqlCommand(null, conn);
-			sqlcmd.CommandType = System.Data.CommandType.StoredProcedure;
-			sqlcmd.CommandText = m_initParams.SqlCommandPrepend + "spGarlaZaGetGroupSiteAccessRights";
-
-			sqlcmd.Parameters.Add("@intGroupID",groupId);
-			sqlcmd.Parameters.Add("@intSiteID",siteId);
-
-			SqlDataReader reader = sqlcmd.ExecuteReader();
-			siteAccessRights = new SiteAccessRights();
-			// Only the first row is read; the level is taken from the third column as a bit set: 1
-			// read, 2 create, 4 change, 8 remove, 16 administrate. For example, 7 gives Read,
-			// Create and Change.
-			if(reader.Read())
+			SqlDataReader reader = null;
+			try
 			{
-				int accessLevel = (int)reader.GetInt32(2);
-				siteAccessRights.Read			= ((1 & accessLevel) > 0);
-				siteAccessRights.Create			= ((2 & accessLevel) > 0);
-				siteAccessRights.Change			= ((4 & accessLevel) > 0);
-				siteAccessRights.Remove			= ((8 & accessLevel) > 0);
-				siteAccessRights.Administrate	= ((16 & accessLevel) > 0);
-				CacheHandler.SetCachedObject(CacheType.GroupSiteAccessRightsPerGroup,CacheTime.Normal,siteAccessRights,siteId+"",groupId);
+				SqlCommand sqlcmd = new SqlCommand(null, conn);
+				sqlcmd.CommandType = System.Data.CommandType.StoredProcedure;
+				sqlcmd.CommandText = m_initParams.SqlCommandPrepend + "spGarlaZaGetGroupSiteAccessRights";
+
+				sqlcmd.Parameters.Add("@intGroupID",groupId);
+				sqlcmd.Parameters.Add("@intSiteID",siteId);
+
+				reader = sqlcmd.ExecuteReader();
+				siteAccessRights = new SiteAccessRights();
+				// Only the first row is read; the level is taken from the third column as a bit
+				// set: 1 read, 2 create, 4 change, 8 remove, 16 administrate. For example, 7 gives
+				// Read, Create and Change.
+				if(reader.Read())
+				{
+					int accessLevel = (int)reader.GetInt32(2);
+					siteAccessRights.Read			= ((1 & accessLevel) > 0);
+					siteAccessRights.Create			= ((2 & accessLevel) > 0);
+					siteAccessRights.Change			= ((4 & accessLevel) > 0);
+					siteAccessRights.Remove			= ((8 & accessLevel) > 0);
+					siteAccessRights.Administrate	= ((16 & accessLevel) > 0);
+					CacheHandler.SetCachedObject(CacheType.GroupSiteAccessRightsPerGroup,CacheTime.Normal,siteAccessRights,siteId+"",groupId);
+				}
 			}
-			reader.Close();
-			conn.Close();
+			finally
+			{
+				if(reader!=null)reader.Close();
+				conn.Close();
+			}
 			return siteAccessRights;
 		}
 
@@ -303,27 +310,34 @@ namespace GarlaZa.Security
 
 			SqlConnection conn = new SqlConnection(m_initParams.SqlConnectionString);
 			conn.Open();
-			SqlCommand sqlcmd = new SqlCommand(null, conn);
-			sqlcmd.CommandType = System.Data.CommandType.StoredProcedure;
-			sqlcmd.CommandText = m_initParams.SqlCommandPrepend + "spGarlaZaGetUserSiteAccessRights";
-
-			sqlcmd.Parameters.Add("@intUserID",id);
-			sqlcmd.Parameters.Add("@intSiteID",siteId);
-
-			SqlDataReader reader = sqlcmd.ExecuteReader();
-			siteAccessRights = new SiteAccessRights();
-			if(reader.Read())
+			SqlDataReader reader = null;
+			try
 			{
-				int accessLevel = (int)reader.GetInt32(2);
-				siteAccessRights.Read			= ((1 & accessLevel) > 0);
-				siteAccessRights.Create			= ((2 & accessLevel) > 0);
-				siteAccessRights.Change			= ((4 & accessLevel) > 0);
-				siteAccessRights.Remove			= ((8 & accessLevel) > 0);
-				siteAccessRights.Administrate	= ((16 & accessLevel) > 0);
-				CacheHandler.SetCachedObject(CacheType.UserSiteAccessRightsPerGroup,CacheTime.Normal,siteAccessRights,siteId+"",id);
+				SqlCommand sqlcmd = new SqlCommand(null, conn);
+				sqlcmd.CommandType = System.Data.CommandType.StoredProcedure;
+				sqlcmd.CommandText = m_initParams.SqlCommandPrepend + "spGarlaZaGetUserSiteAccessRights";
+
+				sqlcmd.Parameters.Add("@intUserID",id);
+				sqlcmd.Parameters.Add("@intSiteID",siteId);
+
+				reader = sqlcmd.ExecuteReader();
+				siteAccessRights = new SiteAccessRights();
+				if(reader.Read())
+				{
+					int accessLevel = (int)reader.GetInt32(2);
+					siteAccessRights.Read			= ((1 & accessLevel) > 0);
+					siteAccessRights.Create			= ((2 & accessLevel) > 0);
+					siteAccessRights.Change			= ((4 & accessLevel) > 0);
+					siteAccessRights.Remove			= ((8 & accessLevel) > 0);
+					siteAccessRights.Administrate	= ((16 & accessLevel) > 0);
+					CacheHandler.SetCachedObject(CacheType.UserSiteAccessRightsPerGroup,CacheTime.Normal,siteAccessRights,siteId+"",id);
+				}
 			}
-			reader.Close();
-			conn.Close();
+			finally
+			{
+				if(reader!=null)reader.Close();
+				conn.Close();
+			}
 			return siteAccessRights;
 		}
 
@@ -1078,24 +1092,31 @@ namespace GarlaZa.Security
 				sectionAccessRights = new Hashtable();
 				SqlConnection conn = new SqlConnection(m_initParams.SqlConnectionString);
 				conn.Open();
-				SqlCommand sqlcmd = new SqlCommand(null, conn);
-				sqlcmd.CommandType = System.Data.CommandType.StoredProcedure;
-				sqlcmd.CommandText = m_initParams.SqlCommandPrepend + "spGarlaZaGetGroupAdministrativeAccessRights";
-
-				sqlcmd.Parameters.Add("@intGroupID",groupId);
-
-				SqlDataReader reader = sqlcmd.ExecuteReader();
-				while(reader.Read())
+				SqlDataReader reader = null;
+				try
 				{
-					int sectionId		= (int)reader.GetInt32(1);
-					int accessLevel		= (int)reader.GetInt32(2);
+					SqlCommand sqlcmd = new SqlCommand(null, conn);
+					sqlcmd.CommandType = System.Data.CommandType.StoredProcedure;
+					sqlcmd.CommandText = m_initParams.SqlCommandPrepend + "spGarlaZaGetGroupAdministrativeAccessRights";
 
-					// Hashtable.Add throws if the procedure returns the same section twice for one
-					// group.
-					sectionAccessRights.Add(sectionId,accessLevel);
+					sqlcmd.Parameters.Add("@intGroupID",groupId);
+
+					reader = sqlcmd.ExecuteReader();
+					while(reader.Read())
+					{
+						int sectionId		= (int)reader.GetInt32(1);
+						int accessLevel		= (int)reader.GetInt32(2);
+
+						// Hashtable.Add throws if the procedure returns the same section twice for
+						// one group.
+						sectionAccessRights.Add(sectionId,accessLevel);
+					}
 				}
-				reader.Close();
-				conn.Close();
+				finally
+				{
+					if(reader!=null)reader.Close();
+					conn.Close();
+				}
 				CacheHandler.SetCachedObject(CacheType.GroupAdministrativeAccessRightsPerGroup,CacheTime.Normal,sectionAccessRights,groupId);
 			}
 

@@ -916,11 +916,12 @@ namespace GarlaZa.Security
 			// untouched.
 			SecurityFactory.SetGroupModuleAccessRights(group);
             
-			// Drops the cached list of groups for each module, since the set of groups holding
-			// rights on it may differ after the write. Then the inherited and total entries below
-			// this group are cleared.
+			// Drops the group's own direct entry and the cached list of groups for each module,
+			// since the set of groups holding rights on it may differ after the write. Then the
+			// inherited and total entries below this group are cleared.
 			foreach(string module in group.ModuleAccessRights.Keys)
 			{
+				CacheHandler.RemoveCachedObject("GarlaZa.Security", GROUP_CACHE_KEY, group.ID.ToString(), MODULE_ACCESS_RIGHTS_CACHE_KEY, module);
 				CacheHandler.RemoveCachedObject("GarlaZa.Security", MODULE_CACHE_KEY, module, MODULE_GROUPS_CACHE_KEY);
                 
                 ClearInheritedModuleAccessRightsCaches(group, module);
@@ -1014,10 +1015,11 @@ namespace GarlaZa.Security
 
             SecurityFactory.RemoveGroupModuleAccessRights(group);
 			
-            // Same as for sites: each module whose rights were removed loses its cached group list
-            // and the inherited and total entries below this group.
+            // Same as for sites: each module whose rights were removed loses the group's direct
+            // entry, its cached group list and the inherited and total entries below this group.
             foreach(string module in group.RemovedModuleAccessRights)
             {
+                CacheHandler.RemoveCachedObject("GarlaZa.Security", GROUP_CACHE_KEY, group.ID.ToString(), MODULE_ACCESS_RIGHTS_CACHE_KEY, module);
                 CacheHandler.RemoveCachedObject("GarlaZa.Security", MODULE_CACHE_KEY, module, MODULE_GROUPS_CACHE_KEY);
                 
                 ClearInheritedModuleAccessRightsCaches(group, module);
@@ -1126,6 +1128,13 @@ namespace GarlaZa.Security
             }
 			
             SecurityFactory.SetUserSiteAccessRights(user);
+
+            // Drops the user's direct and total entries for each written site.
+            foreach(int siteId in user.SiteAccessRights.Keys)
+            {
+                CacheHandler.RemoveCachedObject("GarlaZa.Security", USER_CACHE_KEY, user.ID.ToString(), SITE_ACCESS_RIGHTS_CACHE_KEY, siteId.ToString());
+                CacheHandler.RemoveCachedObject("GarlaZa.Security", USER_CACHE_KEY, user.ID.ToString(), TOTAL_SITE_ACCESS_RIGHTS_CACHE_KEY, siteId.ToString());
+            }
         }
 
         
@@ -1167,6 +1176,12 @@ namespace GarlaZa.Security
 
 			
 			SecurityFactory.RemoveUserSiteAccessRights(user);
+
+			foreach(int siteId in user.RemovedSiteAccessRights)
+			{
+				CacheHandler.RemoveCachedObject("GarlaZa.Security", USER_CACHE_KEY, user.ID.ToString(), SITE_ACCESS_RIGHTS_CACHE_KEY, siteId.ToString());
+				CacheHandler.RemoveCachedObject("GarlaZa.Security", USER_CACHE_KEY, user.ID.ToString(), TOTAL_SITE_ACCESS_RIGHTS_CACHE_KEY, siteId.ToString());
+			}
 		}
 
 

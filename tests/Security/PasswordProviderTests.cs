@@ -41,6 +41,7 @@ namespace GarlaZa.Tests.Security
             IUser authenticated;
             Assert.True(Handler.AuthenticateUser(user.UserName, "sécret", out authenticated));
             Assert.False(Handler.AuthenticateUser(user.UserName, "Sécret", out authenticated));
+            Assert.False(Handler.AuthenticateUser(user.UserName, "sècret", out authenticated));
             Handler.RemoveUser(read, true);
         }
     }

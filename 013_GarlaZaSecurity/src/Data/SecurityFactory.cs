@@ -465,6 +465,11 @@ namespace GarlaZa.Security.Data
 
             try
             {
+                if (!inTransaction)
+                {
+                    DatabaseHandler.BeginTransaction();
+                }
+
                 for (int i = 0; i < AdminSections.Length; i++)
                 {
                     bool hasChanges;
