@@ -242,13 +242,6 @@ namespace GarlaZa.Modules.Replication
 				{
 					if(args.ReplicationRequest.FileType == FileType.File)
 					{
-						if(File.Exists(fullPath)) //Perform Safty (avoid risks of disconnects)
-						{
-							// An existing file is moved aside to the staging name first, and the
-							// new content then overwrites that staged copy.
-							IgnoreOwnMove(WatcherChangeTypes.Deleted, fullPath);
-							File.Move(fullPath, fullPathTemp);
-						}
 						string dirPath = Path.GetDirectoryName(fullPathTemp);
 						if(!Directory.Exists(dirPath)) //Ensure the directory exists (enumerations don't replicate folders)
 						{
@@ -279,9 +272,14 @@ namespace GarlaZa.Modules.Replication
                         }
 
                         // The temp file is deleted in the catch blocks when the download fails, so
-                        // the final move only happens after a complete transfer.
+                        // an existing file is only replaced after a complete transfer.
                         if (File.Exists(fullPathTemp)) //This would fail if IOExceptions occured
                         {
+                            if (File.Exists(fullPath)) //Perform Safty (avoid risks of disconnects)
+                            {
+                                IgnoreOwnMove(WatcherChangeTypes.Deleted, fullPath);
+                                File.Delete(fullPath);
+                            }
                             IgnoreOwnMove(WatcherChangeTypes.Created, fullPath);
                             File.Move(fullPathTemp, fullPath);
                         }
@@ -297,6 +295,7 @@ namespace GarlaZa.Modules.Replication
 				}
 				else if(args.ReplicationRequest.Action == FileRequestAction.Delete)
 				{
+					int failures = 0; //As in ProcessQueue, the request is given up (its exception thrown) on its sixth failure
 					if(Directory.Exists(fullPath))
 					{
 						IgnoreOwnMove(WatcherChangeTypes.Deleted, fullPath);
@@ -308,6 +307,8 @@ namespace GarlaZa.Modules.Replication
 							}
 							catch
 							{
+								if(++failures > MAX_ALLOWED_FAILURES) throw;
+								System.Threading.Thread.Sleep(1000);
 								continue;
 							}
 							break;
@@ -320,6 +321,8 @@ namespace GarlaZa.Modules.Replication
 							}
 							catch
 							{
+								if(++failures > MAX_ALLOWED_FAILURES) throw;
+								System.Threading.Thread.Sleep(1000);
 								continue;
 							}
 							break;
@@ -336,6 +339,8 @@ namespace GarlaZa.Modules.Replication
 							}
 							catch
 							{
+								if(++failures > MAX_ALLOWED_FAILURES) throw;
+								System.Threading.Thread.Sleep(1000);
 								continue;
 							}
 							break;
@@ -348,6 +353,8 @@ namespace GarlaZa.Modules.Replication
 							}
 							catch
 							{
+								if(++failures > MAX_ALLOWED_FAILURES) throw;
+								System.Threading.Thread.Sleep(1000);
 								continue;
 							}
 							break;
@@ -463,7 +470,7 @@ namespace GarlaZa.Modules.Replication
 			string correctedPath = null;
 			if(e.ChangeType != WatcherChangeTypes.Deleted)
 			{
-				if(info.Attributes == FileAttributes.Directory)
+				if((info.Attributes & FileAttributes.Directory) == FileAttributes.Directory)
 				{
 					correctedPath = CorrectCase(new DirectoryInfo(e.FullPath), e.Name);
 				}
@@ -506,7 +513,11 @@ namespace GarlaZa.Modules.Replication
 					// the files; an IOException retries the whole listing after 200 ms.
 					files = dir.GetFiles();
 					foreach (FileInfo file in files)
-						file.OpenWrite().Close();
+						file.Open(FileMode.Open, FileAccess.Write).Close();
+				}
+				catch(DirectoryNotFoundException)
+				{
+					return; //The folder is gone meanwhile, with its contents
 				}
 				catch(IOException) 
 				{ 
@@ -532,6 +543,7 @@ namespace GarlaZa.Modules.Replication
 				{
 					dirs = dir.GetDirectories();
 				}
+				catch(DirectoryNotFoundException) { return; }
 				catch(IOException) { continue; }
 				break;
 			}while(true);
@@ -582,10 +594,10 @@ namespace GarlaZa.Modules.Replication
 
 			string section = (string)m_watchers[sender];
 			FileInfo info = new FileInfo(e.FullPath);
-			GarlaZa.Services.Replication.Shared.FileType fType = info.Attributes == FileAttributes.Directory ? GarlaZa.Services.Replication.Shared.FileType.Directory : GarlaZa.Services.Replication.Shared.FileType.File;
+			GarlaZa.Services.Replication.Shared.FileType fType = (info.Attributes & FileAttributes.Directory) == FileAttributes.Directory ? GarlaZa.Services.Replication.Shared.FileType.Directory : GarlaZa.Services.Replication.Shared.FileType.File;
 			
 			string correctedPath = null;
-			if(info.Attributes == FileAttributes.Directory)
+			if((info.Attributes & FileAttributes.Directory) == FileAttributes.Directory)
 			{
 				correctedPath = CorrectCase(new DirectoryInfo(e.FullPath), e.Name);
 			}
@@ -692,6 +704,7 @@ namespace GarlaZa.Modules.Replication
 					}
 					return dir;
 				}
+				catch(DirectoryNotFoundException) { return dir; } //A parent gone meanwhile keeps the given case
 				catch(IOException) { continue; }
 			}while(true);
 		}//CorrectCase()
@@ -729,6 +742,7 @@ namespace GarlaZa.Modules.Replication
 				{
 					matches = dir.GetFiles(file.Name);
 				}
+				catch(DirectoryNotFoundException) { matches = new FileInfo[0]; } //The directory is gone meanwhile
 				catch(IOException) { continue; }
 				break;
 			}while(true);

@@ -299,41 +299,60 @@ namespace GarlaZa.Services.Replication.Subscriber
 			Thread.Sleep(1000);
 
 			WriteLogEntry("Sending any missed Replication Requests", EventLogEntryType.Information);
-			// Send missed items from when subscriber was disconnected from the Server
-			while (m_disconnectedQueue.Count > 0)
+			try
 			{
-				IReplicationRequest request = (IReplicationRequest)m_disconnectedQueue.Dequeue();
-				if (request is FileReplicationRequest)
+				// Send missed items from when subscriber was disconnected from the Server; each one
+				// leaves the queue once it is sent
+				while (m_disconnectedQueue.Count > 0)
 				{
-					m_requestHandler.EnqueueForReplication((FileReplicationRequest)request);
+					IReplicationRequest request = (IReplicationRequest)m_disconnectedQueue.Peek();
+					if (request is FileReplicationRequest)
+					{
+						m_requestHandler.EnqueueForReplication((FileReplicationRequest)request);
+					}
+					else if (request is FileRenameRequest)
+					{
+						m_requestHandler.EnqueueForReplication((FileRenameRequest)request);
+					}
+					else if (request is CacheReplicationRequest)
+					{
+						m_requestHandler.EnqueueForReplication((CacheReplicationRequest)request);
+					}
+					m_disconnectedQueue.Dequeue();
 				}
-				else if (request is FileRenameRequest)
+
+				WriteLogEntry("Getting any missed Replication Requests", EventLogEntryType.Information);
+				// Fire requests the suscriber missed when it wasn't connected.
+				IReplicationRequest[] requests = m_requestHandler.GetMissedReplicationRequests();
+				foreach (IReplicationRequest request in requests)
 				{
-					m_requestHandler.EnqueueForReplication((FileRenameRequest)request);
-				}
-				else if (request is CacheReplicationRequest)
-				{
-					m_requestHandler.EnqueueForReplication((CacheReplicationRequest)request);
+					try
+					{
+						if (request is FileReplicationRequest)
+						{
+							HandleFileReplicationNotification( new FileReplicationEventArgs((FileReplicationRequest) request) );
+						}
+						else if (request is CacheReplicationRequest)
+						{
+							HandleCacheReplicationNotification( new CacheReplicationEventArgs((CacheReplicationRequest) request) );
+						}
+						else if (request is FileRenameRequest)
+						{
+							HandleFileRenameNotification( new FileRenameEventArgs((FileRenameRequest) request) );
+						}
+					}
+					catch (Exception e)
+					{
+						WriteLogEntry("Failed to handle a missed Replication Request" + Environment.NewLine + e.Message + " " + e.StackTrace, EventLogEntryType.Warning);
+					}
 				}
 			}
-
-			WriteLogEntry("Getting any missed Replication Requests", EventLogEntryType.Information);
-			// Fire requests the suscriber missed when it wasn't connected.
-			IReplicationRequest[] requests = m_requestHandler.GetMissedReplicationRequests();
-			foreach (IReplicationRequest request in requests)
+			catch (Exception e)
 			{
-				if (request is FileReplicationRequest)
-				{
-					HandleFileReplicationNotification( new FileReplicationEventArgs((FileReplicationRequest) request) );
-				}
-				else if (request is CacheReplicationRequest)
-				{
-					HandleCacheReplicationNotification( new CacheReplicationEventArgs((CacheReplicationRequest) request) );
-				}
-				else if (request is FileRenameRequest)
-				{
-					HandleFileRenameNotification( new FileRenameEventArgs((FileRenameRequest) request) );
-				}
+				// As in Subscribe(): what is not sent yet stays queued, and the retry sends it once
+				// the service is back.
+				WriteLogEntry("Failed to exchange missed Replication Requests" + Environment.NewLine + e.Message + " " + e.StackTrace, EventLogEntryType.Error);
+				StartSubscriptionRetry();
 			}
 		}
 

@@ -5,12 +5,15 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Web;
 using GarlaZa.Core;
 using GarlaZa.Core.Cache;
 using GarlaZa.Core.Data;
+using GarlaZa.Services.Replication.Shared;
 using GarlaZa.Tests.Web;
 using Xunit;
 
@@ -84,13 +87,35 @@ namespace GarlaZa.Tests.Replication
             return site.Browser().Get("Probe.ashx?" + query).Html;
         }
 
-        public void StartService()
+        /// <summary>
+        /// Starts the stand-in; one that dies at the first subscription is killed as soon as an
+        /// instance has subscribed, while that one waits to exchange its missed requests.
+        /// </summary>
+        public void StartService(bool dieAtFirstSubscription = false)
         {
             ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + typeof(ReplicationService.RequestHandler).Assembly.Location + "\" " + m_servicePort + " " + NameA + "/i1 " + NameB + "/i1");
             info.UseShellExecute = false;
             info.RedirectStandardOutput = true;
             m_service = Process.Start(info);
+            ManualResetEvent subscribed = new ManualResetEvent(false);
+            m_service.OutputDataReceived += delegate(object sender, DataReceivedEventArgs e)
+            {
+                if (e.Data != null && e.Data.StartsWith("Subscribed "))
+                    subscribed.Set();
+            };
             m_service.BeginOutputReadLine();
+            if (dieAtFirstSubscription)
+            {
+                Assert.True(subscribed.WaitOne(60000), "no instance subscribed");
+                m_service.Kill();
+                m_service.WaitForExit();
+            }
+        }
+
+        /// <summary>The running service, as the instances reach it.</summary>
+        public IRequestHandler Service()
+        {
+            return (IRequestHandler)Activator.GetObject(typeof(IRequestHandler), "tcp://127.0.0.1:" + m_servicePort + "/RequestHandler");
         }
 
         public void Dispose()
@@ -133,7 +158,7 @@ namespace GarlaZa.Tests.Replication
             m_sites = sites;
         }
 
-        private static void Eventually(Func<bool> condition, string what)
+        internal static void Eventually(Func<bool> condition, string what)
         {
             for (DateTime until = DateTime.Now.AddSeconds(60); !condition(); Thread.Sleep(200))
                 Assert.True(DateTime.Now < until, what);
@@ -174,7 +199,7 @@ namespace GarlaZa.Tests.Replication
         /// Writes as editors do, the content first and then a rename into place: under Mono, opening
         /// a file for write (ProcessQueue's readiness test) does not wait for another process's writer.
         /// </summary>
-        private static void Write(string path, string text)
+        internal static void Write(string path, string text)
         {
             string staged = Path.GetTempFileName();
             File.WriteAllText(staged, text);
@@ -184,7 +209,7 @@ namespace GarlaZa.Tests.Replication
                 File.Move(staged, path);
         }
 
-        private static string Read(string path)
+        internal static string Read(string path)
         {
             try
             {
@@ -220,6 +245,89 @@ namespace GarlaZa.Tests.Replication
             Directory.Move(Path.Combine(a, "dir"), Path.Combine(a, "moved"));
             Eventually(() => Read(Path.Combine(b, "moved", "inner.txt")) == "inner" && !Directory.Exists(Path.Combine(b, "dir")), "the folder's rename did not arrive");
             Assert.Equal(new[] { "moved", "queued.txt" }, Directory.GetFileSystemEntries(a).Select(Path.GetFileName).OrderBy(n => n));
+        }
+    }
+
+    /// <summary>
+    /// Instances whose service dies while the first of them to subscribe waits to exchange its missed
+    /// requests, and is back a few seconds later.
+    /// </summary>
+    public class ReplicationServiceLostTests : IClassFixture<ReplicationSites>
+    {
+        private readonly ReplicationSites m_sites;
+
+        public ReplicationServiceLostTests(ReplicationSites sites)
+        {
+            m_sites = sites;
+        }
+
+        [Fact]
+        public void ServiceLostWhileMissedRequestsAreExchangedLosesNoRequest()
+        {
+            string a = Path.Combine(m_sites.A.Root, "files"), b = Path.Combine(m_sites.B.Root, "files");
+            File.WriteAllText(Path.Combine(a, "fromA.txt"), "A");
+            File.WriteAllText(Path.Combine(b, "fromB.txt"), "B");
+            Thread.Sleep(3000);
+            m_sites.StartService(true);
+            Thread.Sleep(3000);
+            m_sites.StartService();
+            ReplicationTests.Eventually(() => ReplicationTests.Read(Path.Combine(b, "fromA.txt")) == "A" && ReplicationTests.Read(Path.Combine(a, "fromB.txt")) == "B", "a request queued while the service was down was lost");
+        }
+    }
+
+    public class ReplicationFailureTests : IClassFixture<ReplicationSites>
+    {
+        private readonly ReplicationSites m_sites;
+
+        public ReplicationFailureTests(ReplicationSites sites)
+        {
+            m_sites = sites;
+        }
+
+        /// <summary>
+        /// An update whose content cannot be had (the file was gone on its way) leaves the file as it
+        /// was; a folder that B cannot move aside to delete it (a staging folder is left over there)
+        /// does not hold up what follows.
+        /// </summary>
+        [Fact]
+        public void FailedUpdateKeepsTheFileAndAFolderThatCannotBeDeletedHoldsUpNothing()
+        {
+            string a = Path.Combine(m_sites.A.Root, "files"), b = Path.Combine(m_sites.B.Root, "files");
+            m_sites.StartService();
+            ReplicationTests.Write(Path.Combine(a, "kept.txt"), "kept");
+            Directory.CreateDirectory(Path.Combine(a, "stuck"));
+            ReplicationTests.Eventually(() => ReplicationTests.Read(Path.Combine(b, "kept.txt")) == "kept" && Directory.Exists(Path.Combine(b, "stuck")), "the file and folder did not arrive");
+
+            FileReplicationRequest update = new FileReplicationRequest("files", "kept.txt", FileRequestAction.Create, FileType.File);
+            update.SubscriberName = "other";
+            m_sites.Service().EnqueueForReplication(update);
+            Directory.CreateDirectory(Path.Combine(b, "stuck_proxyrequest"));
+            Directory.Delete(Path.Combine(a, "stuck"));
+            ReplicationTests.Write(Path.Combine(a, "after.txt"), "after");
+            ReplicationTests.Eventually(() => ReplicationTests.Read(Path.Combine(b, "after.txt")) == "after", "the change after the deletion did not arrive");
+            Assert.Equal("kept", ReplicationTests.Read(Path.Combine(a, "kept.txt")));
+            Assert.Equal("kept", ReplicationTests.Read(Path.Combine(b, "kept.txt")));
+        }
+    }
+
+    /// <summary>
+    /// The module's steps for an item whose folder went away before the watcher's callback ran (the
+    /// watcher's timing cannot be arranged from outside, so the steps are called directly).
+    /// </summary>
+    public class ReplicationModuleTests
+    {
+        [Fact]
+        public void CaseCorrectionAndScanOfAFolderGoneMeanwhileReturn()
+        {
+            Type type = Assembly.Load("GarlaZa.Modules.Replication").GetType("GarlaZa.Modules.Replication.ReplicationModule");
+            object module = Activator.CreateInstance(type);
+            BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic;
+            string gone = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "dir");
+            Task<object> corrected = Task.Run(() => type.GetMethod("CorrectCase", flags, null, new[] { typeof(FileInfo), typeof(string) }, null)
+                .Invoke(module, new object[] { new FileInfo(Path.Combine(gone, "file.txt")), "dir/file.txt" }));
+            Task<object> scanned = Task.Run(() => type.GetMethod("EnqueueRecursiveFileRequests", flags).Invoke(module, new object[] { "files", new DirectoryInfo(gone) }));
+            Assert.True(Task.WaitAll(new Task[] { corrected, scanned }, 10000), "the module kept trying a folder that is gone");
+            Assert.Equal("dir/file.txt", corrected.Result);
         }
     }
 }
