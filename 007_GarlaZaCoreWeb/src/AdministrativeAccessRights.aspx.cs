@@ -437,7 +437,7 @@ namespace GarlaZa.Core.Web
 
 					//	Cell with group name and link to EditGroup
 					TableCell tdGroupName = new TableCell();
-					tdGroupName.Text = "&nbsp;<a href=EditGroup.aspx?task=load&groupId=" + group.ID + ">" + group.Name + "</a>";
+					tdGroupName.Text = "&nbsp;<a href=EditGroup.aspx?task=load&groupId=" + group.ID + ">" + System.Web.HttpUtility.HtmlEncode(group.Name) + "</a>";
 					tdGroupName.Wrap = false;
 					tdGroupName.CssClass = "td";
 					trGroup.Cells.Add(tdGroupName);
@@ -519,7 +519,7 @@ namespace GarlaZa.Core.Web
 					{
 						fullName = user.UserName;
 					}
-					tdUser.Text = "&nbsp;<a href=EditUser.aspx?task=load&userId=" + user.ID + " class=\"editLabel\">" + fullName + "</a>";
+					tdUser.Text = "&nbsp;<a href=EditUser.aspx?task=load&userId=" + user.ID + " class=\"editLabel\">" + System.Web.HttpUtility.HtmlEncode(fullName) + "</a>";
 					tdUser.Wrap = false;
 					tdUser.CssClass = "td";
 					trUser.Cells.Add(tdUser);
@@ -913,8 +913,8 @@ namespace GarlaZa.Core.Web
 
 			if(saveToDb)
 			{
-				ViewStateGroupCollection.Clear();
-				ViewStateUserCollection.Clear();
+				ViewStateRemovedGroups.Clear();
+				ViewStateRemovedUsers.Clear();
 			}
 		}
 		#endregion

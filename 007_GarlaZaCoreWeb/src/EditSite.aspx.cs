@@ -140,7 +140,7 @@ namespace GarlaZa.Core.Web
 				else
 				{
 					// A valid id with a Site object: Initialize the name label:
-					labelName.Text = m_site.Name;
+					labelName.Text = HttpUtility.HtmlEncode(m_site.Name);
 				}
 				
 				// Save the Site object for subsequent postbacks:
@@ -246,6 +246,11 @@ namespace GarlaZa.Core.Web
 
 		private void ButtonRemove_Click(object sender, System.EventArgs e)
 		{
+			if (!Settings.DefaultSecurity.CurrentUser.GetTotalSiteAccessRights(m_site).Remove)
+			{
+				throw new AccessDeniedException();
+			}
+
 			RemoveSite(m_site);
 			Response.Redirect("../Blank.aspx");
 		}

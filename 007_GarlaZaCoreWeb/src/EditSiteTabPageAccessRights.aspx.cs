@@ -383,7 +383,7 @@ namespace GarlaZa.Core.Web
         /// <summary>
         /// Reads the ticked boxes of every table row into the ViewState dictionaries. When saveToDb
         /// is true, it also removes the rights of entries removed in this session, writes each
-        /// row's rights for the site, and then empties the member lists.
+        /// row's rights for the site, and then empties the lists of removed entries.
         /// </summary>
         internal void SaveAccessRights(bool saveToDb, int siteId)
         {
@@ -513,12 +513,12 @@ namespace GarlaZa.Core.Web
                 }
             }
 
-            // After a database save the member lists are emptied. The table is rebuilt from these
-            // lists, so it shows no rows until InitializeTabPage runs again without a postback.
+            // After a database save the removals are applied, so their lists are emptied; the member
+            // lists stay, as the table is rebuilt from them on every postback.
             if (saveToDb == true)
             {
-                ViewStateGroupCollection.Clear();
-                ViewStateUserCollection.Clear();
+                ViewStateRemovedGroups.Clear();
+                ViewStateRemovedUsers.Clear();
             }
         }
 

@@ -113,6 +113,13 @@ namespace GarlaZa.Core.Web
 			if (dropDownListDateYear.SelectedItem.Text != "")
 			{
 				dropDownListDateMonth.Enabled = true;
+
+				// The days of the chosen month depend on the year (29 February), so they are listed
+				// again; the chosen day stays when the month still has it.
+				string day = dropDownListDateDay.SelectedValue;
+				dropDownListDateMonth_SelectedIndexChanged(sender, e);
+				if (dropDownListDateDay.Items.FindByValue(day) != null)
+					dropDownListDateDay.SelectedValue = day;
 			}
 			else
 			{

@@ -83,6 +83,8 @@ namespace GarlaZa.Core.Web
 
 		protected void LinkButtonRemoveKey_Command(object sender, System.Web.UI.WebControls.CommandEventArgs args)
 		{
+			if (!Settings.DefaultSecurity.CurrentUser.TotalAdministrativeAccessRights.SystemSettings.Change)
+				throw new GarlaZa.Security.AccessDeniedException();
 			string key = (string)args.CommandArgument;
 			GlobalizationHandler.RemoveKey(key);
 			Search(false);

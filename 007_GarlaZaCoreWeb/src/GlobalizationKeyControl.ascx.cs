@@ -214,14 +214,16 @@ namespace GarlaZa.Core.Web
       // not rebuild it.
       AddedCultures.Remove(culture);
 
-      // The panel is cleared and rebuilt so the removed row disappears in this same response.
-      panelKeyRow.Controls.Clear();
-      
-      LoadRows();
+      // Only the removed row is taken out, so it disappears in this same response and the other
+      // rows keep their posted, unsaved texts.
+      panelKeyRow.Controls.Remove(((Control) sender).Parent.Parent);
     }
 
     protected void ButtonSave_Click(Object sender, EventArgs args)
     {
+      if(!Settings.DefaultSecurity.CurrentUser.TotalAdministrativeAccessRights.SystemSettings.Change)
+        throw new AccessDeniedException();
+
       // Removals are applied before the remaining textboxes are saved.
       foreach(String culture in RemovedCultures)
         GlobalizationHandler.RemoveTranslation(m_key, new CultureInfo(culture));
@@ -250,6 +252,9 @@ namespace GarlaZa.Core.Web
 
     protected void ButtonRemove_Click(Object sender, EventArgs args)
     {
+      if(!Settings.DefaultSecurity.CurrentUser.TotalAdministrativeAccessRights.SystemSettings.Change)
+        throw new AccessDeniedException();
+
       GlobalizationHandler.RemoveKey(m_key);
       placeHolderCloseWindow.Visible = true;
     }

@@ -63,7 +63,7 @@ namespace GarlaZa.Core.Web
             if (authenticates)
             {
                 FormsAuthenticationTicket ticket = new FormsAuthenticationTicket
-                    (user.UserName, checkBoxPersistentCookie.Checked, Int32.MaxValue);
+                    (user.UserName, checkBoxPersistentCookie.Checked, (int)FormsAuthentication.Timeout.TotalMinutes);
                 string cookieAuth = FormsAuthentication.Encrypt(ticket);
                 HttpCookie cookieAuthentication = new HttpCookie(FormsAuthentication.FormsCookieName, cookieAuth);
                 cookieAuthentication.Path = "/";

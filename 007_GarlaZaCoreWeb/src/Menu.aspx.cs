@@ -23,7 +23,7 @@ namespace GarlaZa.Core.Web
 
 			// The check runs on every request, postbacks included, so a user whose rights are
 			// revoked loses access on the next request.
-			if(!user.TotalAdministrativeAccessRights.GarlaZa)
+			if(user == null || !user.TotalAdministrativeAccessRights.GarlaZa)
 			{
 				throw new GarlaZa.Security.AccessDeniedException();
 			}

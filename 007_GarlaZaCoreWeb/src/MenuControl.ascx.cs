@@ -255,7 +255,7 @@ namespace GarlaZa.Core.Web
 			{
 				TreeViewNode node = new TreeViewNode();
 				node.Text = moduleNode.Title;
-				node.NavigateUrl = ResolveUrl( "Security/ModuleAccessRights.aspx?module=" + moduleNode.UniqueName + "&title=" + moduleNode.Title );
+				node.NavigateUrl = ResolveUrl( "Security/ModuleAccessRights.aspx?module=" + moduleNode.UniqueName + "&title=" + HttpUtility.UrlEncode( moduleNode.Title ) );
 				node.Expanded = false;
 
 				if ( moduleNode.SmallIconUrl != null )
@@ -263,7 +263,7 @@ namespace GarlaZa.Core.Web
 				else
 					node.ImageUrl = ResolveUrl( "images/security/administrative_access_rights_small.gif" );
 
-				foreach ( ModuleTreeNode childNode in moduleNode.Children )
+				foreach ( ModuleTreeNode childNode in moduleNode.Children ?? new ModuleTreeNodeCollection() )
 				{
 					RenderModuleNode( node, childNode );
 				}

@@ -64,7 +64,7 @@ namespace GarlaZa.Core.Web {
 			RenderModuleAccessRights(ViewStateAccessRightBase);
 			this.RenderModuleAccessRightsMenu();
 			if ((this.Page.IsPostBack == false)) {
-				this.labelName.Text = (GarlaZa.Core.Globalization.GlobalizationHandler.GetTranslation("GarlaZa.ModuleAccessRights.labelName") + Request.QueryString["title"]);
+				this.labelName.Text = (GarlaZa.Core.Globalization.GlobalizationHandler.GetTranslation("GarlaZa.ModuleAccessRights.labelName") + System.Web.HttpUtility.HtmlEncode(Request.QueryString["title"]));
 				this.RenderModuleAccessRightsSearch();
 				this.SetSessionSearchState();
 			}
@@ -169,7 +169,7 @@ namespace GarlaZa.Core.Web {
 					System.Web.UI.WebControls.TableCell groupTableCellText = new System.Web.UI.WebControls.TableCell();
 					groupTableCellText.Text = (("&nbsp;<a href=EditGroup.aspx?task=load&groupId=" + groupGetHelp.ID) 
 								+ (">" 
-								+ (groupGetHelp.Name + "</a>")));
+								+ (System.Web.HttpUtility.HtmlEncode(groupGetHelp.Name) + "</a>")));
 					groupTableCellText.Wrap = false;
 					groupTableCellText.CssClass = "td";
 					groupTableRow.Cells.Add(groupTableCellText);
@@ -235,7 +235,7 @@ namespace GarlaZa.Core.Web {
 					}
 					userTableCellText.Text = (("&nbsp;<a href=EditUser.aspx?task=load&userId=" + userGetHelp.ID) 
 								+ (" class=\"editLabel\">" 
-								+ (userName + "</a>")));
+								+ (System.Web.HttpUtility.HtmlEncode(userName) + "</a>")));
 					userTableCellText.Wrap = false;
 					userTableCellText.CssClass = "td";
 					userTableRow.Cells.Add(userTableCellText);
@@ -508,8 +508,8 @@ namespace GarlaZa.Core.Web {
 				}
 			}
 			if ((saveToDb == true)) {
-				ViewStateGroupCollection.Clear();
-				ViewStateUserCollection.Clear();
+				ViewStateRemovedGroups.Clear();
+				ViewStateRemovedUsers.Clear();
 			}
 		}
 		

@@ -5,7 +5,10 @@ using System.Globalization;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Web;
+using GarlaZa.Core;
 using GarlaZa.Core.Licensing;
+using GarlaZa.Core.Modules.Security;
+using GarlaZa.Tests.Security;
 using GarlaZa.Tests.Web;
 using Xunit;
 
@@ -33,11 +36,17 @@ namespace GarlaZa.Tests.WebGlobalization
         }
 
         /// <summary>The key editor, through the link the find list gives the key.</summary>
-        private WebPage OpenEditor(WebPage list, string key)
+        private WebPage OpenEditor(WebPage list, string key, Browser browser = null)
         {
             Match link = Regex.Match(list.Html, "href=\"([^\"]*ControlWrapper.aspx[^\"]*key=" + Regex.Escape(HttpUtility.UrlEncode(key)) + ")\"");
             Assert.True(link.Success, list.Html);
-            return m_admin.Get(new Uri(list.Url, HttpUtility.HtmlDecode(link.Groups[1].Value)).ToString());
+            return (browser ?? m_admin).Get(new Uri(list.Url, HttpUtility.HtmlDecode(link.Groups[1].Value)).ToString());
+        }
+
+        /// <summary>The __doPostBack target of the list's remove link of key.</summary>
+        private static string RemoveTarget(WebPage list, string key)
+        {
+            return Regex.Match(list.Html, Regex.Escape(key) + "</td>.*?__doPostBack\\((?:'|&#39;)([^'&]+)", RegexOptions.Singleline).Groups[1].Value;
         }
 
         [Fact]
@@ -55,10 +64,11 @@ namespace GarlaZa.Tests.WebGlobalization
             Assert.Equal("Hej", editor.Value("textbox_" + a + "_sv"));
             Match image = Regex.Match(editor.Html, "<img src=\"([^\"]*remove\\.png)\"");
             Assert.True(image.Success && m_admin.Get(new Uri(editor.Url, image.Groups[1].Value).ToString()).Status == 200, image.Value);
-            // A removal rebuilds the rows from what is stored, so the texts are typed after it.
-            editor = editor.PostBack("removebutton_" + a + "_sv");
+            // A removal keeps the unsaved text of another row.
+            editor = editor.Set("textbox_" + a + "_en", "Hello again").PostBack("removebutton_" + a + "_sv");
             Assert.DoesNotContain("textbox_" + a + "_sv", editor.Html);
-            editor = editor.Set("textbox_" + a + "_en", "Hello again").Set("dropDownListNewCulture", "de").PostBack("dropDownListNewCulture");
+            Assert.Equal("Hello again", editor.Value("textbox_" + a + "_en"));
+            editor = editor.Set("dropDownListNewCulture", "de").PostBack("dropDownListNewCulture");
             Assert.Contains("window.close()", editor.Set("textbox_" + a + "_de", "Hallo").Submit("buttonSave").Html);
             editor = OpenEditor(list, a);
             Assert.Equal("Hello again", editor.Value("textbox_" + a + "_en"));
@@ -66,13 +76,38 @@ namespace GarlaZa.Tests.WebGlobalization
             Assert.DoesNotContain("textbox_" + a + "_sv", editor.Html);
 
             // The list's remove link of b, then the editor's Remove of a.
-            Match remove = Regex.Match(list.Html, Regex.Escape(b) + "</td>.*?__doPostBack\\((?:'|&#39;)([^'&]+)", RegexOptions.Singleline);
-            list = list.PostBack(remove.Groups[1].Value);
+            list = list.PostBack(RemoveTarget(list, b));
             Assert.DoesNotContain(HttpUtility.HtmlEncode(b), list.Html);
             Assert.Contains("window.close()", OpenEditor(list, a).Submit("buttonRemove").Html);
             // The editor's closing script posts the list back as it is, which searches again.
             Assert.DoesNotContain("id=\"findTranslation_panelResult\"", m_admin.Post(list.Url.ToString(), list.Fields).Html);
             Assert.Empty(GarlaZa.Core.Globalization.GlobalizationHandler.FindTranslation(prefix));
+        }
+
+        [Fact]
+        public void SystemSettingsReadAloneNeitherRemovesNorChangesAKey()
+        {
+            TestEnvironment.StartBehindLicence();
+            string key = "Test.WebGlobalization." + Guid.NewGuid().ToString("N");
+            WebPage list = Add(m_admin.Get(Globalization), key, "Hello", "en").Set("textBoxSearch", key).Submit("buttonSearch");
+            IUser reader = SecurityTest.NewUser(SecurityTest.Unique("reader"), "pw");
+            reader.AdministrativeAccessRights.GarlaZa = reader.AdministrativeAccessRights.SystemSettings.Read = true;
+            reader = Settings.DefaultSecurity.AddUser(reader);
+            try
+            {
+                Browser browser = m_site.Site.Browser();
+                m_site.LogIn(browser, reader.UserName, "pw");
+                WebPage own = browser.Get(Globalization).Set("textBoxSearch", key).Submit("buttonSearch");
+                Assert.EndsWith("/AccessDenied.aspx", own.PostBack(RemoveTarget(own, key)).Url.AbsolutePath);
+                WebPage editor = OpenEditor(list, key, browser);
+                Assert.EndsWith("/AccessDenied.aspx", editor.Submit("buttonRemove").Url.AbsolutePath);
+                Assert.EndsWith("/AccessDenied.aspx", editor.Set("textbox_" + key + "_en", "Changed").Submit("buttonSave").Url.AbsolutePath);
+                Assert.Equal("Hello", OpenEditor(list, key).Value("textbox_" + key + "_en"));
+            }
+            finally
+            {
+                Settings.DefaultSecurity.RemoveUser(reader, true);
+            }
         }
 
         [Fact]

@@ -85,12 +85,11 @@ namespace GarlaZa.Tests.WebRights
                 Assert.EndsWith("/AccessDenied.aspx", browser.Get(Security).Url.AbsolutePath);
                 WebPage page = SearchAndAdd(m_admin.Get(Security), group.Name, "groups");
                 Assert.Equal(new[] { "Read", "Create", "Change", "Remove" }, new List<string>(Boxes(page, row).Keys).ToArray());
-                Tick(page, row, "Read", "Change").Submit("buttonSave");
+                page = Tick(page, row, "Read", "Change").Submit("buttonSave");
                 Assert.EndsWith("/AdministrativeAccessRights.aspx", browser.Get(Security).Url.AbsolutePath);
+                Assert.Equal(new[] { "Read", "Change" }, Ticked(m_admin.Get(Security), row));
 
-                page = m_admin.Get(Security);
-                Assert.Equal(new[] { "Read", "Change" }, Ticked(page, row));
-
+                // The page the save gave still has the row for a further postback.
                 page.Submit("removeButton_Group_" + group.ID).Submit("buttonSave");
                 Assert.Empty(Boxes(m_admin.Get(Security), row));
                 Assert.EndsWith("/AccessDenied.aspx", browser.Get(Security).Url.AbsolutePath);
@@ -103,18 +102,29 @@ namespace GarlaZa.Tests.WebRights
         }
 
         [Fact]
-        public void UserModuleRightIsKeptAndChangedAcrossSaves()
+        public void UserModuleRightIsKeptAndChangedAcrossSavesAndNamesAreShownAsText()
         {
-            IUser user = AddUser(Unique("mod"));
-            string url = "Torletia/Admin/Security/ModuleAccessRights.aspx?module=" + Unique("m") + "&title=Test";
+            IUser user = NewUser(Unique("mod"), "pw");
+            user.GivenName = "<b>Given</b>";
+            user = Handler.AddUser(user);
+            string prefix = Unique("mod");
+            IGroup group = AddGroup(prefix + " <i>group</i>");
+            string url = "Torletia/Admin/Security/ModuleAccessRights.aspx?module=" + Unique("m") + "&title=Sales+%26+Marketing";
             string row = "user_" + user.ID;
-            Tick(SearchAndAdd(m_admin.Get(url), user.UserName, "users"), row, "Read").Submit("buttonSave");
+            WebPage page = SearchAndAdd(SearchAndAdd(m_admin.Get(url), prefix, "groups"), user.UserName, "users");
+            Assert.Contains("Sales &amp; Marketing", page.Html);
+            page = Tick(page, row, "Read").Submit("buttonSave");
+            Assert.Equal(new[] { "Read" }, Ticked(m_admin.Get(url), row));
 
-            WebPage page = m_admin.Get(url);
-            Assert.Equal(new[] { "Read" }, Ticked(page, row));
+            // A second save from the page the first one gave.
             Tick(page, row, "Administrate").Submit("buttonSave");
-            Assert.Equal(new[] { "Administrate" }, Ticked(m_admin.Get(url), row));
+            page = m_admin.Get(url);
+            Assert.Equal(new[] { "Administrate" }, Ticked(page, row));
+            Assert.True(page.Contains("&lt;b&gt;Given&lt;/b&gt;") && page.Contains("&lt;i&gt;group&lt;/i&gt;"), page.Html);
+            Assert.DoesNotContain("<b>Given", page.Html);
+            Assert.DoesNotContain("<i>group", page.Html);
             Handler.RemoveUser(user, true);
+            Handler.RemoveGroup(group);
         }
 
         [Fact]
@@ -134,9 +144,19 @@ namespace GarlaZa.Tests.WebRights
             Assert.True(page.Contains(first) && !page.Contains(second));
 
             IGroup group = AddGroup(Unique("site"));
-            Tick(SearchAndAdd(page, group.Name, "groups"), "group_" + group.ID, "Read", "Change").Submit("buttonSave");
+            page = Tick(SearchAndAdd(page, group.Name, "groups"), "group_" + group.ID, "Read").Submit("buttonSave");
+            // A second save from the page the first one gave.
+            Tick(page, "group_" + group.ID, "Read", "Change").Submit("buttonSave");
             ISiteAccessRights rights = Handler.GetGroup(group.ID).GetSiteAccessRights(site);
             Assert.Equal(new[] { true, false, true, false, false }, new[] { rights.Read, rights.Create, rights.Change, rights.Remove, rights.Administrate });
+
+            // A user without the site's Remove right cannot remove it.
+            IUser outsider = NewUser(Unique("outsider"), "pw");
+            outsider.AdministrativeAccessRights.GarlaZa = true;
+            outsider = Handler.AddUser(outsider);
+            Assert.EndsWith("/AccessDenied.aspx", LogIn(outsider.UserName, "pw").Get(edit).Submit("buttonRemove").Url.AbsolutePath);
+            Assert.DoesNotContain("id=\"panelNotFound\"", m_admin.Get(edit).Html);
+            Handler.RemoveUser(outsider, true);
 
             Assert.EndsWith("/Torletia/Admin/Blank.aspx", m_admin.Get(edit).Submit("buttonRemove").Url.AbsolutePath);
             page = m_admin.Get(edit);
@@ -160,10 +180,13 @@ namespace GarlaZa.Tests.WebRights
             IUser reader = NewUser(Unique("reader"), "pw"), outsider = NewUser(Unique("outsider"), "pw");
             reader.AdministrativeAccessRights.GarlaZa = outsider.AdministrativeAccessRights.GarlaZa = true;
             reader.AdministrativeAccessRights.Security.Read = true;
+            reader.GivenName = "<b>Given</b>";
             reader = Handler.AddUser(reader);
             outsider = Handler.AddUser(outsider);
 
-            Assert.Matches(@"<input type=""submit"" name=""buttonSave"" [^>]*disabled", LogIn(reader.UserName, "pw").Get(Security).Html);
+            string html = LogIn(reader.UserName, "pw").Get(Security).Html;
+            Assert.Matches(@"<input type=""submit"" name=""buttonSave"" [^>]*disabled", html);
+            Assert.Contains("&lt;b&gt;Given&lt;/b&gt; Sur (" + reader.UserName + ")", html);
             Browser browser = LogIn(outsider.UserName, "pw");
             Assert.EndsWith("/AccessDenied.aspx", browser.Get(Security).Url.AbsolutePath);
             Assert.EndsWith("/AccessDenied.aspx", browser.Get("Torletia/Admin/Security/ModuleAccessRights.aspx?module=M").Url.AbsolutePath);

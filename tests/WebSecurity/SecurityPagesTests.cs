@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Text.RegularExpressions;
+using System.Web;
 using GarlaZa.Core;
 using GarlaZa.Core.Data;
 using GarlaZa.Core.Modules.Security;
@@ -72,17 +73,19 @@ namespace GarlaZa.Tests.WebSecurity
         [Fact]
         public void GroupWithChildIsEditedRefusesACycleAndIsRemoved()
         {
-            string child = Unique("c"), parent = Unique("p");
+            // Names with a markup character are shown as text.
+            string child = Unique("c") + " & x", parent = Unique("p");
             string childUrl = "EditGroup.aspx?task=load&groupId=" + AddGroup(child);
             int parentId = AddGroup(parent, child);
             string parentUrl = "EditGroup.aspx?task=load&groupId=" + parentId;
-            Assert.Contains(">" + child + "<", Select(Get(parentUrl), "listBoxSelectedGroups").Groups[2].Value);
-            Get(parentUrl).Set("textBoxGroupName", parent + "x").Submit("buttonSave");
-            Assert.Equal(parent + "x", Get(parentUrl).Value("textBoxGroupName"));
-            WebPage cycle = Choose(Get(childUrl), "listBoxAvailableGroups", parent + "x").Submit("buttonAddGroupToList").Submit("buttonSave");
+            Assert.Contains(">" + HttpUtility.HtmlEncode(child) + "<", Select(Get(parentUrl), "listBoxSelectedGroups").Groups[2].Value);
+            Get(parentUrl).Set("textBoxGroupName", parent + " & x").Submit("buttonSave");
+            Assert.Equal(parent + " & x", Get(parentUrl).Value("textBoxGroupName"));
+            WebPage cycle = Choose(Get(childUrl), "listBoxAvailableGroups", parent + " & x").Submit("buttonAddGroupToList").Submit("buttonSave");
             Assert.Contains("id=\"panelEditGroupError\"", cycle.Html);
+            Assert.Contains(" &amp; x'.", cycle.Html);
             Assert.DoesNotContain("<option", Select(Get(childUrl), "listBoxSelectedGroups").Groups[2].Value);
-            Assert.Contains(">" + child + "<", Select(Get(parentUrl), "listBoxSelectedGroups").Groups[2].Value);
+            Assert.Contains(">" + HttpUtility.HtmlEncode(child) + "<", Select(Get(parentUrl), "listBoxSelectedGroups").Groups[2].Value);
             Assert.Equal("/Torletia/Admin/Blank.aspx", Get(childUrl).Submit("buttonRemove").Url.AbsolutePath);
             WebPage parentPage = Get(parentUrl);
             Assert.DoesNotContain("<option", Select(parentPage, "listBoxSelectedGroups").Groups[2].Value);
@@ -149,7 +152,9 @@ namespace GarlaZa.Tests.WebSecurity
             WebPage page = Get("EditGroup.aspx?task=new");
             if (children.Length > 0)
                 page = Choose(page, "listBoxAvailableGroups", children).Submit("buttonAddGroupToList");
-            Assert.Contains("id=\"panelEditGroupMainProceed\"", page.Set("textBoxGroupName", name).Submit("buttonSave").Html);
+            page = page.Set("textBoxGroupName", name).Submit("buttonSave");
+            Assert.Contains("id=\"panelEditGroupMainProceed\"", page.Html);
+            Assert.Contains("<b>" + HttpUtility.HtmlEncode(name) + "</b>", page.Html);
             return Id(Search(name, "groups"), "groupId", name);
         }
 
@@ -178,7 +183,7 @@ namespace GarlaZa.Tests.WebSecurity
         /// <summary>The id in the link to the editor of the row showing name.</summary>
         private static int Id(WebPage page, string key, string name)
         {
-            Match link = Regex.Match(page.Html, key + "=(\\d+)\"[^>]*>[^<]*" + Regex.Escape(name));
+            Match link = Regex.Match(page.Html, key + "=(\\d+)\"[^>]*>[^<]*" + Regex.Escape(HttpUtility.HtmlEncode(name)));
             Assert.True(link.Success, name + " is not listed:\n" + page.Html);
             return int.Parse(link.Groups[1].Value);
         }
@@ -204,7 +209,7 @@ namespace GarlaZa.Tests.WebSecurity
             page.Fields.RemoveAll(f => f.Key == select.Groups[1].Value);
             foreach (string text in texts)
             {
-                Match option = Regex.Match(select.Groups[2].Value, "value=\"(\\d+)\">" + Regex.Escape(text) + "<");
+                Match option = Regex.Match(select.Groups[2].Value, "value=\"(\\d+)\">" + Regex.Escape(HttpUtility.HtmlEncode(text)) + "<");
                 Assert.True(option.Success, text + " is not offered");
                 page.Fields.Add(new KeyValuePair<string, string>(select.Groups[1].Value, option.Groups[1].Value));
             }

@@ -95,7 +95,7 @@ namespace GarlaZa.Core.Web.Security
 			panelEditGroupMainTabPage.Visible = false;
 			panelEditGroupMainProceed.Visible = true;
 
-			string sGroup = tabPageGroupSettings.GroupName;
+			string sGroup = HttpUtility.HtmlEncode(tabPageGroupSettings.GroupName);
 
 			labelName.Text = sGroup + " " + GlobalizationHandler.GetTranslation("GarlaZa.EditGroup.labelHasBeenAdded");
 			labelProceedMessage.Text = GlobalizationHandler.GetTranslation("GarlaZa.EditGroup.labelProceedMessageBefore") + " <b>" + sGroup + "</b> "
@@ -145,7 +145,7 @@ namespace GarlaZa.Core.Web.Security
 			{
 				panelEditGroupError.Visible = true;
 				labelErrorMessage.Text = GlobalizationHandler.GetTranslation("GarlaZa.EditGroup.labelErrorMessageInfiniteIterations") + " '"
-					+ exception.CausingGroup.Name + "'.";
+					+ HttpUtility.HtmlEncode(exception.CausingGroup.Name) + "'.";
 			}
 		}
 

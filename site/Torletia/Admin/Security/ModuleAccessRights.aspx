@@ -24,7 +24,7 @@
 					<ItemTemplate>
 						<tr>
 							<td class="td"><img src='<%# Eval("icon") %>' width="16" height="16" alt="" /></td>
-							<td class="td"><a href='<%# Eval("link") %>'><%# Eval("name") %></a></td>
+							<td class="td"><a href='<%# Eval("link") %>'><%# HttpUtility.HtmlEncode(Eval("name")) %></a></td>
 							<td class="td"><asp:Button ID="buttonAdd" runat="server" CssClass="button" CommandName='<%# Eval("add") %>' CommandArgument='<%# Eval("id") %>' /></td>
 						</tr>
 					</ItemTemplate>
