@@ -112,7 +112,7 @@ namespace GarlaZa.Core.Cache
             // null.
             if (key.Length == 0)
             {
-                throw new ArgumentException("key", "The key path can not be null.");
+                throw new ArgumentException("The key path can not be null.", "key");
             }
 
             string cacheKey = GenerateCacheKey(key);
@@ -343,7 +343,7 @@ namespace GarlaZa.Core.Cache
 
             if (obj == null)
             {
-                throw new ArgumentNullException("Object cannot be null", "obj");
+                throw new ArgumentNullException("obj", "Object cannot be null");
             }
 
             // Marked read-only before storing, so the shared instance cannot be changed after it
@@ -357,8 +357,9 @@ namespace GarlaZa.Core.Cache
 
             m_cacheTree.AddNode(node);
 
-            // Add keeps an existing ASP.NET entry and does not reset its expiration, while the
-            // tree has already taken the new object.
+            // An existing ASP.NET entry is removed first, so the new expiration applies; the
+            // tree has already taken the new object, so the callback leaves that removal alone.
+            m_cache.Remove(node.CacheString);
             m_cache.Add(node.CacheString, node, null, expiry, span, priority, m_onRemove);
 
             // make depending objects cached as well.
@@ -388,8 +389,8 @@ namespace GarlaZa.Core.Cache
             // Make sure that the cacheable object can be retrieved by its own key
             if (obj is ICacheable && node.CacheString != GenerateCacheKey(((ICacheable)obj).CacheKey))
             {
-                // Add another node with the object's own cache key as well.
-                m_cacheTree.AddNode(new CacheNode(obj, ((ICacheable)obj).CacheKey));
+                // Cache the object under its own cache key as well, with the same expiration.
+                SetCachedObject(obj, expiry, span, priority, ((ICacheable)obj).CacheKey);
 
                 // Set a dependency between the default key-path and the objects own key
                 AddDependency(((ICacheable)obj).CacheKey, key);
@@ -482,12 +483,12 @@ namespace GarlaZa.Core.Cache
         #endregion
 
         /// <summary>
-        /// Runs on every removal, including expiry and memory pressure, so the subtree and
-        /// dependents go with the entry.
+        /// Runs on expiry and memory pressure, so the subtree and dependents go with the entry; an
+        /// entry the handler removes itself has already left the tree or is being replaced.
         /// </summary>
         internal static void RemovedCallback(string key, Object value, CacheItemRemovedReason reason)
         {
-            if (value is CacheNode)
+            if (value is CacheNode && reason != CacheItemRemovedReason.Removed)
             {
                 m_cacheTree.RemoveNode(key);
             }

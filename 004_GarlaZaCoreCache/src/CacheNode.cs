@@ -114,14 +114,17 @@ namespace GarlaZa.Core.Cache
         }
 
         /// <summary>
-        /// The live list is returned without its lock, so callers iterating it can clash with
-        /// concurrent adds.
+        /// A copy taken under the list's lock, so callers can iterate it while other threads add
+        /// to the list.
         /// </summary>
         internal List<string> Dependents
         {
             get
             {
-                return this.m_dependingObjects;
+                lock (m_dependingObjects)
+                {
+                    return new List<string>(this.m_dependingObjects);
+                }
             }
         }
 
@@ -129,7 +132,10 @@ namespace GarlaZa.Core.Cache
         {
             get
             {
-                return this.m_childNodes;
+                lock (m_childNodes)
+                {
+                    return new List<string>(this.m_childNodes);
+                }
             }
         }
 

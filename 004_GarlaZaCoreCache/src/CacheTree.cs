@@ -67,7 +67,6 @@ namespace GarlaZa.Core.Cache
             // key path has the root as its own parent path.
             if (node.CacheKey.Length > 0 && GetNode(key) == null)
             {
-                CacheNode parentNode = GetNode(key);
                 CacheNode lastAdd = node;
 
                 bool hadParentNode = false;
@@ -75,6 +74,10 @@ namespace GarlaZa.Core.Cache
                 // Ensures adding all nodes up to the root.
                 lock (m_nodes)
                 {
+                    // Looked up under the lock, since another thread may have added the parent
+                    // after the check above.
+                    CacheNode parentNode = GetNode(key);
+
                     // Walks upward one level per pass, e.g. adding a-b-c with only the root
                     // present creates "a-_-b", then "a", and stops after linking "a" to the root.
                     do
