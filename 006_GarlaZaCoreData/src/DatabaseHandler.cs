@@ -97,22 +97,28 @@ namespace GarlaZa.Core.Data
             Database database = DatabaseFactory.CreateDatabase(ConnectionStringName);
             DbConnection connection = GetConnection(inTransaction);
             DbCommand command;
-            // Null arguments become DBNull so they are sent as SQL NULL; a null args array stays
-            // null.
-            object[] parsedArgs = ReplaceNullWithDbNull(args);
-            if (commandType == CommandType.StoredProcedure)
-                command = database.GetStoredProcCommand(sp, parsedArgs);
-            else if (commandType == CommandType.Text) {
-                command = database.GetSqlStringCommand(sp);
-                for (int i = 0; i < parsedArgs.Length; i++) {
-                    DbParameter parameter = command.CreateParameter();
-                    // Text commands bind arguments by position, so the first argument is named p0,
-                    // the second p1 and so on, prefixed as the provider requires.
-                    parameter.ParameterName = database.BuildParameterName(string.Format(SQL_PARAM_FORMAT, i));
-                    parameter.Value = parsedArgs[i];
-                    command.Parameters.Add(parameter);
-                }
-            } else throw new NotSupportedException("Only CommandType.StoredProcedure and CommandType.Text are supported.");
+            try {
+                // Null arguments become DBNull so they are sent as SQL NULL; a null args array stays
+                // null.
+                object[] parsedArgs = ReplaceNullWithDbNull(args);
+                if (commandType == CommandType.StoredProcedure)
+                    command = database.GetStoredProcCommand(sp, parsedArgs);
+                else if (commandType == CommandType.Text) {
+                    command = database.GetSqlStringCommand(sp);
+                    for (int i = 0; i < parsedArgs.Length; i++) {
+                        DbParameter parameter = command.CreateParameter();
+                        // Text commands bind arguments by position, so the first argument is named p0,
+                        // the second p1 and so on, prefixed as the provider requires.
+                        parameter.ParameterName = database.BuildParameterName(string.Format(SQL_PARAM_FORMAT, i));
+                        parameter.Value = parsedArgs[i];
+                        command.Parameters.Add(parameter);
+                    }
+                } else throw new NotSupportedException("Only CommandType.StoredProcedure and CommandType.Text are supported.");
+            } catch {
+                // The caller gets no command to close the connection through.
+                if (!inTransaction) connection.Close();
+                throw;
+            }
             // The command must use the connection from GetConnection, not one the Database object
             // would open itself, or it would fall outside the transaction.
             command.Connection = connection;
@@ -133,8 +139,14 @@ namespace GarlaZa.Core.Data
             DbCommand command = GetCommand(inTransaction, sp, commandType, args);
             // Inside a transaction the shared connection must stay open after the reader closes;
             // outside, closing the reader also closes its private connection.
-            if (inTransaction) return command.ExecuteReader();
-            else return command.ExecuteReader(CommandBehavior.CloseConnection);
+            try {
+                if (inTransaction) return command.ExecuteReader();
+                else return command.ExecuteReader(CommandBehavior.CloseConnection);
+            } catch {
+                // No reader exists to close the connection.
+                FinalizeCommand(inTransaction, command);
+                throw;
+            }
         }
 
         public static DbDataReader GetReader(string sp, params object[] args) {
@@ -200,11 +212,14 @@ namespace GarlaZa.Core.Data
             DbTransaction transaction = CurrentTransaction;
             if (transaction == null) throw new InvalidOperationException("No transaction is available for rollback.");
             DbConnection connection = transaction.Connection;
-            transaction.Rollback();
-            // Cleared before closing the connection so a failure on close does not leave a stale
-            // transaction behind.
-            CurrentTransaction = null;
-            if (connection != null) connection.Close();
+            try {
+                transaction.Rollback();
+            } finally {
+                // Cleared before closing the connection so a failure on close does not leave a stale
+                // transaction behind.
+                CurrentTransaction = null;
+                if (connection != null) connection.Close();
+            }
         }
 
         /// <summary>
@@ -214,9 +229,13 @@ namespace GarlaZa.Core.Data
             DbTransaction transaction = CurrentTransaction;
             if (transaction == null) throw new InvalidOperationException("No transaction is available for commit.");
             DbConnection connection = transaction.Connection;
-            transaction.Commit();
-            CurrentTransaction = null;
-            connection.Close();
+            try {
+                transaction.Commit();
+            } finally {
+                // A failed commit also ends the transaction, so nothing is left to roll back.
+                CurrentTransaction = null;
+                connection.Close();
+            }
         }
 
         public static void FinalizeCommand(bool inTransaction, DbCommand command) {
@@ -256,8 +275,8 @@ namespace GarlaZa.Core.Data
                 if (!alreadyInTransaction) Commit();
             } catch {
                 // Rethrows the original exception after rolling back, so callers still see the
-                // failure.
-                if (!alreadyInTransaction) Rollback();
+                // failure; a failed commit has already ended the transaction.
+                if (!alreadyInTransaction && InTransaction) Rollback();
                 throw;
             }
         }

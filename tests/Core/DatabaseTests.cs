@@ -1,4 +1,6 @@
 using System;
+using System.Data;
+using System.Data.Common;
 using GarlaZa.Core.Data;
 using Xunit;
 
@@ -32,6 +34,21 @@ namespace GarlaZa.Tests.Core
                 throw new InvalidOperationException();
             }));
             Assert.Null(DatabaseHandler.GetScalar("spGarlaZaGetSetting", "tx-test"));
+        }
+
+        [Fact]
+        public void FailedCommitEndsTheTransactionWithItsOwnError()
+        {
+            string key = "tx-" + Guid.NewGuid();
+            Exception e = Record.Exception(() => DatabaseHandler.RunInTransaction(delegate {
+                DatabaseHandler.ExecuteNonQuery(true, "spGarlaZaSetSetting", key, "x");
+                // The transaction's connection drops before the commit.
+                object id = DatabaseHandler.GetScalar(true, "SELECT CONNECTION_ID()", CommandType.Text);
+                DatabaseHandler.ExecuteNonQuery(false, "KILL @p0", CommandType.Text, id);
+            }));
+            Assert.IsAssignableFrom<DbException>(e);
+            Assert.False(DatabaseHandler.InTransaction);
+            Assert.Null(DatabaseHandler.GetScalar("spGarlaZaGetSetting", key));
         }
     }
 }
