@@ -162,5 +162,15 @@ namespace GarlaZa.Tests.Security
             Assert.Null(Handler.GetUser(user.ID));
             Assert.False(Handler.AuthenticateUser(user.UserName, "pw", out authenticated));
         }
+
+        [Fact]
+        public void UserCollectionRaisesChangeAfterTheAdd()
+        {
+            UserCollection users = new UserCollection();
+            List<int> counts = new List<int>();
+            users.Change += (sender, args) => counts.Add(users.Count);
+            users.Add(Handler.GetUserByUserName("admin"));
+            Assert.Equal(new[] { 1 }, counts);
+        }
     }
 }

@@ -33,10 +33,9 @@ namespace GarlaZa.Core.Modules.Security
 		/// <summary>Entfernt die Gruppe aus der Liste und löst Change aus</summary>
 		public void Remove(IGroup group)
 		{
-			// A found group raises Change twice, via OnRemoveComplete and then here; an absent one
-			// makes List.Remove throw before any Change.
+			// Change fires once, from OnRemoveComplete after the removal; an absent group makes
+			// List.Remove throw before any Change.
 			List.Remove(group);
-			OnChange();
 		}
 
 		/// <summary>

@@ -25,18 +25,16 @@ namespace GarlaZa.Core.Modules.Security
 		/// <summary>Fügt den Benutzer der Liste hinzu und löst Change aus</summary>
 		public void Add(IUser user)
 		{
-			// Change fires before the add, so handlers see the old contents; GroupCollection.Add
-			// fires after.
-			OnChange();
 			List.Add(user);
+			// Change fires after the add, so handlers see the new user.
+			OnChange();
 		}
 
 		/// <summary>Entfernt den Benutzer aus der Liste und löst Change aus</summary>
 		public void Remove(IUser user)
 		{
-			// Change fires here and again in OnRemoveComplete, so one removal raises it twice; an
-			// absent user raises it once, then List.Remove throws.
-			OnChange();
+			// Change fires once, from OnRemoveComplete after the removal; an absent user makes
+			// List.Remove throw before any Change.
 			List.Remove(user);
 		}
 
