@@ -47,13 +47,12 @@ namespace GarlaZa.Tests.Authorization
         {
             SiteDomain.Site.Run(() => {
                 string name = NewUser();
+                Assert.Equal(MembershipPasswordFormat.Hashed, Membership.Provider.PasswordFormat);
                 Assert.False(Membership.EnablePasswordRetrieval);
                 Assert.Throws<NotSupportedException>(() => Membership.GetUser(name).GetPassword());
-                IUser hashed = Settings.DefaultSecurity.AddUser(Security.SecurityTest.NewUser(Security.SecurityTest.Unique("member"), "pw1",
-                    GarlaZa.Security.PasswordProviderHandler.GetPasswordProvider(typeof(GarlaZa.Security.HMACSHA256PasswordProvider))));
-                Assert.False(Membership.GetUser(hashed.UserName).ChangePassword("wrong", "pw2"));
-                Assert.True(Membership.GetUser(hashed.UserName).ChangePassword("pw1", "pw2"));
-                Assert.True(Membership.ValidateUser(hashed.UserName, "pw2"));
+                Assert.False(Membership.GetUser(name).ChangePassword("wrong", "pw2"));
+                Assert.True(Membership.GetUser(name).ChangePassword("pw1", "pw2"));
+                Assert.True(Membership.ValidateUser(name, "pw2"));
             });
         }
 
