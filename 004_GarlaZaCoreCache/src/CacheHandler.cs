@@ -226,10 +226,9 @@ namespace GarlaZa.Core.Cache
         public static object GetCachedObject(string keyPath)
         {
             CacheNode node = m_cacheTree.GetNode(keyPath);
-            // The ASP.NET lookup result is unused; the call only touches the entry for sliding
-            // expiration.
-            m_cache.Get(keyPath);
-            if (node == null)
+            // The ASP.NET lookup touches the entry for sliding expiration; an entry that has
+            // expired or was dropped gives null, as its node leaves the tree only afterwards.
+            if (m_cache.Get(keyPath) == null || node == null)
             {
                 return null;
             }
@@ -484,13 +483,15 @@ namespace GarlaZa.Core.Cache
 
         /// <summary>
         /// Runs on expiry and memory pressure, so the subtree and dependents go with the entry; an
-        /// entry the handler removes itself has already left the tree or is being replaced.
+        /// entry the handler removes itself has already left the tree or is being replaced. Mono
+        /// calls this under its cache lock, which may not be taken again, so the subtree is
+        /// removed on a pool thread.
         /// </summary>
         internal static void RemovedCallback(string key, Object value, CacheItemRemovedReason reason)
         {
             if (value is CacheNode && reason != CacheItemRemovedReason.Removed)
             {
-                m_cacheTree.RemoveNode(key);
+                ThreadPool.QueueUserWorkItem(delegate { m_cacheTree.RemoveNode(key); });
             }
         }
 
