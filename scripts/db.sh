@@ -1,6 +1,6 @@
 #!/bin/bash
 # Starts MariaDB when it is not running and (re)creates the database "garlaza" with its user,
-# loading every numbered folder's sql/*.sql in folder order. Usage: scripts/db.sh [--keep]
+# loading every part's sql/*.sql, the parts in the order their tables depend on each other. Usage: scripts/db.sh [--keep]
 # (--keep leaves an existing database as it is).
 set -e
 cd "$(dirname "$0")/.."
@@ -13,6 +13,7 @@ mariadb -e "DROP DATABASE IF EXISTS garlaza; CREATE DATABASE garlaza CHARACTER S
   CREATE USER IF NOT EXISTS 'garlaza'@'127.0.0.1' IDENTIFIED BY 'garlaza';
   CREATE USER IF NOT EXISTS 'garlaza'@'localhost' IDENTIFIED BY 'garlaza';
   GRANT ALL ON garlaza.* TO 'garlaza'@'127.0.0.1'; GRANT ALL ON garlaza.* TO 'garlaza'@'localhost';"
-for f in $(ls -d [0-9][0-9][0-9]_*/sql/*.sql 2>/dev/null | sort); do
+for f in GarlaZa.Security.Internal/sql/*.sql GarlaZa.Core.Web.Services/sql/*.sql GarlaZa.Core/sql/*.sql \
+         GarlaZa.Security/sql/*.sql; do
     mariadb garlaza < "$f"
 done

@@ -10,7 +10,7 @@ namespace GarlaZa.Tests.Web
     /// </summary>
     public class SiteFixture : IDisposable
     {
-        /// <summary>The seeded administrator (013_GarlaZaSecurity/sql/030_administrator.sql).</summary>
+        /// <summary>The seeded administrator (GarlaZa.Security/sql/030_administrator.sql).</summary>
         public const string AdminName = "admin";
         public const string AdminPassword = "admin-password";
 

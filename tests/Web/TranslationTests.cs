@@ -2,7 +2,7 @@ using Xunit;
 
 namespace GarlaZa.Tests.Web
 {
-    /// <summary>The texts of 010_GarlaZaCore/sql/050_translations.sql ("en") reach en-US pages, composed keys included.</summary>
+    /// <summary>The texts of GarlaZa.Core/sql/050_translations.sql ("en") reach en-US pages, composed keys included.</summary>
     [Collection("Site")]
     public class TranslationTests
     {

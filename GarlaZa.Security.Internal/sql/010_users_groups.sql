@@ -2,7 +2,7 @@
 -- come by position, in the order the C# passes them. A user row is read as: 0 UserID, 1 UserName,
 -- 2 Password, 3 PasswordProviderID, 4 GivenName, 5 SurName, 6 EMail, 7 BirthDate, 8 CultureName,
 -- 9 Removed, 10 RemoveDate, 11 CreateDate, 12 Alias; a group row as: 0 GroupID, 1 Name.
--- The password providers and the rights tables joined below are created by 013_GarlaZaSecurity/sql.
+-- The password providers and the rights tables joined below are created by GarlaZa.Security/sql.
 DROP PROCEDURE IF EXISTS spGarlaZaGetUserCount;
 DROP PROCEDURE IF EXISTS spGarlaZaGetUserByUserName;
 DROP PROCEDURE IF EXISTS spGarlaZaGetUserExist;

@@ -1,7 +1,7 @@
 -- The first administrator, so the admin site can be entered: user "admin", password
 -- "admin-password" (stored through the Cleartext provider: UTF-16LE bytes), with every
 -- administrative right (1 GarlaZa, 2 SystemSettings, 10 Sites, 11 Security). Loads after the
--- user table (002_GarlaZaSecurityInternal/sql) and adds nothing when an active "admin" exists.
+-- user table (GarlaZa.Security.Internal/sql) and adds nothing when an active "admin" exists.
 INSERT IGNORE INTO tblGarlaZaPasswordProvider (TypeName) VALUES ('GarlaZa.Security.CleartextPasswordProvider, GarlaZa.Security');
 
 INSERT INTO tblGarlaZaUser (UserName, Password, PasswordProviderID, GivenName, SurName, EMail, BirthDate, CultureName,
