@@ -6,7 +6,7 @@ namespace GarlaZa.Core.Licensing
 	public enum RestrictionCondition
 	{
 		/// <summary>
-		/// ALL and ANY presumably say whether every restriction in a group must pass or just one.
+		/// ALL: every restriction in a group must pass; ANY: one passing restriction is enough.
 		/// </summary>
 		ALL,
 		ANY
