@@ -226,11 +226,11 @@ namespace GarlaZa.Modules.Replication
 		/// <param name="args">The request that came in</param>
 		private void Instance_FileReplicationNotification(FileReplicationEventArgs args)
 		{
-			string section = SectionSettings.GetSectionPath(args.ReplicationRequest.Section);
-			if(section != null)
+			string sectionPath = SectionSettings.GetSectionPath(args.ReplicationRequest.Section);
+			if(sectionPath != null)
 			{
-				string fullPath = Path.Combine(section, args.ReplicationRequest.FilePath);
-				if(!IsWithinSection(section, fullPath))
+				string fullPath = Path.Combine(sectionPath, args.ReplicationRequest.FilePath);
+				if(!IsWithinSection(sectionPath, fullPath))
 				{
 					WriteLogEntry("Ignored replication request for path outside of section: '"+args.ReplicationRequest.FilePath+"'", EventLogEntryType.Warning);
 					return;
@@ -371,12 +371,12 @@ namespace GarlaZa.Modules.Replication
 		/// <param name="args"></param>
 		private void Instance_FileRenameNotification(FileRenameEventArgs args)
 		{
-			string section = SectionSettings.GetSectionPath(args.RenameRequest.Section);
-			if(section != null)
+			string sectionPath = SectionSettings.GetSectionPath(args.RenameRequest.Section);
+			if(sectionPath != null)
 			{
-				string fullPathOld = Path.Combine(section, args.RenameRequest.OldName);
-				string fullPathNew = Path.Combine(section, args.RenameRequest.NewName);
-				if(!IsWithinSection(section, fullPathOld) || !IsWithinSection(section, fullPathNew))
+				string fullPathOld = Path.Combine(sectionPath, args.RenameRequest.OldName);
+				string fullPathNew = Path.Combine(sectionPath, args.RenameRequest.NewName);
+				if(!IsWithinSection(sectionPath, fullPathOld) || !IsWithinSection(sectionPath, fullPathNew))
 				{
 					WriteLogEntry("Ignored rename request for path outside of section: '"+args.RenameRequest.OldName+"' -> '"+args.RenameRequest.NewName+"'", EventLogEntryType.Warning);
 					return;
