@@ -261,21 +261,21 @@ namespace EPiServer.Install.BrireTro.Steps
 
 				string siteRoot = sqlAndIISStep.IISPath;
 				string communityAssembly = System.IO.Path.Combine(siteRoot, @"bin\StarCommunity.Core.dll");
-				string assemblyPath1 = System.IO.Path.Combine(sqlAndIISStep.IISPath, @"bin\EPiServer.dll");
+				string cmsAssemblyPath = System.IO.Path.Combine(sqlAndIISStep.IISPath, @"bin\EPiServer.dll");
 				string assemblyPath2 = System.IO.Path.Combine(sqlAndIISStep.IISPath, @"bin\Bradezo.Licensing.dll");
 
 				// Check assembly version of EPi CMS
-                if (File.Exists(assemblyPath1))
+                if (File.Exists(cmsAssemblyPath))
                 {
                     Debug.LogInfo("Detected EPiServer.dll, checking version of assembly...");
                     try
                     {
                         // we load the assembly to get its version
-                        Assembly assembly1 = Assembly.LoadFrom(assemblyPath1);
-                        Debug.LogInfoFormat("EPiServer.dll assembly version is {0}", assembly1.GetName().Version.ToString(4));
+                        Assembly cmsAssembly = Assembly.LoadFrom(cmsAssemblyPath);
+                        Debug.LogInfoFormat("EPiServer.dll assembly version is {0}", cmsAssembly.GetName().Version.ToString(4));
 						// The minimum is compared against the assembly version, not the file
 						// version. A version below it only warns; the step still continues.
-						if (assembly1.GetName().Version < new Version("5.1.422.256"))
+						if (cmsAssembly.GetName().Version < new Version("5.1.422.256"))
 						{
 							Debug.LogInfo("EPiServer.dll is incompatible with the installer");
 							MessageBox.Show("EPiServer Mail requires EPiServer CMS SP2 to be installed.", "EPiServer CMS SP2 Required", MessageBoxButtons.OK, MessageBoxIcon.Error);
