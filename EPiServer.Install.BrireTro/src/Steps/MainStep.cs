@@ -217,8 +217,7 @@ namespace EPiServer.Install.BrireTro.Steps
 				{
 					// check for table tblEPiServerMailMessage and compare version
 					bool tableExists = DatabaseHelper.TableExists("tblEPiServerMailMessage");
-					object dbObject = DatabaseHelper.GetSetting("episervermail_version");
-					string dbVersion = dbObject as string;
+					string dbVersion = DatabaseHelper.GetSetting("episervermail_version") as string;
 					if (null == dbVersion || "" == dbVersion)
 					{
 						dbVersion = "3.0.0.0";
