@@ -222,7 +222,7 @@ namespace EPiServer.Install.BrireTro.Steps
 					{
 						dbVersion = "3.0.0.0";
 					}
-					Version version = new Version("4.3.0.0");
+					Version version = new Version(Closer.INSTALL_VERSION);
 					Version dbVersionNumber = new Version(dbVersion);
 					// Run sql script only when the database version is older than this release
 					checkBoxRunScript.Enabled = (dbVersionNumber < version);
@@ -233,7 +233,7 @@ namespace EPiServer.Install.BrireTro.Steps
 							// The label and the combo box share the same position, so hiding the
 							// combo box reveals the label text in its place.
 							comboBoxAction.Visible = false; 
-							labelActionText.Text = string.Format("Upgrade {0} to {1}.", dbVersion, "4.3.0.0");
+							labelActionText.Text = string.Format("Upgrade {0} to {1}.", dbVersion, Closer.INSTALL_VERSION);
 							comboBoxAction.SelectedIndex = 1; // upgrade
 						}
 						else
