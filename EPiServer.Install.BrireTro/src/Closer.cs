@@ -283,33 +283,33 @@ namespace EPiServer.Install.BrireTro
                 // files were copied regardless.
                 if (installSC)
                 {
-                    string scsSqlScript = Path.Combine(ResourceHandler.GetSetupResourcePath(RESOURCE_NAME_SC), @"DB\EPiServer Mail 4.3.0.0 SC.sql");
+                    string scSqlScript = Path.Combine(ResourceHandler.GetSetupResourcePath(RESOURCE_NAME_SC), @"DB\EPiServer Mail 4.3.0.0 SC.sql");
                     NameValueCollection replacements = new NameValueCollection();
                     // Every $SUBSCRIBER_ATTRIBUTE_NAME$ in the script becomes
                     // EPIMAIL_SC_ATTRIBUTE_NAME before execution.
                     replacements.Add("$SUBSCRIBER_ATTRIBUTE_NAME$", EPIMAIL_SC_ATTRIBUTE_NAME);
-                    StreamReader scs = new StreamReader(scsSqlScript);
+                    StreamReader scReader = new StreamReader(scSqlScript);
                     try
                     {
-                        db.ExecuteNonQueryBatch(scs, transaction, replacements);
+                        db.ExecuteNonQueryBatch(scReader, transaction, replacements);
                     }
                     finally
                     {
-                        scs.Close();
+                        scReader.Close();
                     }
                 }
 
                 if (installSCS)
                 {
                     string starCommunitySearchSqlScript = Path.Combine(ResourceHandler.GetSetupResourcePath(RESOURCE_NAME_SCS), @"DB\EPiServer Mail 4.3.0.0 SCS.sql");
-                    StreamReader scss = new StreamReader(starCommunitySearchSqlScript);
+                    StreamReader scsReader = new StreamReader(starCommunitySearchSqlScript);
                     try
                     {
-                        db.ExecuteNonQueryBatch(scss, transaction);
+                        db.ExecuteNonQueryBatch(scsReader, transaction);
                     }
                     finally
                     {
-                        scss.Close();
+                        scsReader.Close();
                     }
                 }
             }
