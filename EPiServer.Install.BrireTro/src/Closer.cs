@@ -262,7 +262,6 @@ namespace EPiServer.Install.BrireTro
             if (mainStep.RunDbScript)
             {
                 string sqlScript = Path.Combine(resourcePath, @"Install\DB\EPiServer Mail 4.3.0.0.sql");
-                SelectSQLAndIISStep selectSQLStep = (SelectSQLAndIISStep)Wizard.GetStep("sqlserver");
 
                 progressForm.SetProgress(75, "Creating Tables and Stored Procedures...");
 
