@@ -41,7 +41,7 @@ namespace GarlaZa.Core.ComponentArt.Web.UI {
                         {
                             // Check changes need exactly five parts and a handler to be set. Part
                             // 3 is the column index and part 4 is the encoded row values.
-                            if ((strArray.Length == 5) && (this.bh != null))
+                            if ((strArray.Length == 5) && (this._itemCheckChangedHandler != null))
                             {
                                 int num22 = int.Parse(strArray[1]);
                                 int num23 = int.Parse(strArray[3]);
@@ -75,7 +75,7 @@ namespace GarlaZa.Core.ComponentArt.Web.UI {
                         }
                         case "DELETE":
                         {
-                            if (this.bg != null)
+                            if (this._deleteCommandHandler != null)
                             {
                                 int num2 = int.Parse(strArray[1]);
                                 string str3 = HttpUtility.UrlDecode(strArray[2], System.Text.Encoding.UTF8);
@@ -106,7 +106,7 @@ namespace GarlaZa.Core.ComponentArt.Web.UI {
                                     // Child rows are requested only when levels are not preloaded,
                                     // a handler exists, and the item has no children yet. This
                                     // stops a second expand from loading them again.
-                                    if (!this.PreloadLevels && (this.bt != null) && (itemFromPath.Items.Count == 0))
+                                    if (!this.PreloadLevels && (this._needChildDataSourceHandler != null) && (itemFromPath.Items.Count == 0))
                                     {
                                         int index3 = int.Parse(strArray[1]);
                                         // In a self-referencing grid, each deeper level is a copy
@@ -177,7 +177,7 @@ namespace GarlaZa.Core.ComponentArt.Web.UI {
                         }
                         case "INSERT":
                         {
-                            if (this.bd != null)
+                            if (this._insertCommandHandler != null)
                             {
                                 int num4 = int.Parse(strArray[1]);
                                 string s = HttpUtility.UrlDecode(strArray[2], System.Text.Encoding.UTF8);
@@ -225,7 +225,7 @@ namespace GarlaZa.Core.ComponentArt.Web.UI {
                         }
                         case "MSELECT":
                         {
-                            if ((strArray.Length == 4) && (this.be != null))
+                            if ((strArray.Length == 4) && (this._selectCommandHandler != null))
                             {
                                 int num8 = int.Parse(strArray[1]);
                                 string str5 = HttpUtility.UrlDecode(strArray[3], System.Text.Encoding.UTF8);
@@ -250,7 +250,7 @@ namespace GarlaZa.Core.ComponentArt.Web.UI {
                             // a handler, if set, decides the page and the data is reloaded.
                             if (this.RunningMode != default(GridRunningMode))
                             {
-                                if (this.bl == null)
+                                if (this._pageIndexChangedHandler == null)
                                 {
                                     this.CurrentPageIndex = num2;
                                 }
@@ -292,7 +292,7 @@ namespace GarlaZa.Core.ComponentArt.Web.UI {
                             int num = int.Parse(strArray[1]);
                             // Without a scroll handler the offset is stored directly. Either way
                             // the data is reloaded.
-                            if (this.bm != null)
+                            if (this._scrollHandler != null)
                             {
                                 GridScrollEventArgs args10 = new GridScrollEventArgs(num);
                                 this.OnScroll(args10);
@@ -306,7 +306,7 @@ namespace GarlaZa.Core.ComponentArt.Web.UI {
                         }
                         case "SELECT":
                         {
-                            if ((strArray.Length == 4) && (this.be != null))
+                            if ((strArray.Length == 4) && (this._selectCommandHandler != null))
                             {
                                 int num14 = int.Parse(strArray[1]);
                                 string str6 = HttpUtility.UrlDecode(strArray[3], System.Text.Encoding.UTF8);
@@ -343,7 +343,7 @@ namespace GarlaZa.Core.ComponentArt.Web.UI {
                                 string str7 = indicatedSortColumn + " " + this.Levels[0].IndicatedSortDirection;
                                 // The sort event fires only when a handler is set and the
                                 // expression differs from the current Sort.
-                                if ((this.bq != null) && (str7 != this.Sort))
+                                if ((this._sortCommandHandler != null) && (str7 != this.Sort))
                                 {
                                     this.OnSortCommand(new GridSortCommandEventArgs(str7));
                                     flag = true;
@@ -394,7 +394,7 @@ namespace GarlaZa.Core.ComponentArt.Web.UI {
                         }
                         case "UNCHECK":
                         {
-                            if ((strArray.Length == 5) && (this.bh != null))
+                            if ((strArray.Length == 5) && (this._itemCheckChangedHandler != null))
                             {
                                 string str8 = strArray[4];
                                 int num16 = int.Parse(strArray[1]);
@@ -424,7 +424,7 @@ namespace GarlaZa.Core.ComponentArt.Web.UI {
                             break;
                         case "UPDATE":
                         {
-                            if (this.bf != null)
+                            if (this._updateCommandHandler != null)
                             {
                                 int num19 = int.Parse(strArray[1]);
                                 string str10 = HttpUtility.UrlDecode(strArray[2], System.Text.Encoding.UTF8);

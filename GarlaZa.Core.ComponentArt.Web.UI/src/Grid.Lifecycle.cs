@@ -72,7 +72,7 @@ namespace GarlaZa.Core.ComponentArt.Web.UI
       if (EventList != null && EventList.Count > 0)
         ExecuteScript(EventList);
 
-      if (bi != null && Page.IsPostBack)
+      if (_itemCommandHandler != null && Page.IsPostBack)
       {
         string sArg = Page.Request.Params["__EVENTTARGET"];
 

@@ -1766,10 +1766,10 @@ namespace GarlaZa.Core.ComponentArt.Web.UI
         private ArrayList EventList;
 
         #region Grid item event handlers
-        private GridItemEventHandler _gridItemHandler1;
-        private GridItemEventHandler _gridItemHandler2;
-        private GridItemEventHandler _gridItemHandler3;
-        private GridItemEventHandler _gridItemHandler4;
+        private GridItemEventHandler _insertCommandHandler;
+        private GridItemEventHandler _selectCommandHandler;
+        private GridItemEventHandler _updateCommandHandler;
+        private GridItemEventHandler _deleteCommandHandler;
 
         private SortCommandEventHandler _sortCommandHandler;
         private NeedRebindEventHandler _needRebindHandler;
