@@ -17,59 +17,58 @@ namespace GarlaZa.Core.ComponentArt.Web.UI {
         {
             try
             {
-                bool flag = false;
+                bool dataChanged = false;
                 // The loop ends only when the list is empty. An unknown command name throws, which
                 // stops the rest of the queue.
                 while (arCommands.Count > 0)
                 {
-                    string str = (string)arCommands[0];
+                    string command = (string)arCommands[0];
                     arCommands.RemoveAt(0);
-                    string[] strArray = str.Split(new char[] { ' ' });
-                    switch (strArray[0])
+                    string[] parts = command.Split(new char[] { ' ' });
+                    switch (parts[0])
                     {
                         case "ADDROW":
                         {
-                            int num = int.Parse(strArray[1]);
+                            int level = int.Parse(parts[1]);
                             this.RecordCount++;
                             // The new row is counted, and the view jumps to the last page where it
                             // will appear.
                             this.CurrentPageIndex = this.PageCount - 1;
-                            flag = true;
+                            dataChanged = true;
                             break;
                         }
                         case "CHECK":
                         {
                             // Check changes need exactly five parts and a handler to be set. Part
                             // 3 is the column index and part 4 is the encoded row values.
-                            if ((strArray.Length == 5) && (this._itemCheckChangedHandler != null))
+                            if ((parts.Length == 5) && (this._itemCheckChangedHandler != null))
                             {
-                                int num22 = int.Parse(strArray[1]);
-                                int num23 = int.Parse(strArray[3]);
-                                string str15 = HttpUtility.UrlDecode(strArray[4], System.Text.Encoding.UTF8);
-                                GridItem item7 = new GridItem(this, num22, this.GetXmlValues(this.Levels[num22].Columns, str15));
+                                int level = int.Parse(parts[1]);
+                                int columnIndex = int.Parse(parts[3]);
+                                string rowXml = HttpUtility.UrlDecode(parts[4], System.Text.Encoding.UTF8);
+                                GridItem item = new GridItem(this, level, this.GetXmlValues(this.Levels[level].Columns, rowXml));
                                 // For level 0 with a data key, the grid looks for an existing item
                                 // with the same key and uses it. If no match is found, the item
                                 // built from the posted values is used.
-                                if ((num22 == 0) && (this.Levels[0].DataKeyField != ""))
+                                if ((level == 0) && (this.Levels[0].DataKeyField != ""))
                                 {
-                                    int num24 = this.Items.IndexOf(this.Levels[0].DataKeyField, item7[this.Levels[0].DataKeyField]);
-                                    if (num24 >= 0)
+                                    int index = this.Items.IndexOf(this.Levels[0].DataKeyField, item[this.Levels[0].DataKeyField]);
+                                    if (index >= 0)
                                     {
-                                        item7 = this.Items[num24];
+                                        item = this.Items[index];
                                     }
                                 }
-                                GridItemCheckChangedEventArgs args34 = new GridItemCheckChangedEventArgs(item7, this.Levels[num22].Columns[num23], true);
-                                this.OnItemCheckChanged(args34);
+                                this.OnItemCheckChanged(new GridItemCheckChangedEventArgs(item, this.Levels[level].Columns[columnIndex], true));
                             }
                             break;
                         }
                         case "COLLAPSE":
                         {
-                            if (strArray.Length == 3)
+                            if (parts.Length == 3)
                             {
                                 // The key "level path" must match the one that EXPAND adds, or the
                                 // row stays expanded.
-                                this.ExpandedList.Remove(strArray[1] + " " + strArray[2]);
+                                this.ExpandedList.Remove(parts[1] + " " + parts[2]);
                             }
                             break;
                         }
@@ -77,20 +76,19 @@ namespace GarlaZa.Core.ComponentArt.Web.UI {
                         {
                             if (this._deleteCommandHandler != null)
                             {
-                                int num2 = int.Parse(strArray[1]);
-                                string str3 = HttpUtility.UrlDecode(strArray[2], System.Text.Encoding.UTF8);
-                                GridItem e = new GridItem(this, num2, this.GetXmlValues(this.Levels[num2].Columns, str3));
-                                if ((num2 == 0) && (this.Levels[0].DataKeyField != ""))
+                                int level = int.Parse(parts[1]);
+                                string rowXml = HttpUtility.UrlDecode(parts[2], System.Text.Encoding.UTF8);
+                                GridItem item = new GridItem(this, level, this.GetXmlValues(this.Levels[level].Columns, rowXml));
+                                if ((level == 0) && (this.Levels[0].DataKeyField != ""))
                                 {
-                                    int index = this.Items.IndexOf(this.Levels[0].DataKeyField, e[this.Levels[0].DataKeyField]);
+                                    int index = this.Items.IndexOf(this.Levels[0].DataKeyField, item[this.Levels[0].DataKeyField]);
                                     if (index >= 0)
                                     {
-                                        e = this.Items[index];
+                                        item = this.Items[index];
                                     }
                                 }
-                                GridItemEventArgs args6 = new GridItemEventArgs(e);
-                                this.OnDeleteCommand(args6);
-                                flag = true;
+                                this.OnDeleteCommand(new GridItemEventArgs(item));
+                                dataChanged = true;
                             }
                             break;
                         }
@@ -98,9 +96,9 @@ namespace GarlaZa.Core.ComponentArt.Web.UI {
                             break;
                         case "EXPAND":
                         {
-                            if (strArray.Length == 4)
+                            if (parts.Length == 4)
                             {
-                                GridItem itemFromPath = this.GetItemFromPath(strArray[3]);
+                                GridItem itemFromPath = this.GetItemFromPath(parts[3]);
                                 if ((itemFromPath != null) && !this.IsExpanded(itemFromPath))
                                 {
                                     // Child rows are requested only when levels are not preloaded,
@@ -108,34 +106,34 @@ namespace GarlaZa.Core.ComponentArt.Web.UI {
                                     // stops a second expand from loading them again.
                                     if (!this.PreloadLevels && (this._needChildDataSourceHandler != null) && (itemFromPath.Items.Count == 0))
                                     {
-                                        int index3 = int.Parse(strArray[1]);
+                                        int level = int.Parse(parts[1]);
                                         // In a self-referencing grid, each deeper level is a copy
                                         // of level 0. The copy is added on demand so that the
                                         // child level index exists.
-                                        if (this.SelfReferencing && (this.Levels.Count <= (index3 + 1)))
+                                        if (this.SelfReferencing && (this.Levels.Count <= (level + 1)))
                                         {
                                             this.Levels.Add(this.Levels[0].Clone());
                                         }
-                                        GridNeedChildDataSourceEventArgs e3 = new GridNeedChildDataSourceEventArgs(itemFromPath);
-                                        this.OnNeedChildDataSource(e3);
-                                        if (e3.DataSource != null)
+                                        GridNeedChildDataSourceEventArgs args = new GridNeedChildDataSourceEventArgs(itemFromPath);
+                                        this.OnNeedChildDataSource(args);
+                                        if (args.DataSource != null)
                                         {
-                                            this.LoadGridItemsFromDataSource(itemFromPath.Items, e3.DataSource, index3 + 1);
+                                            this.LoadGridItemsFromDataSource(itemFromPath.Items, args.DataSource, level + 1);
                                         }
                                         // Server templates are built even when the handler gave no
                                         // data source.
-                                        this.InstantiateServerTemplates(itemFromPath.Items, index3 + 1);
+                                        this.InstantiateServerTemplates(itemFromPath.Items, level + 1);
                                     }
                                     // The item is marked as expanded only after its children are
                                     // loaded. An item that is already expanded is not added again.
-                                    this.ExpandedList.Add(strArray[1] + " " + strArray[2]);
+                                    this.ExpandedList.Add(parts[1] + " " + parts[2]);
                                 }
                             }
                             break;
                         }
                         case "FILTER":
                         {
-                            this.Levels[0].FilterExpression = HttpUtility.UrlDecode(strArray[1], System.Text.Encoding.UTF8);
+                            this.Levels[0].FilterExpression = HttpUtility.UrlDecode(parts[1], System.Text.Encoding.UTF8);
                             // In client mode only the filter expression is stored. No event fires
                             // and the page does not change.
                             if (this.RunningMode != GridRunningMode.Client)
@@ -146,7 +144,7 @@ namespace GarlaZa.Core.ComponentArt.Web.UI {
                                 if (filterExpression != this.Filter)
                                 {
                                     this.OnFilterCommand(new GridFilterCommandEventArgs(filterExpression));
-                                    flag = true;
+                                    dataChanged = true;
                                 }
                                 this.CurrentPageIndex = 0;
                             }
@@ -154,23 +152,23 @@ namespace GarlaZa.Core.ComponentArt.Web.UI {
                         }
                         case "GROUP":
                         {
-                            int num3 = int.Parse(strArray[1]);
-                            int num7 = int.Parse(strArray[2]);
-                            string groupColumn = this.Levels[0].Columns[num3].DataField;
+                            int columnIndex = int.Parse(parts[1]);
+                            int direction = int.Parse(parts[2]);
+                            string groupColumn = this.Levels[0].Columns[columnIndex].DataField;
                             // Field names with spaces are bracketed here too, so the group
                             // expression parses.
                             if (groupColumn.IndexOf(" ") >= 0)
                             {
                                 groupColumn = "[" + groupColumn + "]";
                             }
-                            string groupDirection = (num7 == 1) ? "DESC" : "ASC";
+                            string groupDirection = (direction == 1) ? "DESC" : "ASC";
                             string groupBy = groupColumn + " " + groupDirection;
                             // The group event fires only on a change, but the page always resets
                             // to 0.
                             if (this.GroupBy != groupBy)
                             {
                                 this.OnGroupCommand(new GridGroupCommandEventArgs(groupBy));
-                                flag = true;
+                                dataChanged = true;
                             }
                             this.CurrentPageIndex = 0;
                             break;
@@ -179,90 +177,88 @@ namespace GarlaZa.Core.ComponentArt.Web.UI {
                         {
                             if (this._insertCommandHandler != null)
                             {
-                                int num4 = int.Parse(strArray[1]);
-                                string s = HttpUtility.UrlDecode(strArray[2], System.Text.Encoding.UTF8);
-                                object[] xmlValues = this.GetXmlValues(this.Levels[num4].Columns, s);
-                                GridItem item2 = new GridItem(this, num4, xmlValues);
-                                GridItemEventArgs args17 = new GridItemEventArgs(item2);
-                                this.OnInsertCommand(args17);
-                                flag = true;
+                                int level = int.Parse(parts[1]);
+                                string rowXml = HttpUtility.UrlDecode(parts[2], System.Text.Encoding.UTF8);
+                                object[] xmlValues = this.GetXmlValues(this.Levels[level].Columns, rowXml);
+                                GridItem item = new GridItem(this, level, xmlValues);
+                                this.OnInsertCommand(new GridItemEventArgs(item));
+                                dataChanged = true;
                             }
                             break;
                         }
                         case "MOVECOL":
                         {
-                            int num10 = int.Parse(strArray[1]);
-                            int num11 = int.Parse(strArray[2]);
-                            int num12 = int.Parse(strArray[3]);
-                            string displayOrder = this.Levels[num10].ColumnDisplayOrder;
-                            ArrayList list = new ArrayList(displayOrder.Split(new char[] { ',' }));
-                            int num13 = list.IndexOf(num11.ToString());
+                            int level = int.Parse(parts[1]);
+                            int columnIndex = int.Parse(parts[2]);
+                            int newPosition = int.Parse(parts[3]);
+                            string displayOrder = this.Levels[level].ColumnDisplayOrder;
+                            ArrayList columnOrder = new ArrayList(displayOrder.Split(new char[] { ',' }));
+                            int oldPosition = columnOrder.IndexOf(columnIndex.ToString());
                             // Worked example: the order "0,1,2,3" with column 1 moved to slot 3.
                             // Removing column 1 leaves [0,2,3]. Because the old index 1 is less
                             // than 3, the target becomes 2. Inserting there gives "0,2,1,3".
-                            list.RemoveAt(num13);
+                            columnOrder.RemoveAt(oldPosition);
                             // Removing the column shifts every later slot down by one, so a target
                             // past the old position is lowered to match.
-                            if (num13 < num12)
+                            if (oldPosition < newPosition)
                             {
-                                num12 -= 1;
+                                newPosition -= 1;
                             }
                             // If the target is at or past the end of the list, the column is
                             // appended.
-                            if (num12 < list.Count)
+                            if (newPosition < columnOrder.Count)
                             {
-                                list.Insert(num12, num11.ToString());
+                                columnOrder.Insert(newPosition, columnIndex.ToString());
                             }
                             else
                             {
-                                list.Add(num11.ToString());
+                                columnOrder.Add(columnIndex.ToString());
                             }
-                            this.Levels[num10].ColumnDisplayOrder = string.Join(",", (string[])list.ToArray(typeof(string)));
+                            this.Levels[level].ColumnDisplayOrder = string.Join(",", (string[])columnOrder.ToArray(typeof(string)));
                             // The event reports positions in the display order, not column
                             // indexes.
-                            this.OnColumnReorder(new GridColumnReorderEventArgs(num13, num12));
+                            this.OnColumnReorder(new GridColumnReorderEventArgs(oldPosition, newPosition));
                             break;
                         }
                         case "MSELECT":
                         {
-                            if ((strArray.Length == 4) && (this._selectCommandHandler != null))
+                            if ((parts.Length == 4) && (this._selectCommandHandler != null))
                             {
-                                int num8 = int.Parse(strArray[1]);
-                                string str5 = HttpUtility.UrlDecode(strArray[3], System.Text.Encoding.UTF8);
-                                GridItem item4 = new GridItem(this, num8, this.GetXmlValues(this.Levels[num8].Columns, str5));
-                                if ((num8 == 0) && (this.Levels[0].DataKeyField != ""))
+                                int level = int.Parse(parts[1]);
+                                string rowXml = HttpUtility.UrlDecode(parts[3], System.Text.Encoding.UTF8);
+                                GridItem item = new GridItem(this, level, this.GetXmlValues(this.Levels[level].Columns, rowXml));
+                                if ((level == 0) && (this.Levels[0].DataKeyField != ""))
                                 {
-                                    int num9 = this.Items.IndexOf(this.Levels[0].DataKeyField, item4[this.Levels[0].DataKeyField]);
-                                    if (num9 >= 0)
+                                    int index = this.Items.IndexOf(this.Levels[0].DataKeyField, item[this.Levels[0].DataKeyField]);
+                                    if (index >= 0)
                                     {
-                                        item4 = this.Items[num9];
+                                        item = this.Items[index];
                                     }
                                 }
-                                GridItemEventArgs args27 = new GridItemEventArgs(item4);
-                                this.OnSelectCommand(args27);
+                                this.OnSelectCommand(new GridItemEventArgs(item));
                             }
                             break;
                         }
                         case "PAGE":
                         {
-                            int num2 = int.Parse(strArray[1]);
+                            int pageIndex = int.Parse(parts[1]);
                             // In the default running mode the page is set directly. In other modes
                             // a handler, if set, decides the page and the data is reloaded.
                             if (this.RunningMode != default(GridRunningMode))
                             {
                                 if (this._pageIndexChangedHandler == null)
                                 {
-                                    this.CurrentPageIndex = num2;
+                                    this.CurrentPageIndex = pageIndex;
                                 }
                                 else
                                 {
-                                    this.OnPageIndexChanged(new GridPageIndexChangedEventArgs(num2));
-                                    flag = true;
+                                    this.OnPageIndexChanged(new GridPageIndexChangedEventArgs(pageIndex));
+                                    dataChanged = true;
                                 }
                             }
                             else
                             {
-                                this.CurrentPageIndex = num2;
+                                this.CurrentPageIndex = pageIndex;
                             }
                             // Any scroll offset is dropped, so the new page starts from its first
                             // record.
@@ -277,9 +273,9 @@ namespace GarlaZa.Core.ComponentArt.Web.UI {
                             {
                                 try
                                 {
-                                    int num5 = int.Parse(strArray[1]);
-                                    int width = int.Parse(strArray[2]);
-                                    this.Levels[0].Columns[num5].Width = width;
+                                    int columnIndex = int.Parse(parts[1]);
+                                    int width = int.Parse(parts[2]);
+                                    this.Levels[0].Columns[columnIndex].Width = width;
                                 }
                                 catch
                                 {
@@ -289,45 +285,43 @@ namespace GarlaZa.Core.ComponentArt.Web.UI {
                         }
                         case "SCROLL":
                         {
-                            int num = int.Parse(strArray[1]);
+                            int recordOffset = int.Parse(parts[1]);
                             // Without a scroll handler the offset is stored directly. Either way
                             // the data is reloaded.
                             if (this._scrollHandler != null)
                             {
-                                GridScrollEventArgs args10 = new GridScrollEventArgs(num);
-                                this.OnScroll(args10);
+                                this.OnScroll(new GridScrollEventArgs(recordOffset));
                             }
                             else
                             {
-                                this.RecordOffset = num;
+                                this.RecordOffset = recordOffset;
                             }
-                            flag = true;
+                            dataChanged = true;
                             break;
                         }
                         case "SELECT":
                         {
-                            if ((strArray.Length == 4) && (this._selectCommandHandler != null))
+                            if ((parts.Length == 4) && (this._selectCommandHandler != null))
                             {
-                                int num14 = int.Parse(strArray[1]);
-                                string str6 = HttpUtility.UrlDecode(strArray[3], System.Text.Encoding.UTF8);
-                                GridItem item3 = new GridItem(this, num14, this.GetXmlValues(this.Levels[num14].Columns, str6));
-                                if ((num14 == 0) && (this.Levels[0].DataKeyField != ""))
+                                int level = int.Parse(parts[1]);
+                                string rowXml = HttpUtility.UrlDecode(parts[3], System.Text.Encoding.UTF8);
+                                GridItem item = new GridItem(this, level, this.GetXmlValues(this.Levels[level].Columns, rowXml));
+                                if ((level == 0) && (this.Levels[0].DataKeyField != ""))
                                 {
-                                    int num15 = this.Items.IndexOf(this.Levels[0].DataKeyField, item3[this.Levels[0].DataKeyField]);
-                                    if (num15 >= 0)
+                                    int index = this.Items.IndexOf(this.Levels[0].DataKeyField, item[this.Levels[0].DataKeyField]);
+                                    if (index >= 0)
                                     {
-                                        item3 = this.Items[num15];
+                                        item = this.Items[index];
                                     }
                                 }
-                                GridItemEventArgs args25 = new GridItemEventArgs(item3);
-                                this.OnSelectCommand(args25);
+                                this.OnSelectCommand(new GridItemEventArgs(item));
                             }
                             break;
                         }
                         case "SORT":
                         {
-                            int sortColumnIndex = int.Parse(strArray[1]);
-                            int sortDirection = int.Parse(strArray[2]);
+                            int sortColumnIndex = int.Parse(parts[1]);
+                            int sortDirection = int.Parse(parts[2]);
                             this.Levels[0].IndicatedSortColumn = this.Levels[0].Columns[sortColumnIndex].DataField;
                             // A direction of 1 means descending. Any other value means ascending.
                             this.Levels[0].IndicatedSortDirection = (sortDirection == 1) ? "DESC" : "ASC";
@@ -340,25 +334,25 @@ namespace GarlaZa.Core.ComponentArt.Web.UI {
                                 {
                                     indicatedSortColumn = "[" + indicatedSortColumn + "]";
                                 }
-                                string str7 = indicatedSortColumn + " " + this.Levels[0].IndicatedSortDirection;
+                                string sortExpression = indicatedSortColumn + " " + this.Levels[0].IndicatedSortDirection;
                                 // The sort event fires only when a handler is set and the
                                 // expression differs from the current Sort.
-                                if ((this._sortCommandHandler != null) && (str7 != this.Sort))
+                                if ((this._sortCommandHandler != null) && (sortExpression != this.Sort))
                                 {
-                                    this.OnSortCommand(new GridSortCommandEventArgs(str7));
-                                    flag = true;
+                                    this.OnSortCommand(new GridSortCommandEventArgs(sortExpression));
+                                    dataChanged = true;
                                 }
                                 if (this.SelectedList.Count > 0)
                                 {
                                     // Selected entries have the form "level keyField keyValue",
                                     // with the value URL-encoded. Only the last entry counts, and
                                     // only when it belongs to level 0.
-                                    string str8 = (string)this.SelectedList[this.SelectedList.Count - 1];
-                                    string[] selectedParts = str8.Split(new char[] { ' ' });
+                                    string lastSelected = (string)this.SelectedList[this.SelectedList.Count - 1];
+                                    string[] selectedParts = lastSelected.Split(new char[] { ' ' });
                                     if ((selectedParts.Length == 3) && (selectedParts[0] == "0"))
                                     {
-                                        string str12 = selectedParts[1];
-                                        string str13 = HttpUtility.UrlDecode(selectedParts[2], System.Text.Encoding.UTF8);
+                                        string keyField = selectedParts[1];
+                                        string keyValue = HttpUtility.UrlDecode(selectedParts[2], System.Text.Encoding.UTF8);
                                         // The row can only be found in the data view, so data is
                                         // requested first if it has not been loaded yet.
                                         if (this._dataView == null)
@@ -368,16 +362,16 @@ namespace GarlaZa.Core.ComponentArt.Web.UI {
                                         this.OnNeedRebind(EventArgs.Empty);
                                         // The rebind above has already run, so the flag is cleared
                                         // to stop the empty command from doing it a second time.
-                                        flag = false;
+                                        dataChanged = false;
                                         if (this._dataView != null)
                                         {
-                                            int num21 = this.GetRowIndexFromKey(this._dataView, str12, str13, 0);
-                                            if (num21 >= 0)
+                                            int rowIndex = this.GetRowIndexFromKey(this._dataView, keyField, keyValue, 0);
+                                            if (rowIndex >= 0)
                                             {
                                                 // This moves the page to the one that holds the last
                                                 // selected row after the new sort. For example, row
                                                 // 25 with PageSize 10 gives page 2.
-                                                this.CurrentPageIndex = (int)Math.Floor((double)(((double)num21) / ((double)this.PageSize)));
+                                                this.CurrentPageIndex = (int)Math.Floor((double)rowIndex / this.PageSize);
                                                 this.OnNeedRebind(EventArgs.Empty);
                                                 // This skips the break and the page reset below, so
                                                 // the computed page is kept. The grid has already
@@ -394,23 +388,21 @@ namespace GarlaZa.Core.ComponentArt.Web.UI {
                         }
                         case "UNCHECK":
                         {
-                            if ((strArray.Length == 5) && (this._itemCheckChangedHandler != null))
+                            if ((parts.Length == 5) && (this._itemCheckChangedHandler != null))
                             {
-                                string str8 = strArray[4];
-                                int num16 = int.Parse(strArray[1]);
-                                int num17 = int.Parse(strArray[3]);
-                                string str9 = HttpUtility.UrlDecode(str8, System.Text.Encoding.UTF8);
-                                GridItem item5 = new GridItem(this, num16, this.GetXmlValues(this.Levels[num16].Columns, str9));
-                                if ((num16 == 0) && (this.Levels[0].DataKeyField != ""))
+                                int level = int.Parse(parts[1]);
+                                int columnIndex = int.Parse(parts[3]);
+                                string rowXml = HttpUtility.UrlDecode(parts[4], System.Text.Encoding.UTF8);
+                                GridItem item = new GridItem(this, level, this.GetXmlValues(this.Levels[level].Columns, rowXml));
+                                if ((level == 0) && (this.Levels[0].DataKeyField != ""))
                                 {
-                                    int num18 = this.Items.IndexOf(this.Levels[0].DataKeyField, item5[this.Levels[0].DataKeyField]);
-                                    if (num18 >= 0)
+                                    int index = this.Items.IndexOf(this.Levels[0].DataKeyField, item[this.Levels[0].DataKeyField]);
+                                    if (index >= 0)
                                     {
-                                        item5 = this.Items[num18];
+                                        item = this.Items[index];
                                     }
                                 }
-                                GridItemCheckChangedEventArgs args21 = new GridItemCheckChangedEventArgs(item5, this.Levels[num16].Columns[num17], false);
-                                this.OnItemCheckChanged(args21);
+                                this.OnItemCheckChanged(new GridItemCheckChangedEventArgs(item, this.Levels[level].Columns[columnIndex], false));
                             }
                             break;
                         }
@@ -426,23 +418,22 @@ namespace GarlaZa.Core.ComponentArt.Web.UI {
                         {
                             if (this._updateCommandHandler != null)
                             {
-                                int num19 = int.Parse(strArray[1]);
-                                string str10 = HttpUtility.UrlDecode(strArray[2], System.Text.Encoding.UTF8);
-                                GridItem item6 = new GridItem(this, num19, this.GetXmlValues(this.Levels[num19].Columns, str10));
+                                int level = int.Parse(parts[1]);
+                                string rowXml = HttpUtility.UrlDecode(parts[2], System.Text.Encoding.UTF8);
+                                GridItem item = new GridItem(this, level, this.GetXmlValues(this.Levels[level].Columns, rowXml));
                                 // The existing item is used here only on a full postback with view
                                 // state turned off. In every other case the handler receives the
                                 // item rebuilt from the posted values.
-                                if (((num19 == 0) && (this.Levels[0].DataKeyField != "")) && (!this.IsCallback && !this.EnableViewState))
+                                if (((level == 0) && (this.Levels[0].DataKeyField != "")) && (!this.IsCallback && !this.EnableViewState))
                                 {
-                                    int num20 = this.Items.IndexOf(this.Levels[0].DataKeyField, item6[this.Levels[0].DataKeyField]);
-                                    if (num20 >= 0)
+                                    int index = this.Items.IndexOf(this.Levels[0].DataKeyField, item[this.Levels[0].DataKeyField]);
+                                    if (index >= 0)
                                     {
-                                        item6 = this.Items[num20];
+                                        item = this.Items[index];
                                     }
                                 }
-                                GridItemEventArgs args32 = new GridItemEventArgs(item6);
-                                this.OnUpdateCommand(args32);
-                                flag = true;
+                                this.OnUpdateCommand(new GridItemEventArgs(item));
+                                dataChanged = true;
                             }
                             break;
                         }
@@ -450,7 +441,7 @@ namespace GarlaZa.Core.ComponentArt.Web.UI {
                         // if an earlier command since the start set the flag.
                         case "":
                         {
-                            if (flag)
+                            if (dataChanged)
                             {
                                 this.OnNeedDataSource(EventArgs.Empty);
                                 this.OnNeedRebind(EventArgs.Empty);
@@ -458,7 +449,7 @@ namespace GarlaZa.Core.ComponentArt.Web.UI {
                             break;
                         }
                         default:
-                            throw new Exception("Error processing event script: Unknown event: " + strArray[0]);
+                            throw new Exception("Error processing event script: Unknown event: " + parts[0]);
                     }
                 }
             }
