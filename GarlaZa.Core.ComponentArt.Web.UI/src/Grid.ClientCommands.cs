@@ -474,11 +474,11 @@ namespace GarlaZa.Core.ComponentArt.Web.UI {
         /// </summary>
         private string GenerateColumnData(GridLevel oLevel) {
             StringBuilder builder = new StringBuilder();
-            int num = 0;
+            int index = 0;
             foreach (GridColumn column in oLevel.Columns) {
                 // A column's Inherit setting uses the grid-wide value. Otherwise the column's own
                 // True or False applies.
-                bool flag = (column.AllowEditing == InheritBool.Inherit) ? this.AllowEditing : (column.AllowEditing == InheritBool.True);
+                bool editingAllowed = (column.AllowEditing == InheritBool.Inherit) ? this.AllowEditing : (column.AllowEditing == InheritBool.True);
                 builder.Append("[");
                 builder.Append(this.ObjectToJavaScriptString(column.DataField));
                 builder.Append(",");
@@ -505,7 +505,7 @@ namespace GarlaZa.Core.ComponentArt.Web.UI {
                 // A cell counts as editable when editing is allowed and it either has an edit
                 // server template or has no data cell template while being bound to a field or
                 // being a checkbox column.
-                builder.Append(this.ObjectToJavaScriptString((flag && ((column.EditCellServerTemplateId != "") || (((column.DataCellClientTemplateId == "") && (column.DataCellServerTemplateId == "")) && ((column.DataField != "") || (column.ColumnType == GridColumnType.CheckBox))))) ? true : false));
+                builder.Append(this.ObjectToJavaScriptString(editingAllowed && ((column.EditCellServerTemplateId != "") || (((column.DataCellClientTemplateId == "") && (column.DataCellServerTemplateId == "")) && ((column.DataField != "") || (column.ColumnType == GridColumnType.CheckBox))))));
                 builder.Append(",");
                 // Grouping and sorting flags are written only for the top level. Deeper levels
                 // write two empty slots to keep the later fields in place.
@@ -621,10 +621,10 @@ namespace GarlaZa.Core.ComponentArt.Web.UI {
                 }
                 builder.Append("]");
                 // No comma follows the last column.
-                if (num < (oLevel.Columns.Count - 1)) {
+                if (index < (oLevel.Columns.Count - 1)) {
                     builder.Append(",");
                 }
-                num++;
+                index++;
             }
             return builder.ToString();
         }
@@ -635,7 +635,7 @@ namespace GarlaZa.Core.ComponentArt.Web.UI {
         /// </summary>
         private string GenerateConditionalFormats(GridConditionalFormatCollection arFormats) {
             StringBuilder builder = new StringBuilder();
-            int num = 0;
+            int index = 0;
             foreach (GridConditionalFormat format in arFormats) {
                 builder.Append("[");
                 builder.Append(this.ObjectToJavaScriptString(format.ClientFilter));
@@ -648,10 +648,10 @@ namespace GarlaZa.Core.ComponentArt.Web.UI {
                 builder.Append(",");
                 builder.Append(this.ObjectToJavaScriptString(format.SelectedHoverRowCssClass));
                 builder.Append("]");
-                if (num < (arFormats.Count - 1)) {
+                if (index < (arFormats.Count - 1)) {
                     builder.Append(",");
                 }
-                num++;
+                index++;
             }
             return builder.ToString();
         }
@@ -664,16 +664,16 @@ namespace GarlaZa.Core.ComponentArt.Web.UI {
             StringBuilder builder = new StringBuilder();
             string displayOrder = oLevel.ColumnDisplayOrder;
             if (displayOrder != "") {
-                string[] strArray = displayOrder.Split(new char[] { ',' });
-                bool flag = true;
-                foreach (string str2 in strArray) {
-                    int num = int.Parse(str2);
-                    if (oLevel.Columns[num].Visible) {
-                        if (!flag) {
+                string[] columnIndexes = displayOrder.Split(new char[] { ',' });
+                bool first = true;
+                foreach (string columnIndexText in columnIndexes) {
+                    int columnIndex = int.Parse(columnIndexText);
+                    if (oLevel.Columns[columnIndex].Visible) {
+                        if (!first) {
                             builder.Append(",");
                         }
-                        builder.Append(str2);
-                        flag = false;
+                        builder.Append(columnIndexText);
+                        first = false;
                     }
                 }
             }
@@ -688,12 +688,12 @@ namespace GarlaZa.Core.ComponentArt.Web.UI {
             StringBuilder builder = new StringBuilder();
             builder.Append("[");
             if (oColumn.ForeignData != "") {
-                string[] strArray = oColumn.ForeignData.Split(new char[] { '\n' });
-                for (int i = 0; i + 1 < strArray.Length; i += 2) {
+                string[] lines = oColumn.ForeignData.Split(new char[] { '\n' });
+                for (int i = 0; i + 1 < lines.Length; i += 2) {
                     // The format places argument 1 before argument 0, so each pair is written in
                     // reverse order.
-                    builder.AppendFormat("[{1},{0}]", this.ObjectToJavaScriptString(strArray[i]), this.ObjectToJavaScriptString(strArray[i + 1]));
-                    if (i + 3 < strArray.Length) {
+                    builder.AppendFormat("[{1},{0}]", this.ObjectToJavaScriptString(lines[i]), this.ObjectToJavaScriptString(lines[i + 1]));
+                    if (i + 3 < lines.Length) {
                         builder.Append(",");
                     }
                 }
