@@ -279,8 +279,7 @@ namespace GarlaZa.Core.ComponentArt.Web.UI
 			oBuilder.Append(GenerateStorage(arItems, iLevel)); 
 			oBuilder.Append ("]]></Data>");	
 
-			string result = oBuilder.ToString();
-			return result;
+			return oBuilder.ToString();
 		}
 
 		private string GenerateXmlParams()
@@ -320,8 +319,7 @@ namespace GarlaZa.Core.ComponentArt.Web.UI
             }
 
             oBuilder.Append("</Templates>");
-            string result = oBuilder.ToString();
-            return result;
+            return oBuilder.ToString();
         }
 
 		#endregion
@@ -559,7 +557,7 @@ namespace GarlaZa.Core.ComponentArt.Web.UI
 
 			if (RunningMode != GridRunningMode.Client && GroupBy != "")
 			{
-				ArrayList alNumbers = new ArrayList();
+				ArrayList alRows = new ArrayList();
 				string[] arGrouping = GroupBy.Split(' ');
 				string sGroupBy = arGrouping[0];
 
@@ -572,21 +570,21 @@ namespace GarlaZa.Core.ComponentArt.Web.UI
 
 					// A fresh Guid is used as the starting "previous value" so that the first row
 					// always counts as a new group.
-					object oTestGuid = System.Guid.NewGuid();
-					object oCheckValue = oTestGuid;
+					object oLastGroupValue = System.Guid.NewGuid();
+					object oCheckValue = oLastGroupValue;
 
 					for (int j=0;j<oDataView.Count;j++)
 					{
-						object o3 = oDataView[j].Row[sGroupBy];					
-						if (o3.ToString() != oTestGuid.ToString())
+						object oGroupValue = oDataView[j].Row[sGroupBy];					
+						if (oGroupValue.ToString() != oLastGroupValue.ToString())
 						{
-							oTestGuid = o3;
+							oLastGroupValue = oGroupValue;
 							iCurrent ++;
 						}
 
 						if (j >= iMin && j < iMax2)
 						{
-							alNumbers.Add(oDataView[j].Row);
+							alRows.Add(oDataView[j].Row);
 						}
 					}
 					NumGroupings = iCurrent;
@@ -596,25 +594,25 @@ namespace GarlaZa.Core.ComponentArt.Web.UI
 					int iCurrent = 0;
 					int iMax2 = iMin + GroupingPageSize;
 
-					object oTestGuid = System.Guid.NewGuid();
-					object oCheckValue = oTestGuid;
+					object oLastGroupValue = System.Guid.NewGuid();
+					object oCheckValue = oLastGroupValue;
 
 					for (int j=0;j<oDataView.Count;j++)
 					{
-						object o3 = oDataView[j].Row[sGroupBy];					
-						if (o3.ToString() != oTestGuid.ToString())
+						object oGroupValue = oDataView[j].Row[sGroupBy];					
+						if (oGroupValue.ToString() != oLastGroupValue.ToString())
 						{
-							oTestGuid = o3;
+							oLastGroupValue = oGroupValue;
 							iCurrent ++;
 						}
 						if (iCurrent -1 >= iMin && iCurrent -1 < iMax2)
 						{
-							alNumbers.Add(oDataView[j].Row);
+							alRows.Add(oDataView[j].Row);
 						}
 					}
 					NumGroupings = iCurrent;
 				}
-				ReturnValues = (DataRow[]) alNumbers.ToArray(typeof(DataRow));
+				ReturnValues = (DataRow[]) alRows.ToArray(typeof(DataRow));
 
 			}
 
@@ -942,7 +940,7 @@ namespace GarlaZa.Core.ComponentArt.Web.UI
                 // The level comes from the first space-separated part of _editingId. Adding or
                 // updating without an edit ID uses level 0.
                 int iLevel = _editingId != null ? int.Parse(_editingId.Split(' ')[0]) : 0;
-				int iCounter2 = 0;
+				int iCtr = 0;
 				foreach (GridColumn oColumn in Levels[iLevel].Columns)
 				{
 					if (oColumn.EditCellServerTemplateId != "" && oColumn.EditControlType != GridColumnEditControlType.Custom)
@@ -954,12 +952,12 @@ namespace GarlaZa.Core.ComponentArt.Web.UI
 								new GridServerTemplateContainer(_editingItem) :
                                 new GridServerTemplateContainer(new GridItem(this, iLevel));
 							oTemplate.Template.InstantiateIn(oContainer);
-							oContainer.ID = ClientObjectId + "_EditTemplate_" + iLevel + "_" +  iCounter2;
+							oContainer.ID = ClientObjectId + "_EditTemplate_" + iLevel + "_" +  iCtr;
 							oContainer.DataBind();
 							this.Controls.Add(oContainer);
 						}
 					}
-					iCounter2++;
+					iCtr++;
 				}
 			}
             InstantiateCustomEditTemplates(0);
