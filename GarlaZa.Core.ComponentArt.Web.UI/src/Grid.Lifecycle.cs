@@ -442,17 +442,17 @@ namespace GarlaZa.Core.ComponentArt.Web.UI
 
           case "EDIT":
           {
-            Int32 iTackerIndex;
+            Int32 iLevel;
 
             // EDIT needs a level index within Levels, a unique id, and URL-encoded UTF-8 XML of
             // the values. The editing id is "<level> <uniqueId>".
-            if (sCommandParts.Length == 4 && Int32.TryParse(sCommandParts[1], out iTackerIndex) && iTackerIndex >= 0 && iTackerIndex < Levels.Count)
+            if (sCommandParts.Length == 4 && Int32.TryParse(sCommandParts[1], out iLevel) && iLevel >= 0 && iLevel < Levels.Count)
             {
-              String sTackerUniqueId = sCommandParts[2];
+              String sUniqueId = sCommandParts[2];
               string sXmlData = HttpUtility.UrlDecode(sCommandParts[3], System.Text.Encoding.UTF8);
 
-              _editingId = iTackerIndex + " " + sTackerUniqueId;
-              _editingItem = new GridItem(this, iTackerIndex, GetXmlValues(Levels[iTackerIndex].Columns, sXmlData));
+              _editingId = iLevel + " " + sUniqueId;
+              _editingItem = new GridItem(this, iLevel, GetXmlValues(Levels[iLevel].Columns, sXmlData));
             }
 
             continue;
