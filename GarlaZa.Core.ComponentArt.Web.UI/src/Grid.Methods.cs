@@ -176,9 +176,8 @@ namespace GarlaZa.Core.ComponentArt.Web.UI
 				var oDataSourceControl = Utils.FindControl(this, DataSourceID);
 				if (oDataSourceControl == null) throw new Exception($"Data source control '{DataSourceID}' not found.");
 
-				if (oDataSourceControl is SqlDataSource control)
+				if (oDataSourceControl is SqlDataSource oSqlDataSourceControl)
 				{
-				    var oSqlDataSourceControl = control;
 				    // In DataSet mode Select returns a DataView, which the DataView branch below
 				    // binds. Other modes would not return a DataView.
 				    if (oSqlDataSourceControl.DataSourceMode != SqlDataSourceMode.DataSet) throw new Exception("DataSourceMode must be set to DataSet on the SqlDataSource control.");
@@ -190,8 +189,7 @@ namespace GarlaZa.Core.ComponentArt.Web.UI
 				}
 				else if (oDataSourceControl is IListSource)
 				{
-					var oIListSource = (IListSource) oDataSourceControl;
-					_dataSource = oIListSource.GetList();
+					_dataSource = ((IListSource) oDataSourceControl).GetList();
 				}
 				else
 				{

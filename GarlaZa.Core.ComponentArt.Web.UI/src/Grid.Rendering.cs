@@ -103,7 +103,7 @@ namespace GarlaZa.Core.ComponentArt.Web.UI
 					// On always shows the scroll bar and Off never does. With Auto it appears only
 					// when the records do not fit one page, e.g. 120 records at a page size of 20
 					// gives true, and 20 records gives false.
-					bool renderScrollBar = ScrollBar == GridScrollBarMode.On || (ScrollBar == GridScrollBarMode.Auto && RecordCount > PageSize) ? true : false;
+					bool renderScrollBar = ScrollBar == GridScrollBarMode.On || (ScrollBar == GridScrollBarMode.Auto && RecordCount > PageSize);
 					
 					AddAttributesToRender(output);
 					if(!AllowTextSelection)
@@ -546,7 +546,7 @@ namespace GarlaZa.Core.ComponentArt.Web.UI
             // An explicit ClientTarget setting overrides browser detection.
             if (ClientTarget != ClientTargetLevel.Auto)
             {
-                return ClientTarget == ClientTargetLevel.Downlevel ? true : false;
+                return ClientTarget == ClientTargetLevel.Downlevel;
             }
             else
             {
