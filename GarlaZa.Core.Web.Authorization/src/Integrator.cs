@@ -72,13 +72,13 @@ namespace GarlaZa.Core.Web.Authorization
 				}
 
 				System.Collections.Generic.List<string> names = new System.Collections.Generic.List<string>(roles);
-				System.Collections.Generic.List<IGroup> newGroups = new System.Collections.Generic.List<IGroup>();
+				System.Collections.Generic.List<IGroup> groupsToRemove = new System.Collections.Generic.List<IGroup>();
 
 				foreach (IGroup group in user.Groups)
 				{
 					if (!names.Contains(group.Name))
 					{
-						newGroups.Add(group);
+						groupsToRemove.Add(group);
 					}
 					else
 					{
@@ -86,7 +86,7 @@ namespace GarlaZa.Core.Web.Authorization
 					}
 				}
 
-				foreach (IGroup group in newGroups)
+				foreach (IGroup group in groupsToRemove)
 				{
 					user.Groups.Remove(group);
 				}

@@ -68,14 +68,14 @@ namespace GarlaZa.Core.Web.Authorization
 				IUser user = Settings.DefaultSecurity.GetUserByUserName(userName);
 				if (user != null)
 				{
-					GroupCollection plateformGroups = user.Groups;
+					GroupCollection userGroups = user.Groups;
 					bool userGroupsChanged = false;
 					foreach (IGroup role in roles)
 					{
 						bool isUserMemberOfRole = false;
-						foreach (IGroup plateformGroup in plateformGroups)
+						foreach (IGroup userGroup in userGroups)
 						{
-							if (role.ID == plateformGroup.ID)
+							if (role.ID == userGroup.ID)
 							{
 								isUserMemberOfRole = true;
 								break;
@@ -83,7 +83,7 @@ namespace GarlaZa.Core.Web.Authorization
 						}
 						if (!isUserMemberOfRole)
 						{
-							plateformGroups.Add(role);
+							userGroups.Add(role);
 							userGroupsChanged = true;
 						}
 					}
