@@ -25,15 +25,15 @@ namespace GarlaZa.Core.Web.Services.Data {
 		}
 
 		internal static Guid CreateSession(IUser user) {
-			bool transaction = GarlaZa.Core.Data.DatabaseHandler.InTransaction;
+			bool inTransaction = GarlaZa.Core.Data.DatabaseHandler.InTransaction;
 			try {
 				Guid sessionKey = new Guid(GarlaZa.Core.Data.DatabaseHandler.GetScalar(true, "spGarlaZaAddWebServiceSession", new object[]{user.ID}).ToString());
-				if (!transaction) {
+				if (!inTransaction) {
 					GarlaZa.Core.Data.DatabaseHandler.Commit();
 				}
 				return sessionKey;
 			} catch(Exception ex) {
-				if (!transaction) {
+				if (!inTransaction) {
 					GarlaZa.Core.Data.DatabaseHandler.Rollback();
 				}
 				throw new ApplicationException(String.Format("Unable to create session key for user {0}.", user.ID), ex);
@@ -41,14 +41,14 @@ namespace GarlaZa.Core.Web.Services.Data {
 		}
 
 		internal static void RemoveSession(Guid sessionKey) {
-			bool transaction = GarlaZa.Core.Data.DatabaseHandler.InTransaction;
+			bool inTransaction = GarlaZa.Core.Data.DatabaseHandler.InTransaction;
 			try {
 				GarlaZa.Core.Data.DatabaseHandler.ExecuteNonQuery(true, "spGarlaZaRemoveWebServiceSession", new object[]{sessionKey});
-				if (!transaction) {
+				if (!inTransaction) {
 					GarlaZa.Core.Data.DatabaseHandler.Commit();
 				}
 			} catch(Exception ex) {
-				if (!transaction) {
+				if (!inTransaction) {
 					GarlaZa.Core.Data.DatabaseHandler.Rollback();
 				}
 				throw new ApplicationException(String.Format("Unable to remove session key {0}.", sessionKey), ex);
