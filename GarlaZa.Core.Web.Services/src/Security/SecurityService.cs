@@ -47,8 +47,7 @@ namespace GarlaZa.Core.Web.Services.Security {
 		[WebMethod]
 		public string LogOnUser(string userName, string password) {
 			IUser user = null;
-			bool success = Settings.DefaultSecurity.AuthenticateUser(userName, password, out user);
-			if (success) {
+			if (Settings.DefaultSecurity.AuthenticateUser(userName, password, out user)) {
 				return SessionHandler.CreateSession(user).ToString();
 			} else {
 				return null;
