@@ -119,8 +119,6 @@ namespace GarlaZa.Core.Cache
 
             bool invokeRequired = false;
 
-            bool calledInvoker = false;
-
             // first try to get from cache (remark: will most often succeed)	
             object cacheableObject = GetCachedObject(cacheKey);
 
@@ -373,14 +371,14 @@ namespace GarlaZa.Core.Cache
             }
             foreach (IEnumerable enumerable in dependent)
             {
-                foreach (object o2 in enumerable)
+                foreach (object item in enumerable)
                 {
-                    if (o2 is ICacheable)
+                    if (item is ICacheable)
                     {
                         // The dependency is added before the item is cached, so removing the item
                         // later also removes this parent entry.
-                        AddDependency(((ICacheable)o2).CacheKey, node.CacheKey);
-                        SetCachedObject((ICacheable)o2);
+                        AddDependency(((ICacheable)item).CacheKey, node.CacheKey);
+                        SetCachedObject((ICacheable)item);
                     }
                 }
             }

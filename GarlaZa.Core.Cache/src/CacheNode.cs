@@ -141,13 +141,13 @@ namespace GarlaZa.Core.Cache
 
         internal bool HasChildNode(string nodeName)
         {
-            bool b;
+            bool hasChildNode;
             lock (m_childNodes)
             {
-                b = m_childNodes.Contains(nodeName);
+                hasChildNode = m_childNodes.Contains(nodeName);
             }
 
-            return b;
+            return hasChildNode;
         }
 
         internal string[] CacheKey
