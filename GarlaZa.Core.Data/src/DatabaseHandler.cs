@@ -25,21 +25,21 @@ namespace GarlaZa.Core.Data
                 if (m_connectionStringName == null) {
                     // The resolved name is cached for the lifetime of the app domain, so config
                     // changes to per-site connection strings need a restart.
-                    m_connectionStringName = GetConnectionString(DEFAULT_CONNECTION_STRING_NAME);
+                    m_connectionStringName = GetConnectionStringName(DEFAULT_CONNECTION_STRING_NAME);
                 }
                 return m_connectionStringName;
             }
         }
 
-        private static string GetConnectionString(string defaultConnection) {
+        private static string GetConnectionStringName(string defaultConnection) {
             string applicationName = HttpRuntime.AppDomainAppId;
             if (applicationName == null) return defaultConnection;
             // Pulls the site identifier out of an app id such as "/LM/W3SVC/3/ROOT", giving "3"
             // and the name "GarlaZa_3".
             Regex regularExpression = new Regex("W3SVC/([^/]+)/", RegexOptions.IgnoreCase);
-            Match matches = regularExpression.Match(applicationName);
-            if (matches.Success)
-                applicationName = matches.Groups[1].Value;
+            Match match = regularExpression.Match(applicationName);
+            if (match.Success)
+                applicationName = match.Groups[1].Value;
             else return defaultConnection; // auto connection string generator didn't work
             string connection = defaultConnection + "_" + applicationName;
             // Connection string needs to be defined in the configuration file with a custom connection name
