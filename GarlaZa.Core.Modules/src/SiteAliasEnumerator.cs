@@ -38,7 +38,7 @@ namespace GarlaZa.Core.Modules
 
 		public ISiteAlias Current
 		{
-			get { return (ISiteAlias)m_collection[m_index]; }
+			get { return m_collection[m_index]; }
 		}
 
 		object IEnumerator.Current

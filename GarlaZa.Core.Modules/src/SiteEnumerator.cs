@@ -37,7 +37,7 @@ namespace GarlaZa.Core.Modules
 
 		public ISite Current
 		{
-			get { return (ISite)m_collection[m_index]; }
+			get { return m_collection[m_index]; }
 		}
 
 		object IEnumerator.Current

@@ -36,7 +36,7 @@ namespace GarlaZa.Core.Modules.Security
 		public IUser Current
 		{
 			// Throws before the first MoveNext or once MoveNext has returned false.
-			get { return (IUser)m_collection[m_index]; }
+			get { return m_collection[m_index]; }
 		}
 
 		object System.Collections.IEnumerator.Current
