@@ -35,8 +35,8 @@ namespace GarlaZa.Core.Modules {
         /// to each item's IComparable.
         /// </summary>
         public void Sort(IComparer comparer) {
-            var array = ArrayList.Adapter(List);
-            array.Sort(0, array.Count, comparer);
+            var list = ArrayList.Adapter(List);
+            list.Sort(0, list.Count, comparer);
         }
 
         IEnumerator IEnumerable.GetEnumerator() {
