@@ -321,7 +321,7 @@ namespace GarlaZa.Core.Web
 		/// <param name="accessRightBase">Type of the access right</param>
 		private void RenderAdministrativeAccessRightsHeader(Type accessRightBase)
 		{
-			labelName.Text = GlobalizationHandler.GetTranslation("GarlaZa.AdministrativeAccessRights.labelAccessRight" + accessRightBase.Name.ToString());
+			labelName.Text = GlobalizationHandler.GetTranslation("GarlaZa.AdministrativeAccessRights.labelAccessRight" + accessRightBase.Name);
 		}
 
 		/// <summary>

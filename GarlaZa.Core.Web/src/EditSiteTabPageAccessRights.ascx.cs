@@ -484,7 +484,7 @@ namespace GarlaZa.Core.Web
                                     // from the checkbox state. A checkbox whose name matches no
                                     // property would give a null PropertyInfo here.
                                     PropertyInfo pi = typeof(SiteAccessRights).GetProperty(cb.Attributes["value"]);
-                                    pi.SetValue(newAccessRights, ((CheckBox)c).Checked, null);
+                                    pi.SetValue(newAccessRights, cb.Checked, null);
                                 }
                             }
                         }

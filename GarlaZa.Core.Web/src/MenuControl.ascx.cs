@@ -114,21 +114,21 @@ namespace GarlaZa.Core.Web
 
 		protected string LoadModuleMenuControl( NavigationTemplateContainer container )
 		{
-			if ( ( (NavigationTemplateContainer)container ).DataItem == null ) return "";
+			if ( container.DataItem == null ) return "";
 
-			IModule module = Settings.ModuleContext.GetModule( ((NavBarItem)((NavigationTemplateContainer)container).DataItem).Value );
+			IModule module = Settings.ModuleContext.GetModule( ((NavBarItem)container.DataItem).Value );
 			if ( module != null && module.AdministrationNode.MenuControl != null )
-				((NavigationTemplateContainer)container).FindControl( "placeHolderControl" ).Controls.Add( LoadControl( module.AdministrationNode.MenuControl ) );
+				container.FindControl( "placeHolderControl" ).Controls.Add( LoadControl( module.AdministrationNode.MenuControl ) );
 
 			return "";
 		}
 
 		protected string LoadSettingsMenuTree( NavigationTemplateContainer container )
 		{
-			TreeView treeViewSettings = (TreeView)((NavigationTemplateContainer)container).FindControl( "treeViewSettings" );
+			TreeView treeViewSettings = (TreeView)container.FindControl( "treeViewSettings" );
 			if ( treeViewSettings != null )
 			{
-				((BaseNavigator)treeViewSettings).DefaultTarget = Attributes["Target"];
+				treeViewSettings.DefaultTarget = Attributes["Target"];
 
 				////
 				// Security management
@@ -207,9 +207,8 @@ namespace GarlaZa.Core.Web
 				newSiteNode.ImageUrl = ResolveUrl("images/sites/newsite.gif");
 				sitesNode.Nodes.Add( newSiteNode );
 
-				foreach(ISite theSite2 in SiteHandler.GetSiteList() )
+				foreach(Site theSite in SiteHandler.GetSiteList() )
 				{
-					Site theSite = (Site)theSite2;
 					TreeViewNode siteNode = new TreeViewNode();
 					siteNode.Text = theSite.Name;
 					siteNode.ImageUrl = ResolveUrl("images/sites/site.gif");

@@ -108,7 +108,7 @@ namespace GarlaZa.Core.Web.Torletia.Admin
 				IModule module = Settings.ModuleContext.GetModule(productLicense.Name);
 				if (module != null)
 				{
-					ModuleTreeNode node = (ModuleTreeNode)module.AdministrationNode;
+					ModuleTreeNode node = module.AdministrationNode;
 					labelProductName.Text = node.Title;
 					imageProductLogo.ImageUrl = node.LargeIconUrl;
 				}
