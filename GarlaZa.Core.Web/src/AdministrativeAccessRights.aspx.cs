@@ -251,7 +251,6 @@ namespace GarlaZa.Core.Web
 				ViewStateUserAccessRights = new Dictionary<int, object>();
 				ViewStateGroupAccessRights = new Dictionary<int, object>();
 
-				int sectionId = ViewStateAccessRightSectionId;
 				GroupCollection groups = Settings.DefaultSecurity.GetAdministrativeAccessRightGroups(ViewStateAccessRightSectionId);
 				foreach (IGroup group in groups)
 				{
@@ -347,8 +346,6 @@ namespace GarlaZa.Core.Web
 		/// </summary>
 		private void RenderAdministrativeAccessRights(Type accessRightBase)
 		{
-			int sectionId = ViewStateAccessRightSectionId;
-
 			tblAdministrativeAccessRights.Rows.Clear();
 
 			TableRow trHeader = new TableRow();
