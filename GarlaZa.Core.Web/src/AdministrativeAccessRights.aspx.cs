@@ -380,15 +380,15 @@ namespace GarlaZa.Core.Web
 			}
 
 			//	Cell with empty space to left of remove option
-			TableCell emp = EmptyCell(Unit.Percentage(100));
-			emp.CssClass = "td";
-			trHeader.Cells.Add(emp);
+			TableCell fillHeaderCell = EmptyCell(Unit.Percentage(100));
+			fillHeaderCell.CssClass = "td";
+			trHeader.Cells.Add(fillHeaderCell);
 
-			TableCell emp2 = new TableCell();
-			emp2.Text = "&nbsp;";
-			emp2.CssClass = "td";
-			emp2.Wrap = false;
-			trHeader.Cells.Add(emp2);
+			TableCell removeHeaderCell = new TableCell();
+			removeHeaderCell.Text = "&nbsp;";
+			removeHeaderCell.CssClass = "td";
+			removeHeaderCell.Wrap = false;
+			trHeader.Cells.Add(removeHeaderCell);
 
 			TableRow trMembers = new TableRow();
 			trMembers.CssClass = "thead";
@@ -780,9 +780,9 @@ namespace GarlaZa.Core.Web
 		#region Button actions
 		private void AddGroup(int groupId)
 		{
-			foreach (int group in ViewStateGroupCollection)
+			foreach (int id in ViewStateGroupCollection)
 			{
-				if (group == groupId)
+				if (id == groupId)
 				{
 					return;
 				}
@@ -795,9 +795,9 @@ namespace GarlaZa.Core.Web
 
 		private void AddUser(int userId)
 		{
-			foreach (int user in ViewStateUserCollection)
+			foreach (int id in ViewStateUserCollection)
 			{
-				if (user == userId)
+				if (id == userId)
 				{
 					return;
 				}
@@ -827,19 +827,19 @@ namespace GarlaZa.Core.Web
 				}
 			}
 
-			foreach(TableRow al in tblAdministrativeAccessRights.Rows)
+			foreach(TableRow row in tblAdministrativeAccessRights.Rows)
 			{
-				if (al.Cells[0].Controls.Count == 2)
+				if (row.Cells[0].Controls.Count == 2)
 				{
-					string[] args = ((HtmlInputHidden)al.Cells[0].Controls[1]).Value.Split('_');
+					string[] idName = ((HtmlInputHidden)row.Cells[0].Controls[1]).Value.Split('_');
 
 					object accessRight = null;
 					// Check if it's a group og user
 					int groupId = -1;
 					int userId = -1;
-					if (args[0] == "group")
+					if (idName[0] == "group")
 					{
-						groupId = Convert.ToInt32(args[1]);
+						groupId = Convert.ToInt32(idName[1]);
 						if (ViewStateGroupAccessRights.ContainsKey(groupId))
 						{
 							accessRight = ViewStateGroupAccessRights[groupId];
@@ -851,7 +851,7 @@ namespace GarlaZa.Core.Web
 					}
 					else
 					{
-						userId = Convert.ToInt32(args[1]);
+						userId = Convert.ToInt32(idName[1]);
 						if (ViewStateUserAccessRights.ContainsKey(userId))
 						{
 							accessRight = ViewStateUserAccessRights[userId];
@@ -865,9 +865,9 @@ namespace GarlaZa.Core.Web
 					if (accessRight != null)
 					{
 
-						foreach (TableCell tc in al.Cells)
+						foreach (TableCell tc in row.Cells)
 						{
-							if (args[0] == "group")
+							if (idName[0] == "group")
 							{
 								ViewStateGroupAccessRights[groupId] = accessRight;
 							}
@@ -891,7 +891,7 @@ namespace GarlaZa.Core.Web
 						{
 							ViewStateUserAccessRights[userId] = accessRight;
 
-							if (args[0] == "group")
+							if (idName[0] == "group")
 							{
 								IGroup group = Settings.DefaultSecurity.GetGroup(groupId);
 								group.AdministrativeAccessRights[ViewStateAccessRightSectionId] = accessRight;			

@@ -758,11 +758,11 @@ namespace GarlaZa.Core.Web
             headerRowEmptyCell.CssClass = "td";
             headerRow.Cells.Add(headerRowEmptyCell);
 
-            TableCell arrows = new TableCell();
-            arrows.Text = "&nbsp;";
-            arrows.CssClass = "td";
-            arrows.Wrap = false;
-            headerRow.Cells.Add(arrows);
+            TableCell removeHeaderCell = new TableCell();
+            removeHeaderCell.Text = "&nbsp;";
+            removeHeaderCell.CssClass = "td";
+            removeHeaderCell.Wrap = false;
+            headerRow.Cells.Add(removeHeaderCell);
 
             TableRow membersInfoRow = new TableRow();
             membersInfoRow.CssClass = "thead";

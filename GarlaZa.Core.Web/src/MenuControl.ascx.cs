@@ -296,10 +296,10 @@ namespace GarlaZa.Core.Web
 		{
 			if (neutralCulture.IsNeutralCulture)
 			{
-				foreach(CultureInfo theNeutralCulture in CultureInfo.GetCultures(CultureTypes.SpecificCultures))
+				foreach(CultureInfo specificCulture in CultureInfo.GetCultures(CultureTypes.SpecificCultures))
 				{
-					if (theNeutralCulture.Parent.Equals(neutralCulture))
-						return theNeutralCulture;
+					if (specificCulture.Parent.Equals(neutralCulture))
+						return specificCulture;
 				}
 				return null;
 			}

@@ -143,11 +143,11 @@ namespace GarlaZa.Core.Web {
 			memberHeaderTableRow.Cells[0].ColumnSpan = (accessRightTableRow.Cells.Count + 1);
 			this.tblModuleAccessRights.Rows.Add(memberHeaderTableRow);
 			this.tblModuleAccessRights.Rows.Add(accessRightTableRow);
-			GarlaZa.Core.Modules.Security.IGroup groupGetHelp;
+			GarlaZa.Core.Modules.Security.IGroup group;
 			GarlaZa.Core.Modules.Security.IModuleAccessRights groupTotalModuleAccessRights;
 			foreach (int groupId in ViewStateGroupCollection) {
-				groupGetHelp = Settings.DefaultSecurity.GetGroup(groupId);
-				if ((groupGetHelp != null)) {
+				group = Settings.DefaultSecurity.GetGroup(groupId);
+				if ((group != null)) {
 					if (ViewStateGroupAccessRights.ContainsKey(groupId)) {
 						groupTotalModuleAccessRights = ViewStateGroupAccessRights[groupId];
 					}
@@ -163,13 +163,13 @@ namespace GarlaZa.Core.Web {
 					groupImageIcon.Height = 16;
 					groupTableCellIcon.Controls.Add(groupImageIcon);
 					System.Web.UI.HtmlControls.HtmlInputHidden groupMarker = new System.Web.UI.HtmlControls.HtmlInputHidden();
-					groupMarker.Value = ("group_" + groupGetHelp.ID);
+					groupMarker.Value = ("group_" + group.ID);
 					groupTableCellIcon.Controls.Add(groupMarker);
 					groupTableRow.Cells.Add(groupTableCellIcon);
 					System.Web.UI.WebControls.TableCell groupTableCellText = new System.Web.UI.WebControls.TableCell();
-					groupTableCellText.Text = (("&nbsp;<a href=EditGroup.aspx?task=load&groupId=" + groupGetHelp.ID) 
+					groupTableCellText.Text = (("&nbsp;<a href=EditGroup.aspx?task=load&groupId=" + group.ID) 
 								+ (">" 
-								+ (System.Web.HttpUtility.HtmlEncode(groupGetHelp.Name) + "</a>")));
+								+ (System.Web.HttpUtility.HtmlEncode(group.Name) + "</a>")));
 					groupTableCellText.Wrap = false;
 					groupTableCellText.CssClass = "td";
 					groupTableRow.Cells.Add(groupTableCellText);
@@ -182,7 +182,7 @@ namespace GarlaZa.Core.Web {
 							System.Web.UI.WebControls.TableCell groupTableCellCheckBox = new System.Web.UI.WebControls.TableCell();
 							groupTableCellCheckBox.HorizontalAlign = System.Web.UI.WebControls.HorizontalAlign.Center;
 							System.Web.UI.WebControls.CheckBox groupCheckBox = new System.Web.UI.WebControls.CheckBox();
-							groupCheckBox.ID = (("access_checkbox_group_" + (groupGetHelp.ID + ("_" + controlIdCounter))));
+							groupCheckBox.ID = (("access_checkbox_group_" + (group.ID + ("_" + controlIdCounter))));
 							groupCheckBox.Attributes["value"] = properties[controlIdCounter].Name;
 							groupCheckBox.Checked = System.Convert.ToBoolean(properties[controlIdCounter].GetValue(groupTotalModuleAccessRights, null));
 							groupTableCellCheckBox.Controls.Add(groupCheckBox);
@@ -193,15 +193,15 @@ namespace GarlaZa.Core.Web {
 					System.Web.UI.WebControls.TableCell groupTableCellFill = this.EmptyCell(System.Web.UI.WebControls.Unit.Percentage(100));
 					groupTableCellFill.CssClass = "td";
 					groupTableRow.Cells.Add(groupTableCellFill);
-					groupTableRow.Cells.Add(this.RemoveCell("Group", groupGetHelp.ID.ToString()));
+					groupTableRow.Cells.Add(this.RemoveCell("Group", group.ID.ToString()));
 					this.tblModuleAccessRights.Rows.Add(groupTableRow);
 				}
 			}
-			GarlaZa.Core.Modules.Security.IUser userGetHelp;
+			GarlaZa.Core.Modules.Security.IUser user;
 			GarlaZa.Core.Modules.Security.IModuleAccessRights userTotalModuleAccessRights;
 			foreach (int userId in ViewStateUserCollection) {
-				userGetHelp = Settings.DefaultSecurity.GetUser(userId);
-				if ((userGetHelp != null)) {
+				user = Settings.DefaultSecurity.GetUser(userId);
+				if ((user != null)) {
 					if (ViewStateUserAccessRights.ContainsKey(userId)) {
 						userTotalModuleAccessRights = ViewStateUserAccessRights[userId];
 					}
@@ -217,23 +217,23 @@ namespace GarlaZa.Core.Web {
 					userImageIcon.Height = 16;
 					userTableCellIcon.Controls.Add(userImageIcon);
 					System.Web.UI.HtmlControls.HtmlInputHidden userMarker = new System.Web.UI.HtmlControls.HtmlInputHidden();
-					userMarker.Value = ("user_" + userGetHelp.ID);
+					userMarker.Value = ("user_" + user.ID);
 					userTableCellIcon.Controls.Add(userMarker);
 					userTableRow.Cells.Add(userTableCellIcon);
 					System.Web.UI.WebControls.TableCell userTableCellText = new System.Web.UI.WebControls.TableCell();
 					string userName = "";
-					if (((userGetHelp.GivenName != null) 
-								&& (userGetHelp.SurName != null))) {
-						userName = (userGetHelp.GivenName 
+					if (((user.GivenName != null) 
+								&& (user.SurName != null))) {
+						userName = (user.GivenName 
 									+ (" " 
-									+ (userGetHelp.SurName 
+									+ (user.SurName 
 									+ (" (" 
-									+ (userGetHelp.UserName + ")")))));
+									+ (user.UserName + ")")))));
 					}
 					else {
-						userName = userGetHelp.UserName;
+						userName = user.UserName;
 					}
-					userTableCellText.Text = (("&nbsp;<a href=EditUser.aspx?task=load&userId=" + userGetHelp.ID) 
+					userTableCellText.Text = (("&nbsp;<a href=EditUser.aspx?task=load&userId=" + user.ID) 
 								+ (" class=\"editLabel\">" 
 								+ (System.Web.HttpUtility.HtmlEncode(userName) + "</a>")));
 					userTableCellText.Wrap = false;
@@ -249,7 +249,7 @@ namespace GarlaZa.Core.Web {
 							userTableCellCheckBox.HorizontalAlign = System.Web.UI.WebControls.HorizontalAlign.Center;
 							userTableCellCheckBox.CssClass = "td";
 							System.Web.UI.WebControls.CheckBox userCheckBox = new System.Web.UI.WebControls.CheckBox();
-							userCheckBox.ID = (("access_checkbox_user_" + (userGetHelp.ID + ("_" + controlIdCounter))));
+							userCheckBox.ID = (("access_checkbox_user_" + (user.ID + ("_" + controlIdCounter))));
 							userCheckBox.Attributes["value"] = properties[controlIdCounter].Name;
 							userCheckBox.Checked = System.Convert.ToBoolean(properties[controlIdCounter].GetValue(userTotalModuleAccessRights, null));
 							userTableCellCheckBox.Controls.Add(userCheckBox);
@@ -259,7 +259,7 @@ namespace GarlaZa.Core.Web {
 					System.Web.UI.WebControls.TableCell userTableCellFill = this.EmptyCell(System.Web.UI.WebControls.Unit.Percentage(100));
 					userTableCellFill.CssClass = "td";
 					userTableRow.Cells.Add(userTableCellFill);
-					userTableRow.Cells.Add(this.RemoveCell("User", userGetHelp.ID.ToString()));
+					userTableRow.Cells.Add(this.RemoveCell("User", user.ID.ToString()));
 					this.tblModuleAccessRights.Rows.Add(userTableRow);
 				}
 			}
@@ -408,8 +408,8 @@ namespace GarlaZa.Core.Web {
 		}
 		
 		private void AddGroup(int groupId) {
-			foreach (int groupIdCounter in ViewStateGroupCollection) {
-				if ((groupIdCounter == groupId)) {
+			foreach (int id in ViewStateGroupCollection) {
+				if ((id == groupId)) {
 					return;
 				}
 			}
@@ -419,8 +419,8 @@ namespace GarlaZa.Core.Web {
 		}
 		
 		private void AddUser(int userId) {
-			foreach (int userIdCounter in ViewStateUserCollection) {
-				if ((userIdCounter == userId)) {
+			foreach (int id in ViewStateUserCollection) {
+				if ((id == userId)) {
 					return;
 				}
 			}

@@ -99,18 +99,18 @@ namespace GarlaZa.Core.Web.Security
 				{
 					if(listItem.Selected)
 					{
-						Boolean boolTest = true;
+						Boolean add = true;
 						foreach(ListItem itemSelected in listBoxSelectedGroups.Items)
 						{
 							// ListItem equality compares text and value, so a group already chosen
 							// is not added twice.
 							if(listItem.Equals(itemSelected))
 							{
-								boolTest = false;
+								add = false;
 								break;
 							}
 						}
-						if(boolTest)
+						if(add)
 						{
 							// Cleared first so the copy in the selected list does not arrive
 							// selected.
