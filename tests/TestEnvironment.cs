@@ -77,7 +77,7 @@ namespace GarlaZa.Tests
                 foreach (string step in new[] { "LoadSecurityHandlers", "LoadModules" })
                     settings.GetMethod(step, BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
                 typeof(GarlaZa.Core.Globalization.GlobalizationHandler).GetMethod("LoadGlobalization", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
-                settings.GetField("m_ssStartUpException", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+                settings.GetField("m_startUpException", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
                 s_started = true;
             }
         }

@@ -32,7 +32,7 @@ namespace GarlaZa.Core
 
 		#region Static fields
 
-		private static Exception m_ssStartUpException;
+		private static Exception m_startUpException;
 		private static SecurityContainer m_securityContainer;
 		private static ModuleContext m_moduleContext;
 
@@ -88,7 +88,7 @@ namespace GarlaZa.Core
 		{
 			get
 			{
-				return m_ssStartUpException;
+				return m_startUpException;
 			}
 		}
 
@@ -111,12 +111,12 @@ namespace GarlaZa.Core
 				GlobalizationHandler.LoadGlobalization();
 
 				LogHandler.WriteLogEntry("Done Starting Up!", LogEntryType.Information);
-				m_ssStartUpException = null;
+				m_startUpException = null;
 			}
 			catch(Exception e)
 			{
 				// Kept so callers can inspect the failure after the rethrow.
-				m_ssStartUpException = e;
+				m_startUpException = e;
 				throw;
 			}
 		}

@@ -47,7 +47,7 @@ namespace GarlaZa.Tests.Web
             TestEnvironment.SetLicence(0, 0);
             typeof(Settings).GetMethod("LoadModules", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
             typeof(GlobalizationHandler).GetMethod("LoadGlobalization", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
-            typeof(Settings).GetField("m_ssStartUpException", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            typeof(Settings).GetField("m_startUpException", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         }
     }
 
