@@ -48,23 +48,23 @@ namespace GarlaZa.Core
 			if (propertyPath.IndexOf(".") > -1)
 			{
 				string[] paths = propertyPath.Split('.');
-				object obj2 = o;
-				foreach (string str in paths)
+				object value = o;
+				foreach (string propertyName in paths)
 				{
-					System.Reflection.PropertyInfo myPropertyInfo = t.GetProperty(str);
+					System.Reflection.PropertyInfo myPropertyInfo = t.GetProperty(propertyName);
 					if (myPropertyInfo == null)
 					{
 						// A missing property throws here; it is not treated as a null value.
-						throw new ArgumentNullException("pi", "The property " + str + " does not exist in the object of type " + t + ".");
+						throw new ArgumentNullException("pi", "The property " + propertyName + " does not exist in the object of type " + t + ".");
 					}
-					obj2 = myPropertyInfo.GetValue(obj2, null);
-					if (obj2 == null)
+					value = myPropertyInfo.GetValue(value, null);
+					if (value == null)
 					{
 						return null;
 					}
-					t = obj2.GetType();
+					t = value.GetType();
 				}
-				return obj2;
+				return value;
 			}
 			else
 			{

@@ -89,13 +89,13 @@ namespace GarlaZa.Core.Data {
             // Get resolve sproc.
             string _storedProcedure = "spGarlaZaResolveSite";
             // Execute.
-            object _siteId_ = DatabaseHandler.GetScalar(_storedProcedure, alias.ToLower());
+            object _result = DatabaseHandler.GetScalar(_storedProcedure, alias.ToLower());
             // Check result.
-            if (_siteId_ != null
-                    && _siteId_ != DBNull.Value)
+            if (_result != null
+                    && _result != DBNull.Value)
             {
                 // Convert to int.
-                _siteId = Convert.ToInt32(_siteId_);
+                _siteId = Convert.ToInt32(_result);
             }
             // Pass to site handler.
             Site _site = SiteHandler.GetSite(_siteId);
