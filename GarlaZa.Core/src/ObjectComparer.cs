@@ -93,9 +93,6 @@ namespace GarlaZa.Core
 			{
 				throw new ArgumentNullException("y", "Object to compare cannot be null");
 			}
-			Type tx = x.GetType();
-			Type ty = y.GetType();
-
 			for (int i = 0; i < Fields.Length; i++)
 			{
 				// The value of x must implement IComparable or this cast throws.

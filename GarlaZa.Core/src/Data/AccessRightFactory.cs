@@ -56,9 +56,7 @@ namespace GarlaZa.Core.Data
 			bool intrans = DatabaseHandler.InTransaction;
 			try
 			{
-				bool useTrans = true;
-
-				Data.DatabaseHandler.ExecuteNonQuery(useTrans, "spGarlaZaSetAccessRights", tableName,
+				Data.DatabaseHandler.ExecuteNonQuery(true, "spGarlaZaSetAccessRights", tableName,
 					objectID, ownerID, accessLevel);
 
 				if (!intrans)
@@ -89,9 +87,7 @@ namespace GarlaZa.Core.Data
 			bool intrans = DatabaseHandler.InTransaction;
 			try
 			{
-				bool useTrans = true;
-
-				Data.DatabaseHandler.ExecuteNonQuery(useTrans, "spGarlaZaRemoveAccessRights", tableName,
+				Data.DatabaseHandler.ExecuteNonQuery(true, "spGarlaZaRemoveAccessRights", tableName,
 					objectID, ownerID);
 
 				if (!intrans)
@@ -122,9 +118,7 @@ namespace GarlaZa.Core.Data
 			bool intrans = DatabaseHandler.InTransaction;
 			try
 			{
-				bool useTrans = true;
-
-				Data.DatabaseHandler.ExecuteNonQuery(useTrans, "spGarlaZaRemoveAllAccessRights",
+				Data.DatabaseHandler.ExecuteNonQuery(true, "spGarlaZaRemoveAllAccessRights",
 					userTableName, groupTableName, objectID);
 
 				if (!intrans)

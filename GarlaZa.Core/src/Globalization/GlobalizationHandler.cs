@@ -192,10 +192,8 @@ namespace GarlaZa.Core.Globalization
 			bool intrans = GarlaZa.Core.Data.DatabaseHandler.InTransaction;
 			try
 			{
-				bool useTrans = true;
-
 				GarlaZa.Core.Data.DatabaseHandler.ExecuteNonQuery(
-					useTrans, "spGarlaZaGlobalizationRemoveTranslation", key, DBNull.Value);
+					true, "spGarlaZaGlobalizationRemoveTranslation", key, DBNull.Value);
 
 				if (!intrans)
 				{
@@ -224,10 +222,8 @@ namespace GarlaZa.Core.Globalization
 			bool intrans = GarlaZa.Core.Data.DatabaseHandler.InTransaction;
 			try
 			{
-				bool useTrans = true;
-
 				GarlaZa.Core.Data.DatabaseHandler.ExecuteNonQuery(
-					useTrans, "spGarlaZaGlobalizationRemoveTranslation", key, culture.Name);
+					true, "spGarlaZaGlobalizationRemoveTranslation", key, culture.Name);
 
 				if (!intrans)
 				{
@@ -254,10 +250,8 @@ namespace GarlaZa.Core.Globalization
 			bool intrans = GarlaZa.Core.Data.DatabaseHandler.InTransaction;
 			try
 			{
-				bool useTrans = true;
-
 				GarlaZa.Core.Data.DatabaseHandler.ExecuteNonQuery(
-					useTrans, "spGarlaZaGlobalizationSetTranslation", key, culture.Name, text);
+					true, "spGarlaZaGlobalizationSetTranslation", key, culture.Name, text);
 
 				if (!intrans)
 				{

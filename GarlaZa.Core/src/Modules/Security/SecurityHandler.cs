@@ -265,12 +265,8 @@ namespace GarlaZa.Core.Modules.Security {
         /// <returns>AccessRights.</returns>
         protected AccessRightsBase GetTotalAccessRights(int objectID, IUser user, Type type)
         {
-            // Get tables.
-            string _userTable = GetUserTableName(type);
-            // Construct intrinsic right.
-            AccessRightsBase _rights = null;
             // Get explicit user right.
-            _rights = GetAccessRights(objectID, user, type);
+            AccessRightsBase _rights = GetAccessRights(objectID, user, type);
             // Check inherited rights.
             _rights = _rights.Merge(GetInheritedAccessRights(objectID, user, type));
             // Return rights.
@@ -285,12 +281,8 @@ namespace GarlaZa.Core.Modules.Security {
         /// <returns>AccessRights.</returns>
         protected AccessRightsBase GetTotalAccessRights(int objectID, IGroup group, Type type)
         {
-            // Get tables.
-            string _groupTable = GetGroupTableName(type);
-            // Construct intrinsic right.
-            AccessRightsBase _rights = null;
             // Get explicit group right.
-            _rights = GetAccessRights(objectID, group, type);
+            AccessRightsBase _rights = GetAccessRights(objectID, group, type);
             // Check inherited rights.
             _rights = _rights.Merge(GetInheritedAccessRights(objectID, group, type));
             // Return rights.
