@@ -13,9 +13,9 @@ namespace GarlaZa.Core.Modules
 		int index;
 		object current;
 
-		public ModuleEnumerator(ModuleCollection arr)
+		public ModuleEnumerator(ModuleCollection collection)
 		{
-			_collection = arr;
+			_collection = collection;
 			index = -1;
 			current = null;
 		}
