@@ -23,13 +23,13 @@ namespace GarlaZa.Security
 			{
 				switch (sectionId)
 				{
-					case 1:
+					case SecurityHandler.ADMIN_SECTION_GARLAZA:
 						return this;
-					case 10:
+					case SecurityHandler.ADMIN_SECTION_SITES:
 						return Sites;
-					case 11:
+					case SecurityHandler.ADMIN_SECTION_SECURITY:
 						return Security;
-					case 2:
+					case SecurityHandler.ADMIN_SECTION_SYSTEM_SETTINGS:
 						return SystemSettings;
 					default:
 						throw new NotSupportedException(string.Format("Administrative Access Section '{0}' is not supported", sectionId));
@@ -39,16 +39,16 @@ namespace GarlaZa.Security
 			{
 				switch (sectionId)
 				{
-					case 1:
+					case SecurityHandler.ADMIN_SECTION_GARLAZA:
 						GarlaZa = ((IAdministrativeAccessRights) value).GarlaZa;
 						break;
-					case 10:
+					case SecurityHandler.ADMIN_SECTION_SITES:
 						Sites = (ISiteAccessRights) value;
 						break;
-					case 11:
+					case SecurityHandler.ADMIN_SECTION_SECURITY:
 						Security = (ISecurityAccessRights) value;
 						break;
-					case 2:
+					case SecurityHandler.ADMIN_SECTION_SYSTEM_SETTINGS:
 						SystemSettings = (ISystemSettingsAccessRights) value;
 						break;
 					default:
