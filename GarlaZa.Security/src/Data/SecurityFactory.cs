@@ -321,14 +321,14 @@ namespace GarlaZa.Security.Data
 
             try
             {
-                foreach (string connectionString in group.ModuleAccessRights.Keys)
+                foreach (string module in group.ModuleAccessRights.Keys)
                 {
-                    ModuleAccessRights accessRights = (ModuleAccessRights)group.ModuleAccessRights[connectionString];
+                    ModuleAccessRights accessRights = (ModuleAccessRights)group.ModuleAccessRights[module];
                     int accessLevel = CalculateModuleAccessLevel(accessRights);
 
                     DatabaseHandler.ExecuteNonQuery(true,
                         "spGarlaZaSetGroupModuleAccessRights",
-                        group.ID, connectionString, accessLevel);
+                        group.ID, module, accessLevel);
                 }
 
                 if (!inTransaction)
@@ -386,11 +386,11 @@ namespace GarlaZa.Security.Data
 
             try
             {
-                foreach (string connectionString in group.RemovedModuleAccessRights)
+                foreach (string module in group.RemovedModuleAccessRights)
                 {
                     DatabaseHandler.ExecuteNonQuery(true,
                         "spGarlaZaRemoveGroupModuleAccessRights",
-                        group.ID, connectionString);
+                        group.ID, module);
                 }
 
                 if (!inTransaction)
@@ -545,14 +545,14 @@ namespace GarlaZa.Security.Data
 
             try
             {
-                foreach (string connectionString in user.ModuleAccessRights.Keys)
+                foreach (string module in user.ModuleAccessRights.Keys)
                 {
-                    IModuleAccessRights accessRights = user.ModuleAccessRights[connectionString];
+                    IModuleAccessRights accessRights = user.ModuleAccessRights[module];
                     int accessLevel = CalculateModuleAccessLevel(accessRights);
 
                     DatabaseHandler.ExecuteNonQuery(true,
                         "spGarlaZaSetUserModuleAccessRights",
-                        user.ID, connectionString, accessLevel);
+                        user.ID, module, accessLevel);
                 }
 
                 if (!inTransaction)
@@ -609,11 +609,11 @@ namespace GarlaZa.Security.Data
 
             try
             {
-                foreach (string connectionString in user.RemovedModuleAccessRights)
+                foreach (string module in user.RemovedModuleAccessRights)
                 {
                     DatabaseHandler.ExecuteNonQuery(true,
                         "spGarlaZaRemoveUserModuleAccessRights",
-                        user.ID, connectionString);
+                        user.ID, module);
                 }
 
                 if (!inTransaction)
@@ -690,7 +690,7 @@ namespace GarlaZa.Security.Data
         internal static IAdministrativeAccessRights GetGroupAdministrativeAccessRights(Group group, 
             Type type, SecurityHandler securityHandler)
         {
-            Hashtable resultLogs = new Hashtable();
+            Hashtable sectionAccessLevels = new Hashtable();
             using (IDataReader reader = DatabaseHandler.GetReader("spGarlaZaGetGroupAdministrativeAccessRights",
                 group.ID))
             {
@@ -701,7 +701,7 @@ namespace GarlaZa.Security.Data
 
                     // Hashtable.Add throws on a duplicate key, so two rows for the same section
                     // make the load fail instead of keeping one of them.
-                    resultLogs.Add(sectionId, accessLevel);
+                    sectionAccessLevels.Add(sectionId, accessLevel);
                 }
             }
 
@@ -709,10 +709,10 @@ namespace GarlaZa.Security.Data
             // constructor. Each stored section is then decoded and merged in, and a user or group
             // with no rows gets the empty instance.
             IAdministrativeAccessRights accessRights = (IAdministrativeAccessRights)Activator.CreateInstance(type);
-            foreach (int sectionId in resultLogs.Keys)
+            foreach (int sectionId in sectionAccessLevels.Keys)
             {
                 accessRights = accessRights.Merge(securityHandler.CalculateAdministrativeAccessRights(sectionId,
-                    (int)resultLogs[sectionId]));
+                    (int)sectionAccessLevels[sectionId]));
             }
 
             return accessRights;
@@ -721,7 +721,7 @@ namespace GarlaZa.Security.Data
         internal static IAdministrativeAccessRights GetUserAdministrativeAccessRights(User user, 
             Type type, SecurityHandler securityHandler)
         {
-            Hashtable resultLogs = new Hashtable();
+            Hashtable sectionAccessLevels = new Hashtable();
             using (IDataReader reader = DatabaseHandler.GetReader("spGarlaZaGetUserAdministrativeAccessRights",
                 user.ID))
             {
@@ -730,15 +730,15 @@ namespace GarlaZa.Security.Data
                     int sectionId = reader.GetInt32(1);
                     int accessLevel = reader.GetInt32(2);
 
-                    resultLogs.Add(sectionId, accessLevel);
+                    sectionAccessLevels.Add(sectionId, accessLevel);
                 }
             }
 
             IAdministrativeAccessRights accessRights = (IAdministrativeAccessRights)Activator.CreateInstance(type);
-            foreach (int sectionId in resultLogs.Keys)
+            foreach (int sectionId in sectionAccessLevels.Keys)
             {
                 accessRights = accessRights.Merge(securityHandler.CalculateAdministrativeAccessRights(sectionId,
-                    (int)resultLogs[sectionId]));
+                    (int)sectionAccessLevels[sectionId]));
             }
 
             return accessRights;
