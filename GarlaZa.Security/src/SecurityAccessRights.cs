@@ -20,7 +20,7 @@ namespace GarlaZa.Security
 
 		public ISecurityAccessRights Merge(ISecurityAccessRights accessRights)
 		{
-			SecurityAccessRights MergedAccessRights = new SecurityAccessRights();
+			SecurityAccessRights mergedAccessRights = new SecurityAccessRights();
 			bool hasChanges = true;
 
 			if ((accessRights.HasChanges == false) && (this.HasChanges == false))
@@ -28,30 +28,30 @@ namespace GarlaZa.Security
 				hasChanges = false;
 			}
 
-			MergedAccessRights.Read = Read;
-			MergedAccessRights.Create = Create;
-			MergedAccessRights.Change = Change;
-			MergedAccessRights.Remove = Remove;
+			mergedAccessRights.Read = Read;
+			mergedAccessRights.Create = Create;
+			mergedAccessRights.Change = Change;
+			mergedAccessRights.Remove = Remove;
 
 			if (accessRights.Read)
 			{
-				MergedAccessRights.Read = true;
+				mergedAccessRights.Read = true;
 			}
 			if (accessRights.Create)
 			{
-				MergedAccessRights.Create = true;
+				mergedAccessRights.Create = true;
 			}
 			if (accessRights.Change)
 			{
-				MergedAccessRights.Change = true;
+				mergedAccessRights.Change = true;
 			}
 			if (accessRights.Remove)
 			{
-				MergedAccessRights.Remove = true;
+				mergedAccessRights.Remove = true;
 			}
 
-			MergedAccessRights.HasChanges = hasChanges;
-			return MergedAccessRights;
+			mergedAccessRights.HasChanges = hasChanges;
+			return mergedAccessRights;
 		}
 
 		public bool HasChanges

@@ -17,7 +17,7 @@ namespace GarlaZa.Security
 
 		public ISystemSettingsAccessRights Merge(ISystemSettingsAccessRights accessRights)
 		{
-			SystemSettingsAccessRights MergedAccessRights = new SystemSettingsAccessRights();
+			SystemSettingsAccessRights mergedAccessRights = new SystemSettingsAccessRights();
 			bool hasChanges = true;
 
 			if ((accessRights.HasChanges == false) && (this.HasChanges == false))
@@ -25,20 +25,20 @@ namespace GarlaZa.Security
 				hasChanges = false;
 			}
 
-			MergedAccessRights.Read = Read;
-			MergedAccessRights.Change = Change;
+			mergedAccessRights.Read = Read;
+			mergedAccessRights.Change = Change;
 
 			if (accessRights.Read)
 			{
-				MergedAccessRights.Read = true;
+				mergedAccessRights.Read = true;
 			}
 			if (accessRights.Change)
 			{
-				MergedAccessRights.Change = true;
+				mergedAccessRights.Change = true;
 			}
 
-			MergedAccessRights.HasChanges = hasChanges;
-			return MergedAccessRights;
+			mergedAccessRights.HasChanges = hasChanges;
+			return mergedAccessRights;
 		}
 
 		public bool HasChanges
