@@ -49,9 +49,9 @@ namespace GarlaZa.Security
 			rand.GetBytes(salt);
 			hmac.Key = salt;
 
-			byte[] m = m_encoding.GetBytes(plaintext);
+			byte[] plaintextBytes = m_encoding.GetBytes(plaintext);
 
-			hmac.TransformFinalBlock(m, 0, m.Length);
+			hmac.TransformFinalBlock(plaintextBytes, 0, plaintextBytes.Length);
 
 			byte[] saltedHashValue = hmac.Hash;
 			byte[] returnValue = new byte[salt.Length + saltedHashValue.Length];
@@ -78,8 +78,8 @@ namespace GarlaZa.Security
 
 			hmac.Key = salt;
 
-			byte[] m = m_encoding.GetBytes(plaintext);
-			hmac.TransformFinalBlock(m, 0, m.Length);
+			byte[] plaintextBytes = m_encoding.GetBytes(plaintext);
+			hmac.TransformFinalBlock(plaintextBytes, 0, plaintextBytes.Length);
 
 			byte[] computedHash = hmac.Hash;
 			if (computedHash.Length != saltedHashValue.Length)
