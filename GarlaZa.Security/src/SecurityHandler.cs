@@ -1334,7 +1334,7 @@ namespace GarlaZa.Security
             // rights types for one group are cached apart.
             return (AdministrativeAccessRights)CacheHandler.GetCachedObject(m_getGroupAdministrativeAccessRightsCacheObjectDelegate,
                 new object[]{group, type, this},
-                "GarlaZa.Security", GROUP_CACHE_KEY, group.ID.ToString(), ADMINISTRATIVE_ACCESS_RIGHTS_CACHE_KEY, type.AssemblyQualifiedName.ToString());
+                "GarlaZa.Security", GROUP_CACHE_KEY, group.ID.ToString(), ADMINISTRATIVE_ACCESS_RIGHTS_CACHE_KEY, type.AssemblyQualifiedName);
         }
 
         public IAdministrativeAccessRights GetInheritedGroupAdministrativeAccessRights(IGroup group)
@@ -1372,7 +1372,7 @@ namespace GarlaZa.Security
 
             return (AdministrativeAccessRights)CacheHandler.GetCachedObject(m_getInheritedGroupAdministrativeAccessRightsCacheObjectDelegate,
                 new object[]{group, type, this},
-                "GarlaZa.Security", GROUP_CACHE_KEY, group.ID.ToString(), INHERITED_ADMINISTRATIVE_ACCESS_RIGHTS_CACHE_KEY, type.AssemblyQualifiedName.ToString());
+                "GarlaZa.Security", GROUP_CACHE_KEY, group.ID.ToString(), INHERITED_ADMINISTRATIVE_ACCESS_RIGHTS_CACHE_KEY, type.AssemblyQualifiedName);
         }
 
         public virtual IAdministrativeAccessRights GetUserAdministrativeAccessRights(IUser user)
@@ -1410,7 +1410,7 @@ namespace GarlaZa.Security
 
             return (AdministrativeAccessRights)CacheHandler.GetCachedObject(m_getUserAdministrativeAccessRightsCacheObjectDelegate,
                 new object[]{user, type, this},
-                "GarlaZa.Security", USER_CACHE_KEY, user.ID.ToString(), ADMINISTRATIVE_ACCESS_RIGHTS_CACHE_KEY, type.AssemblyQualifiedName.ToString());
+                "GarlaZa.Security", USER_CACHE_KEY, user.ID.ToString(), ADMINISTRATIVE_ACCESS_RIGHTS_CACHE_KEY, type.AssemblyQualifiedName);
         }
 
         public virtual IAdministrativeAccessRights GetInheritedUserAdministrativeAccessRights(IUser user)
@@ -1448,7 +1448,7 @@ namespace GarlaZa.Security
             // matching its delegate signature.
             return (AdministrativeAccessRights)CacheHandler.GetCachedObject(m_getInheritedUserAdministrativeAccessRightsCacheObjectDelegate,
                 new object[]{user, type},
-                "GarlaZa.Security", USER_CACHE_KEY, user.ID.ToString(), INHERITED_ADMINISTRATIVE_ACCESS_RIGHTS_CACHE_KEY, type.AssemblyQualifiedName.ToString());
+                "GarlaZa.Security", USER_CACHE_KEY, user.ID.ToString(), INHERITED_ADMINISTRATIVE_ACCESS_RIGHTS_CACHE_KEY, type.AssemblyQualifiedName);
         }
 
         /// <summary>
