@@ -19,13 +19,13 @@ namespace GarlaZa.Security {
 		public virtual object this[int sectionId] {
 			get {
 				switch (sectionId) {
-					case 1:
+					case SecurityHandler.ADMIN_SECTION_GARLAZA:
 						return this;
-					case 10:
+					case SecurityHandler.ADMIN_SECTION_SITES:
 						return Sites;
-					case 11:
+					case SecurityHandler.ADMIN_SECTION_SECURITY:
 						return Security;
-					case 2:
+					case SecurityHandler.ADMIN_SECTION_SYSTEM_SETTINGS:
 						return SystemSettings;
 					default:
 						throw new NotSupportedException(string.Format("Administrative Access Section '{0}' is not supported", sectionId));

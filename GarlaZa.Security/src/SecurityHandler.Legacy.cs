@@ -194,7 +194,7 @@ namespace GarlaZa.Security
 				// Read, Create and Change.
 				if(reader.Read())
 				{
-					int accessLevel = (int)reader.GetInt32(2);
+					int accessLevel = reader.GetInt32(2);
 					siteAccessRights.Read			= ((1 & accessLevel) > 0);
 					siteAccessRights.Create			= ((2 & accessLevel) > 0);
 					siteAccessRights.Change			= ((4 & accessLevel) > 0);
@@ -235,7 +235,7 @@ namespace GarlaZa.Security
 			// Module levels use just two bits: 1 read and 2 administrate, so 3 grants both.
 			if(reader.Read())
 			{
-				int accessLevel = (int)reader.GetInt32(2);
+				int accessLevel = reader.GetInt32(2);
 				moduleAccessRights.Read = ((1 & accessLevel) > 0);
 				moduleAccessRights.Administrate = ((2 & accessLevel) > 0);
 				CacheHandler.SetCachedObject(CacheType.GroupModuleAccessRightsPerGroup,CacheTime.Normal,moduleAccessRights,module,groupId);
@@ -251,7 +251,7 @@ namespace GarlaZa.Security
 		/// </summary>
 		protected virtual int CalculateSiteAccessLevel(SiteAccessRights accessRights)
 		{
-			int result = (int)0;
+			int result = 0;
 			if(accessRights.Read		)result += 1;
 			if(accessRights.Create		)result += 2;
 			if(accessRights.Change		)result += 4;
@@ -265,7 +265,7 @@ namespace GarlaZa.Security
 		/// </summary>
 		protected virtual int CalculateModuleAccessLevel(ModuleAccessRights accessRights)
 		{
-			int result = (int)0;
+			int result = 0;
 			if(accessRights.Read)result += 1;
 			if(accessRights.Administrate)result += 2;
 			return result;
@@ -324,7 +324,7 @@ namespace GarlaZa.Security
 				siteAccessRights = new SiteAccessRights();
 				if(reader.Read())
 				{
-					int accessLevel = (int)reader.GetInt32(2);
+					int accessLevel = reader.GetInt32(2);
 					siteAccessRights.Read			= ((1 & accessLevel) > 0);
 					siteAccessRights.Create			= ((2 & accessLevel) > 0);
 					siteAccessRights.Change			= ((4 & accessLevel) > 0);
@@ -364,7 +364,7 @@ namespace GarlaZa.Security
 			moduleAccessRights = new ModuleAccessRights();
 			if(reader.Read())
 			{
-				int accessLevel = (int)reader.GetInt32(2);
+				int accessLevel = reader.GetInt32(2);
 				moduleAccessRights.Read = ((1 & accessLevel) > 0);
 				moduleAccessRights.Administrate = ((2 & accessLevel) > 0);
 				CacheHandler.SetCachedObject(CacheType.UserModuleAccessRightsPerGroup,CacheTime.Normal,moduleAccessRights,module,id);
@@ -1104,8 +1104,8 @@ namespace GarlaZa.Security
 					reader = sqlcmd.ExecuteReader();
 					while(reader.Read())
 					{
-						int sectionId		= (int)reader.GetInt32(1);
-						int accessLevel		= (int)reader.GetInt32(2);
+						int sectionId		= reader.GetInt32(1);
+						int accessLevel		= reader.GetInt32(2);
 
 						// Hashtable.Add throws if the procedure returns the same section twice for
 						// one group.
@@ -1174,8 +1174,8 @@ namespace GarlaZa.Security
 				SqlDataReader reader = sqlcmd.ExecuteReader();
 				while(reader.Read())
 				{
-					int sectionId		= (int)reader.GetInt32(1);
-					int accessLevel		= (int)reader.GetInt32(2);
+					int sectionId		= reader.GetInt32(1);
+					int accessLevel		= reader.GetInt32(2);
 
 					// Hashtable.Add throws if the same section is returned twice for one user.
 					sectionAccessRights.Add(sectionId,accessLevel);
@@ -1223,7 +1223,7 @@ namespace GarlaZa.Security
 		/// </summary>
 		protected virtual int CalculateAdministrativeAccessLevel(AdministrativeAccessRights accessRights, int sectionId, out bool hasChanges)
 		{
-			int accessLevel = (int)0;
+			int accessLevel = 0;
 			hasChanges = false;
 			// An unknown section falls through with level 0 and hasChanges false, so callers skip
 			// the write for it.

@@ -425,8 +425,8 @@ namespace GarlaZa.Security
 		{
 			// The adapter sorts the underlying list in place, so it works without copying and
 			// bypasses the per item hooks.
-			System.Collections.ArrayList b = System.Collections.ArrayList.Adapter(List);
-			b.Sort(0, b.Count, comparer);
+			System.Collections.ArrayList list = System.Collections.ArrayList.Adapter(List);
+			list.Sort(0, list.Count, comparer);
 		}
 
 		public User this[int index]
