@@ -1,5 +1,5 @@
 // Stand-in for the vendor's GarlaZa.Core.ComponentArt.Web.UI.BaseNavigator, NavBar, NavBarItem,
-// NavigationCustomTemplate and NavigationTemplateContainer (007 MenuControl.ascx): a bar of items, each
+// NavigationCustomTemplate and NavigationTemplateContainer (MenuControl.ascx): a bar of items, each
 // a heading link over its sub-items; a sub-item with a ServerTemplateId shows that server template,
 // instantiated in a NavigationTemplateContainer (DataItem = the sub-item) and data-bound.
 using System.Collections.Generic;

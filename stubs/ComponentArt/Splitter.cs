@@ -1,5 +1,5 @@
 // Stand-in for the vendor's GarlaZa.Core.ComponentArt.Web.UI.Splitter and SplitterPaneContent
-// (007 Default.aspx): the panes, side by side, each holding its markup (the shell's frames).
+// (Default.aspx): the panes, side by side, each holding its markup (the shell's frames).
 using System.Web.UI;
 using System.Web.UI.WebControls;
 

@@ -1,5 +1,5 @@
 // Stand-in for the vendor's GarlaZa.Core.ComponentArt.Web.UI.TabStrip, TabStripTab, MultiPage and
-// PageView (007 EditSite.aspx, EditGlobalization.aspx). Markup:
+// PageView (EditSite.aspx, EditGlobalization.aspx). Markup:
 //   <ca:TabStrip ID="tabStripTabs" runat="server" MultiPageId="multiPageTabs">
 //     <ca:TabStripTab ID="tab1" runat="server" PageViewId="pageView1" /> ...</ca:TabStrip>
 //   <ca:MultiPage ID="multiPageTabs" runat="server">

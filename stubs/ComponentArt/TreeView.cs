@@ -1,5 +1,5 @@
 // Stand-in for the vendor's GarlaZa.Core.ComponentArt.Web.UI.TreeView and TreeViewNode
-// (007 MenuControl.ascx): a tree of links (nested lists), each opening in DefaultTarget.
+// (MenuControl.ascx): a tree of links (nested lists), each opening in DefaultTarget.
 using System.Collections.Generic;
 using System.Web.UI;
 

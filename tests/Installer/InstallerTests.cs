@@ -17,7 +17,7 @@ using Xunit;
 
 namespace GarlaZa.Tests.Installer
 {
-    // The install-wizard plug-in (001) on the stand-in host, against a temp site folder and the mail
+    // The install-wizard plug-in on the stand-in host, against a temp site folder and the mail
     // tables in garlaza. WinForms needs a display (Xvfb); message boxes are answered with OK.
     public class InstallerTests : IProgressForm, IDisposable
     {
